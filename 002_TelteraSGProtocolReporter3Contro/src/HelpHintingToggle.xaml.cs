@@ -1,0 +1,41 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Windows;
+using Microsoft.Windows.Controls.Ribbon;
+using Teltera.SG.ProtocolReporter3.Controls.Common;
+
+namespace Teltera.SG.ProtocolReporter3.Controls
+{
+    public partial class HelpHintingToggle : RibbonToggleButton
+    {
+        [SuppressMessage("Microsoft.Performance", "CA1803:AvoidCostlyCallsWherePossible")]
+        public HelpHintingToggle()
+        {
+            InitializeComponent();
+            this.SetCurrentValue(IsCheckedProperty, HelpLabel.GetHintingValue());
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
+        {
+            HelpLabel.UnregisterForHinting(this);
+        }
+
+        private void OnLoaded (object sender, RoutedEventArgs routedEventArgs)
+        {
+            HelpLabel.RegisterForHinting(this);
+        }
+
+        protected override void OnChecked(RoutedEventArgs e)
+        {
+            base.OnChecked(e);
+            HelpLabel.ToggleHelpLabelHinting(true);
+        }
+
+        protected override void OnUnchecked(RoutedEventArgs e)
+        {
+            base.OnUnchecked(e);
+            HelpLabel.ToggleHelpLabelHinting(false);
+        }
+    }
+}

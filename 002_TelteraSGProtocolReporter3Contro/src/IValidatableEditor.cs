@@ -1,0 +1,7 @@
+namespace Teltera.SG.ProtocolReporter3.Controls
+{
+    public interface IValidatableEditor
+    {
+        void TriggerValidation();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Teltera.SG.ProtocolReporter3.Controls.Models
+{
+    public enum PreparationMethod
+    {
+        Submission,
+
+        IndividualEntries
+    }
+}

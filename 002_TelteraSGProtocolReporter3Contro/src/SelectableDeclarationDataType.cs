@@ -1,0 +1,8 @@
+namespace Teltera.SG.ProtocolReporter3.Controls
+{
+    public enum SelectableDeclarationDataType
+    {
+        Submission,
+        Entry
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class DoesNotRevertAttribute : Attribute{}
+}

@@ -1,0 +1,87 @@
+namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
+{
+    using System.Collections.Generic;
+    using Teltera.SG.ProtocolReporter3.Data.Common.Search;
+
+    public class ModelAPSearchAnalysersFactory
+    {
+        public static IEnumerable<FieldAnalyzer> CreateSearchAnalyzers()
+        {
+            return new[]
+            {
+                new FieldAnalyzer { FieldName = "AgencyRequest", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "RelatedSiteName", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "ProjectID", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "AnnexIIParagraph", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "TypeOfItems", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Exemption", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "IntendedUseCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "MBACode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "ChemicalComposition", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "MinePlantIdentifier", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Operation", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "OperationStatus", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "BuildingID", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "FacilityLOFCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "SiteCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Capacity", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "EstimatedAnnualCapacity", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "ActualCurrentYearProduction", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Quantity", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Weight", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "QuantityPu", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "QuantityHEU", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "QuantityU233", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "QuantityNpAm", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "FacilityCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "LofCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "LOCID", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Locations.FacilityLOF", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "PreviousLocation.FacilityLOF", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "NewLocation.FacilityLOF", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "ProcessingLocation.FacilityLOF", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "LocationsOfIntendedUse.FacilityLOF", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "FacilityLofCodes.FacilityCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "FacilityLofCodes.LofCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "FacilityLofCodes.MBACode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "FacilityLofCodes.LOCID", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.AgencyRequest", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.SiteCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.ProjectID", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.AgencyRequest", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.RelatedSiteName", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.AnnexIIParagraph", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.TypeOfItems", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.Exemption", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.IntendedUseCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.MBACode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.ChemicalComposition", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.MinePlantIdentifier", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.Operation", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.OperationStatus", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.BuildingCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.BuildingID", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.Declarations.Entries.", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.SiteCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.Locations.FacilityLOF", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.PreviousLocation.FacilityLOF", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.NewLocation.FacilityLOF", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.ProcessingLocation.FacilityLOF", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.LocationsOfIntendedUse.FacilityLOF", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.Capacity", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.EstimatedAnnualCapacity", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.ActualCurrentYearProduction", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.Quantity", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.Weight", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.QuantityPu", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.QuantityHEU", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.QuantityU233", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.QuantityNpAm", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.FacilityLofCodes.FacilityCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.FacilityLofCodes.LofCode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.FacilityLofCodes.MBACode", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.FacilityLofCodes.LOCID", Mode = IndexingMode.Keyword }
+            };
+        }
+    }
+}
