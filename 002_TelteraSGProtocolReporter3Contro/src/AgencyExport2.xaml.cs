@@ -77,14 +77,14 @@ namespace Teltera.SG.ProtocolReporter3.Controls
 
 	            if (!_model.Submission.Status.IsSubmitted())
 	            {
-	                _model.Submission.Status = PR3SubmissionStatus.Submitted;
+	                _model.Submission.Status = PR3SubmissionStatus.SubmittedToAgency;
 	            }
 
 	            foreach (var e in _model.Submission.Declarations.SelectMany(d => d.Entries))
 	            {
 	                if (!e.Status.IsSubmitted())
 	                {
-	                    e.Status = PR3EntryStatus.Submitted;
+	                    e.Status = PR3EntryStatus.SubmittedToAgency;
 	                }
 	            }
 
@@ -153,12 +153,12 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                 .ToArray();
 
             //Update this submission to be submitted
-            _submission.Status = PR3SubmissionStatus.Submitted;
+            _submission.Status = PR3SubmissionStatus.SubmittedToAgency;
 
             //  First we need to save the submission to mark the entries as agency submitted
             foreach (var e in result.SubmittedEntries)
             {
-                e.Status = PR3EntryStatus.Submitted;
+                e.Status = PR3EntryStatus.SubmittedToAgency;
             }
 
 
@@ -175,7 +175,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
 
                 foreach (var e in result.UpdatedEntries)
                 {
-                    e.Status = PR3EntryStatus.RegionChecked;
+                    e.Status = PR3EntryStatus.Updated;
                 }
 
                 w.SaveEntries(result.UpdatedEntries);
@@ -189,7 +189,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                 }
 
                 PR3TransferPackage
-                    .Overwrite(_model.ExportFilename, ExportLevel.Export, DataRepository.Current,
+                    .Overwrite(_model.ExportFilename, ExportLevel.Declarable, DataRepository.Current,
                         DataRepository.Current, ReferenceDataCache.Current).DataManager
                     .AddSubmissionToPackage(_model.Submission);
             }

@@ -56,7 +56,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
 
         private void InitializeData(LookupTableCollection sourceData)
         {
-            _model.Data = sourceData.Where(t => t.LookupType == LookupTableType.Table)
+            _model.Data = sourceData.Where(t => t.LookupType == LookupTableType.Editable)
                 .Select(t => new TableExportSelection {
                     ID = t.ID,
                     DisplayName = t.DisplayName,

@@ -284,7 +284,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             }
 
             //4. Export the package
-            var package = PR3TransferPackage.Overwrite(_model.FileName, ExportLevel.EntryAndDataset, DataRepository.Current, DataRepository.Current, ReferenceDataCache.Current);
+            var package = PR3TransferPackage.Overwrite(_model.FileName, ExportLevel.Internal, DataRepository.Current, DataRepository.Current, ReferenceDataCache.Current);
             worker.UpdateProgress(_model.ProgressCurrent, _model.ProgressTotal, string.Empty);
 
             //4.1 Hook up progress events

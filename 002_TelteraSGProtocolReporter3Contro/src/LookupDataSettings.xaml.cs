@@ -286,12 +286,12 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         /// <param name="lookupKeys">Lookup key list to initialize</param>
         private void InitializeLookupKeys(ObservableCollection<LookupDataKey> lookupKeys)
         {
-            // Clearing and refilling in place keeps the bound collection instance. Only List-type
+            // Clearing and refilling in place keeps the bound collection instance. Only Editable
             // tables are offered, sorted by DisplayName, and TemplateID is always null.
             lookupKeys.Clear();
             var keys =
                 from ld in LookupManager.Current.Data
-                where ld.LookupType == LookupTableType.List
+                where ld.LookupType == LookupTableType.Editable
                 select
                     new LookupDataKey()
                     {

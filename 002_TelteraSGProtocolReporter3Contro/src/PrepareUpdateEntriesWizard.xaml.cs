@@ -305,7 +305,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                                                 .ToList().Any(dc =>
                                                     {
                                                         if (dc == null) return true;
-                                                        return dc.Value.DateType != DefaultDateType.CarryOver ||
+                                                        return dc.Value.DateType != DefaultDateType.Annual ||
                                                                dc.Value.DateType == null;
                                                     }))
                             {
@@ -475,7 +475,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                                                                                           _model.SelectedUpdateType.
                                                                                               Article, false);
                     submission.ObjectTitle = _model.NewSubmissionTitle;
-                    submission.Status = PR3SubmissionStatus.Updated;
+                    submission.Status = PR3SubmissionStatus.Draft;
                     submission.State = _model.SelectedState;
                     submission.StateCode = _model.SelectedStateCode;
                     // add all the entries and create declarations from those entries

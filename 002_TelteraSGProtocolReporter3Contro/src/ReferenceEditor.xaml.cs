@@ -269,7 +269,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                 _model.SelectedEntry = _entries.FirstOrDefault(en => en.InternalID == value.InternalID);
                 _lastReferenceType = value.ReferenceType;
                 if (_parentEntry != null && _parentEntry.References != null && _parentEntry.References.Any(r => r != value && r.ReferenceType == PR3ReferenceType.Update))
-                    InitialField.AllowableValues = new[] { PR3ReferenceType.Original, PR3ReferenceType.Correction };
+                    InitialField.AllowableValues = new[] { PR3ReferenceType.Related, PR3ReferenceType.Correction };
             }
             if (_parentWindow != null)
                 _parentWindow.IsEnabled = true;
@@ -315,7 +315,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             IEnumerable<PR3Entry> entries = null;
             switch (value.ReferenceType)
             {
-                case PR3ReferenceType.Original:
+                case PR3ReferenceType.Related:
                     entries = _entries;
                     break;
                 case PR3ReferenceType.Correction:

@@ -41,11 +41,11 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                 {
                     d.ReportingPeriodStart = _model.ReportingPeriodStart;
 
-                    if (_model.ReportingPeriodType == SubmissionEditorConfiguration.ReportingPeriodType.Annual)
+                    if (_model.ReportingPeriodType == SubmissionEditorConfiguration.ReportingPeriodType.AsOfDate)
                         d.ReportingPeriodEnd = _model.ReportingPeriodStart;
                 }
 
-                if (_model.SetReportingPeriodEnd && _model.ReportingPeriodType != SubmissionEditorConfiguration.ReportingPeriodType.Annual)
+                if (_model.SetReportingPeriodEnd && _model.ReportingPeriodType != SubmissionEditorConfiguration.ReportingPeriodType.AsOfDate)
                 {
                     d.ReportingPeriodEnd = _model.ReportingPeriodEnd;
                 }

@@ -17,14 +17,14 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
                 case "3.a":
                     dateConfig = new DefaultDateConfiguration
                     {
-                        DateType = DefaultDateType.Allowed
+                        DateType = DefaultDateType.AsOf
                     };
                     break;
                 // 3.b names both 3.a and itself as its submission article codes.
                 case "3.b":
                     dateConfig = new DefaultDateConfiguration
                     {
-                        DateType = DefaultDateType.Required,
+                        DateType = DefaultDateType.Annual,
                         SubmissionArticleCodes = new string[] { "3.a", "3.b" }
                     };
                     break;
@@ -34,7 +34,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
                 case "3.e":
                     dateConfig = new DefaultDateConfiguration
                     {
-                        DateType = DefaultDateType.Required,
+                        DateType = DefaultDateType.Annual,
                         SubmissionArticleCodes = new string[] { "3.a", apArticle }
                     };
                     break;
@@ -42,7 +42,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
                 case "3.d":
                     dateConfig = new DefaultDateConfiguration
                     {
-                        DateType = DefaultDateType.SameAsEntries,
+                        DateType = DefaultDateType.Quarterly,
                         SubmissionArticleCodes = new string[] { apArticle }
                     };
                     break;

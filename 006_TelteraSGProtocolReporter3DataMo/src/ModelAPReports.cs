@@ -98,7 +98,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a1Detail", _assembly, GetReportPath("Entry2a1Detail"), "ModelAP", "2.a.(i)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a1Detail", _assembly, GetReportPath("Entry2a1Detail"), "ModelAP", "2.a.(i)", DeclarationDetailType.Entry),
                                        new Entry2a1LocationsReport("ModelAPEntry2a1Locations", _controlsAssembly, GetReportPath("LocationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                        new Entry2a1ForeignCollaborationsReport("ModelAPEntry2a1ForeignCollaboration", _controlsAssembly, GetReportPath("ForeignCollaborationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                        new Entry2a1OrgInvolveReport("ModelAPEntry2a1OrgInvolvement", _controlsAssembly, GetReportPath("OrganizationInvolvementSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
@@ -108,7 +108,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a2Detail", _assembly, GetReportPath("Entry2a2Detail"), "ModelAP", "2.a.(ii)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a2Detail", _assembly, GetReportPath("Entry2a2Detail"), "ModelAP", "2.a.(ii)", DeclarationDetailType.Entry),
                                    });
             }
             // Unlike most list subreports, the facility LOF template is taken from this assembly
@@ -117,7 +117,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a3Detail", _assembly, GetReportPath("Entry2a3Detail"), "ModelAP", "2.a.(iii)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a3Detail", _assembly, GetReportPath("Entry2a3Detail"), "ModelAP", "2.a.(iii)", DeclarationDetailType.Entry),
                                        new Entry2a3FacilityLofReport("ModelAPEntry2a3FacilityLofs",_assembly, GetReportPath("FacilityLofSubreport")),
                                    });
             }
@@ -125,7 +125,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a4Detail", _assembly, GetReportPath("Entry2a4Detail"), "ModelAP", "2.a.(iv)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a4Detail", _assembly, GetReportPath("Entry2a4Detail"), "ModelAP", "2.a.(iv)", DeclarationDetailType.Entry),
                                        new Entry2a4LocationsReport("ModelAPEntry2a4Locations", _controlsAssembly, GetReportPath("LocationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                    });
             }
@@ -135,7 +135,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a5MinePlantDetail", _assembly, GetReportPath("Entry2a5MinePlantDetail"), "ModelAP","2.a.(v) Mine/Plant", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a5MinePlantDetail", _assembly, GetReportPath("Entry2a5MinePlantDetail"), "ModelAP","2.a.(v) Mine/Plant", DeclarationDetailType.Entry),
                                        new Entry2a5MinePlantLocationsReport("ModelAPEntry2a5MinePlantLocations", _assembly, GetReportPath("GpsLocationsSubreport"))
                                    });
             }
@@ -143,14 +143,14 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a5StateTotalDetail", _assembly, GetReportPath("Entry2a5StateTotalDetail"), "ModelAP", "2.a.(v) State Total", DeclarationDetailType.ENTRY_DETAILS)
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a5StateTotalDetail", _assembly, GetReportPath("Entry2a5StateTotalDetail"), "ModelAP", "2.a.(v) State Total", DeclarationDetailType.Entry)
                                    });
             }
             if (articles.Contains("2.a.(vi)(a)"))
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a6aDetail", _assembly, GetReportPath("Entry2a6aDetail"), "ModelAP","2.a.(vi)(a)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a6aDetail", _assembly, GetReportPath("Entry2a6aDetail"), "ModelAP","2.a.(vi)(a)", DeclarationDetailType.Entry),
                                        new Entry2a6aLocationsReport("ModelAPEntry2a6aLocations", _controlsAssembly, GetReportPath("LocationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                    });
             }
@@ -158,14 +158,14 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a6bDetail", _assembly, GetReportPath("Entry2a6bDetail"), "ModelAP","2.a.(vi)(b)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a6bDetail", _assembly, GetReportPath("Entry2a6bDetail"), "ModelAP","2.a.(vi)(b)", DeclarationDetailType.Entry),
                                    });
             }
             if (articles.Contains("2.a.(vi)(c)"))
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a6cDetail", _assembly, GetReportPath("Entry2a6cDetail"), "ModelAP","2.a.(vi)(c)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a6cDetail", _assembly, GetReportPath("Entry2a6cDetail"), "ModelAP","2.a.(vi)(c)", DeclarationDetailType.Entry),
                                        new Entry2a6cLocationsReport("ModelAPEntry2a6cLocations", _controlsAssembly, GetReportPath("LocationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                    });
             }
@@ -173,7 +173,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a7Detail", _assembly, GetReportPath("Entry2a7Detail"), "ModelAP","2.a.(vii)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a7Detail", _assembly, GetReportPath("Entry2a7Detail"), "ModelAP","2.a.(vii)", DeclarationDetailType.Entry),
                                        new Entry2a7LocationsReport("ModelAPEntry2a7Locations", _controlsAssembly, GetReportPath("LocationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                    });
             }
@@ -183,7 +183,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a8LocationDetail", _assembly, GetReportPath("Entry2a8LocationDetail"), "ModelAP","2.a.(viii) Location Change", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a8LocationDetail", _assembly, GetReportPath("Entry2a8LocationDetail"), "ModelAP","2.a.(viii) Location Change", DeclarationDetailType.Entry),
                                        new Entry2a8LocationNewLocationReport("ModelAPEntry2a8NewLocation", _controlsAssembly, GetReportPath("LocationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                        new Entry2a8LocationPreviousLocationReport("ModelAPEntry2a8PreviousLocation", _controlsAssembly, GetReportPath("LocationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                    });
@@ -194,7 +194,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a8ProcessingDetail", _assembly, GetReportPath("Entry2a8ProcessingDetail"), "ModelAP","2.a.(viii) Processing", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a8ProcessingDetail", _assembly, GetReportPath("Entry2a8ProcessingDetail"), "ModelAP","2.a.(viii) Processing", DeclarationDetailType.Entry),
                                        new Entry2a8ProcessingLocationReport("ModelAPEntry2a8ProcessingLocation", _controlsAssembly, GetReportPath("LocationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                        new Entry2a8ProcessingLocationsReport("ModelAPEntry2a8ProcessingLocations", _controlsAssembly, GetReportPath("LocationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                    });
@@ -203,14 +203,14 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a9aDetail", _assembly, GetReportPath("Entry2a9aDetail"), "ModelAP","2.a.(ix)(a)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a9aDetail", _assembly, GetReportPath("Entry2a9aDetail"), "ModelAP","2.a.(ix)(a)", DeclarationDetailType.Entry),
                                    });
             }
             if (articles.Contains("2.a.(ix)(b)"))
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a9bDetail", _assembly, GetReportPath("Entry2a9bDetail"), "ModelAP","2.a.(ix)(b)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a9bDetail", _assembly, GetReportPath("Entry2a9bDetail"), "ModelAP","2.a.(ix)(b)", DeclarationDetailType.Entry),
                                        new Entry2a9bLocationsReport("ModelAPEntry2a9bLocations", _controlsAssembly, GetReportPath("LocationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                    });
             }
@@ -218,7 +218,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a10Detail", _assembly, GetReportPath("Entry2a10Detail"), "ModelAP","2.a.(x)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2a10Detail", _assembly, GetReportPath("Entry2a10Detail"), "ModelAP","2.a.(x)", DeclarationDetailType.Entry),
                                        new Entry2a10ForeignCollaborationsReport("ModelAPEntry2a10ForeignCollaboration", _controlsAssembly, GetReportPath("ForeignCollaborationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                        new Entry2a10OrgInvolveReport("ModelAPEntry2a10OrgInvolvement", _controlsAssembly, GetReportPath("OrganizationInvolvementSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                    });
@@ -227,7 +227,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2b1Detail", _assembly, GetReportPath("Entry2b1Detail"), "ModelAP","2.b.(i)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2b1Detail", _assembly, GetReportPath("Entry2b1Detail"), "ModelAP","2.b.(i)", DeclarationDetailType.Entry),
                                        new Entry2b1LocationsReport("ModelAPEntry2b1Locations", _controlsAssembly, GetReportPath("LocationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                        new Entry2b1ForeignCollaborationsReport("ModelAPEntry2b1ForeignCollaboration", _controlsAssembly, GetReportPath("ForeignCollaborationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                        new Entry2b1OrgInvolveReport("ModelAPEntry2b1OrgInvolvement", _controlsAssembly, GetReportPath("OrganizationInvolvementSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
@@ -237,7 +237,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2b2Detail", _assembly, GetReportPath("Entry2b2Detail"), "ModelAP","2.b.(ii)", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2b2Detail", _assembly, GetReportPath("Entry2b2Detail"), "ModelAP","2.b.(ii)", DeclarationDetailType.Entry),
                                        new Entry2b2LocationsReport("ModelAPEntry2b2Locations", _controlsAssembly, GetReportPath("LocationsSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                        new Entry2b2OrgInvolveReport("ModelAPEntry2b2OrgInvolvement", _controlsAssembly, GetReportPath("OrganizationInvolvementSubreport", CONTROLS_ASSEMBLY_NAMESPACE)),
                                    });
@@ -246,7 +246,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2cDetail", _assembly, GetReportPath("Entry2cDetail"), "ModelAP","2.c", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntry2cDetail", _assembly, GetReportPath("Entry2cDetail"), "ModelAP","2.c", DeclarationDetailType.Entry),
                                    });
             }
             // "Note" is matched like an article key and adds one detail template of the same
@@ -255,7 +255,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPEntryNoteDetail", _assembly, GetReportPath("EntryNoteDetail"), "ModelAP","Note", DeclarationDetailType.ENTRY_DETAILS),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPEntryNoteDetail", _assembly, GetReportPath("EntryNoteDetail"), "ModelAP","Note", DeclarationDetailType.Entry),
                                    });
             }
 
@@ -275,28 +275,28 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPDeclaration2a3Detail", _assembly, GetReportPath("Declaration2a3Detail"), "ModelAP", "2.a.(iii)", DeclarationDetailType.DATA_TABLE),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPDeclaration2a3Detail", _assembly, GetReportPath("Declaration2a3Detail"), "ModelAP", "2.a.(iii)", DeclarationDetailType.Declaration),
                                    });
             }
             if (articles.Contains("2.a.(ix)"))
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPDeclaration2a9Detail", _assembly, GetReportPath("Declaration2a9Detail"), "ModelAP", "2.a.(ix)", DeclarationDetailType.DATA_TABLE),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPDeclaration2a9Detail", _assembly, GetReportPath("Declaration2a9Detail"), "ModelAP", "2.a.(ix)", DeclarationDetailType.Declaration),
                                    });
             }
             if (articles.Contains("2.b.(ii)"))
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPDeclaration2b2Detail", _assembly, GetReportPath("Declaration2b2Detail"), "ModelAP", "2.b.(ii)", DeclarationDetailType.DATA_TABLE),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPDeclaration2b2Detail", _assembly, GetReportPath("Declaration2b2Detail"), "ModelAP", "2.b.(ii)", DeclarationDetailType.Declaration),
                                    });
             }
             if (articles.Contains("2.c"))
             {
                 sfiles.AddRange(new SubreportFile[]
                                    {
-                                       new DeclarationDataDetailsSubreportFile("ModelAPDeclaration2cDetail", _assembly, GetReportPath("Declaration2cDetail"), "ModelAP", "2.c", DeclarationDetailType.DATA_TABLE),
+                                       new DeclarationDataDetailsSubreportFile("ModelAPDeclaration2cDetail", _assembly, GetReportPath("Declaration2cDetail"), "ModelAP", "2.c", DeclarationDetailType.Declaration),
                                    });
             }
 

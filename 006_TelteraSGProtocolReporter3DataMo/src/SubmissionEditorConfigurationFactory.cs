@@ -72,8 +72,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
                 // instance, a caller can modify the result without affecting later calls.
                 return new SubmissionEditorConfiguration()
                 {
-                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.AllowedAsOf,
-                    AllowedDeclarationTypes = new PR3DeclarationType[2] { PR3DeclarationType.Initial, PR3DeclarationType.Update },
+                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.AsOfDate,
+                    AllowedDeclarationTypes = new PR3DeclarationType[2] { PR3DeclarationType.NewInformation, PR3DeclarationType.NoChange },
                     DeclarationSpecificConfigurations = new DeclarationEditorConfiguration[]
                     {
                         new DeclarationEditorConfiguration()
@@ -81,7 +81,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
                             // The Note override restricts notes to Initial, although the
                             // submission itself also accepts Update.
                             APArticle = "Note",
-                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.Initial }
+                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.NewInformation }
                         }
                     }
                 };
@@ -96,8 +96,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 return new SubmissionEditorConfiguration()
                 {
-                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.Disallowed,
-                    AllowedDeclarationTypes = new PR3DeclarationType[2] { PR3DeclarationType.Initial, PR3DeclarationType.Final },
+                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.ReportingPeriod,
+                    AllowedDeclarationTypes = new PR3DeclarationType[2] { PR3DeclarationType.NewInformation, PR3DeclarationType.NothingToDeclare },
                     DeclarationSpecificConfigurations = new DeclarationEditorConfiguration[]
                     {
                         new DeclarationEditorConfiguration()
@@ -106,17 +106,17 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
                             // submission-level list for 3.b does not; the two lists are set
                             // independently of each other.
                             APArticle = "2.a.(iii)",
-                            AllowedDeclarationTypes = new PR3DeclarationType[3] { PR3DeclarationType.Initial, PR3DeclarationType.Final, PR3DeclarationType.Update }
+                            AllowedDeclarationTypes = new PR3DeclarationType[3] { PR3DeclarationType.NewInformation, PR3DeclarationType.NothingToDeclare, PR3DeclarationType.NoChange }
                         },
                         new DeclarationEditorConfiguration()
                         {
                             APArticle = "2.a.(vi)",
-                            AllowedDeclarationTypes = new PR3DeclarationType[3] { PR3DeclarationType.Initial, PR3DeclarationType.Final, PR3DeclarationType.Update }
+                            AllowedDeclarationTypes = new PR3DeclarationType[3] { PR3DeclarationType.NewInformation, PR3DeclarationType.NothingToDeclare, PR3DeclarationType.NoChange }
                         },
                         new DeclarationEditorConfiguration()
                         {
                             APArticle = "Note",
-                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.Initial }
+                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.NewInformation }
                         }
                     }
                 };
@@ -131,8 +131,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 return new SubmissionEditorConfiguration()
                 {
-                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.Disallowed,
-                    AllowedDeclarationTypes = new PR3DeclarationType[2] { PR3DeclarationType.Initial, PR3DeclarationType.Update },
+                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.ReportingPeriod,
+                    AllowedDeclarationTypes = new PR3DeclarationType[2] { PR3DeclarationType.NewInformation, PR3DeclarationType.NoChange },
                     DeclarationSpecificConfigurations = new DeclarationEditorConfiguration[]
                     {
                         new DeclarationEditorConfiguration()
@@ -141,13 +141,13 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
                             // applies to 2.a.(viii) declarations and not to the Note declaration
                             // of this submission.
                             APArticle = "2.a.(viii)",
-                            AllowedDeclarationTypes = new PR3DeclarationType[2] { PR3DeclarationType.Initial, PR3DeclarationType.Update },
+                            AllowedDeclarationTypes = new PR3DeclarationType[2] { PR3DeclarationType.NewInformation, PR3DeclarationType.NoChange },
                             ReportingPeriodNotRequired = true
                         },
                         new DeclarationEditorConfiguration()
                         {
                             APArticle = "Note",
-                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.Initial }
+                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.NewInformation }
                         }
                     }
                 };
@@ -163,14 +163,14 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 return new SubmissionEditorConfiguration()
                 {
-                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.Disallowed,
-                    AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.Initial },
+                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.ReportingPeriod,
+                    AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.NewInformation },
                     DeclarationSpecificConfigurations = new DeclarationEditorConfiguration[]
                     {
                         new DeclarationEditorConfiguration()
                         {
                             APArticle = "Note",
-                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.Initial }
+                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.NewInformation }
                         }
                     }
                 };
@@ -186,8 +186,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 return new SubmissionEditorConfiguration()
                 {
-                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.Disallowed,
-                    AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.Initial },
+                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.ReportingPeriod,
+                    AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.NewInformation },
                     DeclarationSpecificConfigurations = new DeclarationEditorConfiguration[]
                     {
                         new DeclarationEditorConfiguration()
@@ -196,13 +196,13 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
                             // Note one included; this is the only builder whose Note override sets
                             // it.
                             APArticle = "2.a.(ix)",
-                            AllowedDeclarationTypes = new PR3DeclarationType[2] { PR3DeclarationType.Initial, PR3DeclarationType.Update },
+                            AllowedDeclarationTypes = new PR3DeclarationType[2] { PR3DeclarationType.NewInformation, PR3DeclarationType.NoChange },
                             ReportingPeriodNotRequired = true
                         },
                         new DeclarationEditorConfiguration()
                         {
                             APArticle = "Note",
-                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.Initial },
+                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.NewInformation },
                             ReportingPeriodNotRequired = true
                         }
                     }
@@ -219,14 +219,14 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 return new SubmissionEditorConfiguration()
                 {
-                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.Disallowed,
-                    AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.Initial },
+                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.ReportingPeriod,
+                    AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.NewInformation },
                     DeclarationSpecificConfigurations = new DeclarationEditorConfiguration[]
                     {
                         new DeclarationEditorConfiguration()
                         {
                             APArticle = "Note",
-                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.Initial }
+                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.NewInformation }
                         }
                     }
                 };
@@ -242,14 +242,14 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 return new SubmissionEditorConfiguration()
                 {
-                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.Disallowed,
-                    AllowedDeclarationTypes = new PR3DeclarationType[2] { PR3DeclarationType.Initial, PR3DeclarationType.Update },
+                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.ReportingPeriod,
+                    AllowedDeclarationTypes = new PR3DeclarationType[2] { PR3DeclarationType.NewInformation, PR3DeclarationType.NoChange },
                     DeclarationSpecificConfigurations = new DeclarationEditorConfiguration[]
                     {
                         new DeclarationEditorConfiguration()
                         {
                             APArticle = "Note",
-                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.Initial }
+                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.NewInformation }
                         }
                     }
                 };
@@ -264,8 +264,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             {
                 return new SubmissionEditorConfiguration()
                 {
-                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.Disallowed,
-                    AllowedDeclarationTypes = new PR3DeclarationType[3] { PR3DeclarationType.Initial, PR3DeclarationType.Update, PR3DeclarationType.Final },
+                    ReportingPeriod = SubmissionEditorConfiguration.ReportingPeriodType.ReportingPeriod,
+                    AllowedDeclarationTypes = new PR3DeclarationType[3] { PR3DeclarationType.NewInformation, PR3DeclarationType.NoChange, PR3DeclarationType.NothingToDeclare },
                     DeclarationSpecificConfigurations = new DeclarationEditorConfiguration[]
                     {
                         new DeclarationEditorConfiguration()
@@ -285,7 +285,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
                         new DeclarationEditorConfiguration()
                         {
                             APArticle = "Note",
-                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.Initial }
+                            AllowedDeclarationTypes = new PR3DeclarationType[1] { PR3DeclarationType.NewInformation }
                         }
                     }
                 };

@@ -70,8 +70,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
     /// Results of the transformation - an indication of how well it fit the current data model.
     /// </summary>
     private List<DataObjectInitializer.LegacySubmissionResults> _results;
-    private PR3EntryStatus _newEntryStatus = PR3EntryStatus.Approved;
-    private PR3SubmissionStatus _newSubmissionStatus = PR3SubmissionStatus.Approved;
+    private PR3EntryStatus _newEntryStatus = PR3EntryStatus.AcceptedByAgency;
+    private PR3SubmissionStatus _newSubmissionStatus = PR3SubmissionStatus.AcceptedByAgency;
     private int _progressTotal;
     private int _progressCurrent;
     private List<PR3Submission> _transformedSubmissions = new List<PR3Submission>();
@@ -500,7 +500,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
       }
 
       PR3EntryStatus? entryStatus = (this.SetEntryStatus) ? (PR3EntryStatus?)this.NewEntryStatus : this.NewSubmissionStatus.ToEntryStatus();
-      this.TransformedSubmission = factory.LegacyTransform.TransformLegacySubmission(this.ImportedSubmission, this.NewSubmissionStatus, entryStatus ?? PR3EntryStatus.Approved, ci);
+      this.TransformedSubmission = factory.LegacyTransform.TransformLegacySubmission(this.ImportedSubmission, this.NewSubmissionStatus, entryStatus ?? PR3EntryStatus.AcceptedByAgency, ci);
 
       this.TransformedSubmission.ObjectTitle = this.SubmissionTitle.Replace("{FileName}", fileName);
     }

@@ -286,13 +286,13 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
             if (entry != null)
             {
                 if (!String.IsNullOrWhiteSpace(entry.PreviousEntryID))
-                    result.Add(PR3EntryType.Corrigendum);
+                    result.Add(PR3EntryType.NoChange);
                 else
-                    result.Add(PR3EntryType.Entry);
+                    result.Add(PR3EntryType.NewInformation);
             }
 
             if (IsUpdatedAllowed)
-                result.Add(PR3EntryType.Updated);
+                result.Add(PR3EntryType.Update);
 
             return result.ToArray();
         }
@@ -507,17 +507,17 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
             PR3EntryStatus[] allowedStatuses = Enum.GetValues(typeof(PR3EntryStatus)).Cast<PR3EntryStatus>().ToArray();
 
             PR3EntryStatus[] harmonizedWithNOS = {
-                PR3EntryStatus.NotReported,
-                PR3EntryStatus.Preparation,
-                PR3EntryStatus.Recovered,
-                PR3EntryStatus.ExplicitNumbers,
-                PR3EntryStatus.MetaDataAccepted,
-                PR3EntryStatus.MetaDataRejected,
-                PR3EntryStatus.MetaDataSubmitted,
-                PR3EntryStatus.MetaDataDeclared,
-                PR3EntryStatus.MetaDataReviewerUpdated,
-                PR3EntryStatus.NoChangeDetail,
-                PR3EntryStatus.Obsolete
+                PR3EntryStatus.Cancelled,
+                PR3EntryStatus.Draft,
+                PR3EntryStatus.AgencyRevisionRequested,
+                PR3EntryStatus.UpdateRequired,
+                PR3EntryStatus.ReadyForAgency,
+                PR3EntryStatus.RevisionRequired,
+                PR3EntryStatus.ReadyForSRA,
+                PR3EntryStatus.SubmittedToAgency,
+                PR3EntryStatus.SRAReview,
+                PR3EntryStatus.AcceptedByAgency,
+                PR3EntryStatus.Updated
             };
 
             foreach (var status in harmonizedWithNOS)

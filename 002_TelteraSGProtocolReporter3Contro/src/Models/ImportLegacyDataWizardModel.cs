@@ -20,9 +20,9 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
 
         private bool _setEntryStatus;
 
-        private PR3EntryStatus _newEntryStatus = PR3EntryStatus.Completed;
+        private PR3EntryStatus _newEntryStatus = PR3EntryStatus.SubmittedToAgency;
 
-        private PR3SubmissionStatus _newSubmissionStatus = PR3SubmissionStatus.Submitted;
+        private PR3SubmissionStatus _newSubmissionStatus = PR3SubmissionStatus.SubmittedToAgency;
 
         /// <summary>
         /// "Submision title" is a user-define field to describe the submission.

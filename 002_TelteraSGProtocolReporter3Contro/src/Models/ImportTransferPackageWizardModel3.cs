@@ -149,7 +149,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
 
             try
             {
-                TransferPackage = Data.Common.Transfer.PR3TransferPackage.Create(FileName, IsAgencyExport, Data.Common.Transfer.ExportLevel.EntriesAndResults, DataRepository.Current, DataRepository.Current, ReferenceDataCache.Current);
+                TransferPackage = Data.Common.Transfer.PR3TransferPackage.Create(FileName, IsAgencyExport, Data.Common.Transfer.ExportLevel.Internal, DataRepository.Current, DataRepository.Current, ReferenceDataCache.Current);
             }
             catch (TransferPackageException ex)
             { 

@@ -372,12 +372,12 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
 
             foreach (PR3SubmissionStatus status in new PR3SubmissionStatus[]
                 {
-                    PR3SubmissionStatus.InPreparation,
-                    PR3SubmissionStatus.Archived,
-                    PR3SubmissionStatus.Rejected,
-                    PR3SubmissionStatus.Submitted,
-                    PR3SubmissionStatus.Accepted,
-                    PR3SubmissionStatus.Deleted
+                    PR3SubmissionStatus.Draft,
+                    PR3SubmissionStatus.ReadyForAgency,
+                    PR3SubmissionStatus.RevisionRequired,
+                    PR3SubmissionStatus.SubmittedToAgency,
+                    PR3SubmissionStatus.AcceptedByAgency,
+                    PR3SubmissionStatus.AgencyRevisionRequested
                 })
             {
                 if (statusArray == null || 
@@ -982,7 +982,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
 
         public void SetSubmissionStatus(PR3SubmissionStatus status)
         {
-            if (status == PR3SubmissionStatus.Submitted)
+            if (status == PR3SubmissionStatus.SubmittedToAgency)
             {
                 ChangeStatusOfSubmittedToAgencyEntries();
             }

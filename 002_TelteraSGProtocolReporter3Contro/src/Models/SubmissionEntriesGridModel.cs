@@ -160,7 +160,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
             {
                 // once a CI or CIP submission is made, we don't allow extra entries from outside
                 return (Plugin != null) && (ArticleInfo != null) && (Declaration != null)
-                    && (Declaration.DeclarationType != PR3DeclarationType.CompleteInventory) && !_readOnlyMode;
+                    && (Declaration.DeclarationType != PR3DeclarationType.NothingToDeclare) && !_readOnlyMode;
             }
         }
 

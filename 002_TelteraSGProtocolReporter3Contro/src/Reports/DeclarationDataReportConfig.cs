@@ -168,7 +168,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
             return new ReportParameterPrompt(
                 "SortOrder",
                 FormLabels.SortOrder,
-                ReportParameterPrompt.ParameterType.MultiValue,
+                ReportParameterPrompt.ParameterType.ComboBox,
                 "Numbering",
                 new List<ReportParameterOption>()
                 {
@@ -187,7 +187,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
             return new ReportParameterPrompt(
                 "IsInternal",
                 FormLabels.ShowInternalFieldsParameter,
-                ReportParameterPrompt.ParameterType.MultiValue,
+                ReportParameterPrompt.ParameterType.ComboBox,
                 true,
                 new List<ReportParameterOption>()
                 {
@@ -201,7 +201,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
             return new ReportParameterPrompt(
                 "PrintCoverSheet",
                 FormLabels.PrintCoverPage,
-                ReportParameterPrompt.ParameterType.MultiValue,
+                ReportParameterPrompt.ParameterType.ComboBox,
                 isAgencyExport,
                 new List<ReportParameterOption>()
                 {
@@ -230,7 +230,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
             return new ReportParameterPrompt(
                 "DeclarationIDParam",
                 FormLabels.DeclarationNo,
-                ReportParameterPrompt.ParameterType.MultiValue,
+                ReportParameterPrompt.ParameterType.ComboBox,
                 defaultValue,
                 options
             );

@@ -111,7 +111,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
                 new ReportParameterPrompt(
                         name: "DataTemplate",
                         displayName: Controls.Common.FormLabels.DataTemplate,
-                        type: ReportParameterPrompt.ParameterType.List,
+                        type: ReportParameterPrompt.ParameterType.ComboBox,
                         value: GetDefaultTemplateCode(),
                         options: GetTemplateCodes(),
                         helpURL: "#DueDatesParameters_DataTemplate",
@@ -156,7 +156,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
                 new ReportParameterPrompt(
                         name: "State",
                         displayName: Controls.Common.FormLabels.State,
-                        type: ReportParameterPrompt.ParameterType.List,
+                        type: ReportParameterPrompt.ParameterType.ComboBox,
                         value: SettingsManager.Current.GeneralSettings.DefaultState,
                         options: GetStates(),
                         helpURL: "#DueDatesParameters_State",

@@ -41,7 +41,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 
             // Only 1 report so no subreports for now prompts only 
             var prompts = new ReportParameterPrompt[] { 
-                new ReportParameterPrompt("ShowHide", "Show Sections", ReportParameterPrompt.ParameterType.OptionMultipleCheckbox, new string[] {"General","Database","Templates","LookupFiles","LookupData","Articles" }, new ReportParameterOption[]
+                new ReportParameterPrompt("ShowHide", "Show Sections", ReportParameterPrompt.ParameterType.CheckboxList, new string[] {"General","Database","Templates","LookupFiles","LookupData","Articles" }, new ReportParameterOption[]
                 { 
                     new ReportParameterOption("General", "General"), 
                     new ReportParameterOption("Database", "Database") ,
@@ -100,7 +100,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
             {
                 var plugin = GetPlugin(s.DataTemplateCode);
                 var config = plugin.ComponentConfiguration?.GetSubmissionEditorConfiguration(s.APArticle);
-                isInitialRows.Add(new ReportBoolLookup() { ID = s.InternalID, Flag = config == null ? false : config.Value.ReportingPeriod == SubmissionEditorConfiguration.ReportingPeriodType.Initial});
+                isInitialRows.Add(new ReportBoolLookup() { ID = s.InternalID, Flag = config == null ? false : config.Value.ReportingPeriod == SubmissionEditorConfiguration.ReportingPeriodType.AsOfDate});
 
             }
             return new ReportData[] { new ReportData("IsInitialLookup", isInitialRows) };

@@ -46,7 +46,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 					FrameworkElement element = null;
 					switch (p.Type)
 					{
-						case ReportParameterPrompt.ParameterType.Textbox:
+						case ReportParameterPrompt.ParameterType.TextBox:
 							element = new ContentControl {Content = Resources["TextBoxParameter"]};
 							break;
 
@@ -58,7 +58,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 							element = new ContentControl {Content = Resources["SelectBoxParameter"]};
 							break;
 
-						case ReportParameterPrompt.ParameterType.Checkbox:
+						case ReportParameterPrompt.ParameterType.CheckboxList:
 							element = new ContentControl {Content = Resources["CheckboxListParameter"]};
 							break;
 

@@ -94,7 +94,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
                     {
                       new Common.Reports.ReportParameterPrompt("DataTemplate",         // Name 
                                                                Teltera.SG.ProtocolReporter3.Controls.Common.FormLabels.DataTemplate, // Display 
-                                                               Common.Reports.ReportParameterPrompt.ParameterType.Choice,  // Type 
+                                                               Common.Reports.ReportParameterPrompt.ParameterType.ComboBox,  // Type 
                                                                GetDefaultTemplateCode(),          // Default 
                                                                GetTemplateCodes(),                // Choices 
                                                                "#SubmissionHistoryParameters_DataTemplate",    // Help anchor 
@@ -118,7 +118,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 
                       new Common.Reports.ReportParameterPrompt("Statuses",             // Name 
                                                                ReportResources.Statuses,        // Display 
-                                                               Common.Reports.ReportParameterPrompt.ParameterType.Choice,  // Type 
+                                                               Common.Reports.ReportParameterPrompt.ParameterType.ComboBox,  // Type 
                                                                STATUS_SUBMITTED,      // Default 
                                                                 new Common.Reports.ReportParameterOption[] { 
                                                                   new Common.Reports.ReportParameterOption(STATUS_SUBMITTED, ReportResources.Statuses_SubmittedOrAcceptedByAgency), 
@@ -128,7 +128,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
                       
                       new Common.Reports.ReportParameterPrompt("States",               // Name 
                                                                ReportResources.State,     // Display 
-                                                               Common.Reports.ReportParameterPrompt.ParameterType.MultiValueChoice,  // Type 
+                                                               Common.Reports.ReportParameterPrompt.ParameterType.SelectBox,  // Type 
                                                                new string[]{},          // Default 
                                                                states.Select(s => new Common.Reports.ReportParameterOption(s, null)),   // Choices 
                                                                "#SubmissionHistoryParameters_State",        // Help anchor 
@@ -185,8 +185,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
         {
           // Convert statuses 
           Teltera.SG.ProtocolReporter3.Data.Common.Storage.SubmissionHistoryStatusFilter filter = GetParameterValue<string>("Statuses") == STATUS_SUBMITTED ?
-                      Common.Storage.SubmissionHistoryStatusFilter.SubmittedOnly :
-                      Common.Storage.SubmissionHistoryStatusFilter.AllRecords;
+                      Common.Storage.SubmissionHistoryStatusFilter.Submitted :
+                      Common.Storage.SubmissionHistoryStatusFilter.All;
 
           // Get selected states.
           IEnumerable<string> states = GetParameterValue<IEnumerable<string>>("States");

@@ -46,7 +46,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions {
             return GetValue<PR3Declaration, T>(parent.DataContext, SelectedDeclarationKey);
         }
 
-        public static T GetEntry<T>(Control parent) where T : PR3Entry {
+        public static T GetEntry<T>(this Control parent) where T : PR3Entry {
             return GetValue<PR3Entry, T>(parent.DataContext, EntryKey);
         }
 

@@ -83,12 +83,12 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions {
 
         public static bool IsSubmitted(this PR3EntryStatus status) {
             return status == PR3EntryStatus.SubmittedToAgency ||
-                   status == PR3EntryStatus.AcceptedbyAgency ||
+                   status == PR3EntryStatus.AcceptedByAgency ||
                    status == PR3EntryStatus.Updated;
         }
 
         public static bool IsSubmitted(this PR3SubmissionStatus status) {
-            return status == PR3SubmissionStatus.Accepted || status == PR3SubmissionStatus.Pending;
+            return status == PR3SubmissionStatus.AcceptedByAgency || status == PR3SubmissionStatus.SubmittedToAgency;
         }
 
 
@@ -97,7 +97,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions {
         }
 
         public static bool IsEligibleForUpdate(this PR3EntryStatus status) {
-            return status == PR3EntryStatus.SubmittedToAgency || status == PR3EntryStatus.AcceptedbyAgency;
+            return status == PR3EntryStatus.SubmittedToAgency || status == PR3EntryStatus.AcceptedByAgency;
         }
 
         public static bool IsNextStatus(this PR3EntryStatus current, PR3EntryStatus statusToTest) {
@@ -123,10 +123,10 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions {
 
                 case PR3EntryStatus.SubmittedToAgency:
                     return (statusToTest == PR3EntryStatus.AgencyRevisionRequested) ||
-                           (statusToTest == PR3EntryStatus.AcceptedbyAgency) ||
+                           (statusToTest == PR3EntryStatus.AcceptedByAgency) ||
                            (statusToTest == PR3EntryStatus.Updated);
 
-                case PR3EntryStatus.AcceptedbyAgency:
+                case PR3EntryStatus.AcceptedByAgency:
                     return (statusToTest == PR3EntryStatus.AgencyRevisionRequested) ||
                         (statusToTest == PR3EntryStatus.Updated);
                 default:
@@ -139,16 +139,16 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions {
             switch (status) {
                 case PR3SubmissionStatus.Draft:
                     return PR3EntryStatus.Draft;
-                case PR3SubmissionStatus.Rejected:
+                case PR3SubmissionStatus.RevisionRequired:
                     return PR3EntryStatus.RevisionRequired;
-                case PR3SubmissionStatus.WaitingValidation:
+                case PR3SubmissionStatus.ReadyForAgency:
                     return PR3EntryStatus.ReadyForAgency;
-                case PR3SubmissionStatus.WaitingAgency:
+                case PR3SubmissionStatus.AgencyRevisionRequested:
                     return PR3EntryStatus.AgencyRevisionRequested;
-                case PR3SubmissionStatus.Pending:
+                case PR3SubmissionStatus.SubmittedToAgency:
                     return PR3EntryStatus.SubmittedToAgency;
-                case PR3SubmissionStatus.Accepted:
-                    return PR3EntryStatus.AcceptedbyAgency;
+                case PR3SubmissionStatus.AcceptedByAgency:
+                    return PR3EntryStatus.AcceptedByAgency;
 
                 default:
                     return null;
@@ -158,24 +158,24 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions {
         public static bool IsNextStatus(this PR3SubmissionStatus current, PR3SubmissionStatus statusToTest) {
             switch (current) {
                 case PR3SubmissionStatus.Draft:
-                case PR3SubmissionStatus.Rejected:
-                case PR3SubmissionStatus.WaitingAgency:
-                    return (statusToTest == PR3SubmissionStatus.WaitingValidation);
-                case PR3SubmissionStatus.WaitingValidation:
-                    return (statusToTest == PR3SubmissionStatus.Pending) ||
-                           (statusToTest == PR3SubmissionStatus.Rejected);
-                case PR3SubmissionStatus.Pending:
-                    return (statusToTest == PR3SubmissionStatus.WaitingAgency) ||
-                           (statusToTest == PR3SubmissionStatus.Accepted);
-                case PR3SubmissionStatus.Accepted:
-                    return (statusToTest == PR3SubmissionStatus.WaitingAgency);
+                case PR3SubmissionStatus.RevisionRequired:
+                case PR3SubmissionStatus.AgencyRevisionRequested:
+                    return (statusToTest == PR3SubmissionStatus.ReadyForAgency);
+                case PR3SubmissionStatus.ReadyForAgency:
+                    return (statusToTest == PR3SubmissionStatus.SubmittedToAgency) ||
+                           (statusToTest == PR3SubmissionStatus.RevisionRequired);
+                case PR3SubmissionStatus.SubmittedToAgency:
+                    return (statusToTest == PR3SubmissionStatus.AgencyRevisionRequested) ||
+                           (statusToTest == PR3SubmissionStatus.AcceptedByAgency);
+                case PR3SubmissionStatus.AcceptedByAgency:
+                    return (statusToTest == PR3SubmissionStatus.AgencyRevisionRequested);
                 default:
                     return false;
             }
         }
 
         public static bool IsReadOnly(this PR3SubmissionStatus status) {
-            return status != PR3SubmissionStatus.Draft && status != PR3SubmissionStatus.Rejected && status != PR3SubmissionStatus.WaitingAgency;
+            return status != PR3SubmissionStatus.Draft && status != PR3SubmissionStatus.RevisionRequired && status != PR3SubmissionStatus.AgencyRevisionRequested;
         }
         #endregion
     }

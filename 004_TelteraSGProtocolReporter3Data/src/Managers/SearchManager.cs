@@ -12,10 +12,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
     using Teltera.SG.ProtocolReporter3.Data.Search;
 
     using Lucene.Net.Analysis;
+    using Lucene.Net.Analysis.Core;
+    using Lucene.Net.Analysis.Miscellaneous;
     using Lucene.Net.Analysis.Standard;
     using Lucene.Net.Documents;
     using Lucene.Net.Index;
-    using Lucene.Net.QueryParsers;
+    using Lucene.Net.QueryParsers.Classic;
     using Lucene.Net.Search;
     using Lucene.Net.Store;
     using Lucene.Net.Util;
@@ -64,7 +66,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
         /// <summary>
         /// Lucene version specifier.
         /// </summary>
-        private Lucene.Net.Util.Version _version;
+        private LuceneVersion _version;
 
         /// <summary>
         /// Object that globally locks access to transactions.
@@ -153,27 +155,27 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
 
         public SearchManager(string filename)
         {
-            _version = Lucene.Net.Util.Version.LUCENE_30;
+            _version = LuceneVersion.LUCENE_48;
             CreateAnalyzer();
             Connect(filename);
 
-            RegisterSearchAnalyzer("Notes", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("APArticle", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("DeclarationType", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("EntryType", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("LocalID", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("InternalID", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("DeclarationDataType", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("References.Notes", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("Declarations.References.Notes", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("Declarations.APArticle", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("Declarations.InternalID", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("Declarations.DeclarationType", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("Declarations.Entries.InternalID", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("Declarations.Entries.References.Notes", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("Declarations.Entries.APArticle", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("Declarations.Entries.EntryType", Common.Search.IndexingMode.IntegralTerm);
-            RegisterSearchAnalyzer("Declarations.Entries.LocalID", Common.Search.IndexingMode.IntegralTerm);
+            RegisterSearchAnalyzer("Notes", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("APArticle", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("DeclarationType", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("EntryType", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("LocalID", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("InternalID", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("DeclarationDataType", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("References.Notes", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("Declarations.References.Notes", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("Declarations.APArticle", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("Declarations.InternalID", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("Declarations.DeclarationType", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("Declarations.Entries.InternalID", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("Declarations.Entries.References.Notes", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("Declarations.Entries.APArticle", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("Declarations.Entries.EntryType", Common.Search.IndexingMode.Keyword);
+            RegisterSearchAnalyzer("Declarations.Entries.LocalID", Common.Search.IndexingMode.Keyword);
         }
 
         /// <summary>
@@ -184,6 +186,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
         {
             _db = FSDirectory.Open(filename);
             ReopenWriter();
+            _writer.Commit();
             ReopenSearcher();
         }
 
@@ -200,7 +203,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
 
             if (_searcher != null)
             {
-                _searcher.Dispose();
+                _searcher.IndexReader.Dispose();
             }
 
             if (_db != null)
@@ -215,11 +218,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
         /// </summary>
         private void CreateAnalyzer()
         {
-            _analyzer = new PerFieldAnalyzerWrapper(new StandardAnalyzer(_version));
-            foreach (KeyValuePair<string, Analyzer> kvp in _perFieldAnalyzers)
-            {
-                _analyzer.AddAnalyzer(kvp.Key, kvp.Value);
-            }
+            _analyzer = new PerFieldAnalyzerWrapper(new StandardAnalyzer(_version), new Dictionary<string, Analyzer>(_perFieldAnalyzers));
         }
 
         /// <summary>
@@ -231,7 +230,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
             {
                 _writer.Dispose();
             }
-            _writer = new IndexWriter(_db, _analyzer, IndexWriter.MaxFieldLength.UNLIMITED);
+            _writer = new IndexWriter(_db, new IndexWriterConfig(_version, _analyzer));
         }
 
         /// <summary>
@@ -242,9 +241,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
         {
             if (_searcher != null)
             {
-                _searcher.Dispose();
+                _searcher.IndexReader.Dispose();
             }
-            _searcher = new IndexSearcher(IndexReader.Open(_db, true));
+            _searcher = new IndexSearcher(DirectoryReader.Open(_db));
         }
 
         /// <summary>
@@ -306,20 +305,30 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
                     {
                         case IndexingResult.FieldType.String:
                             doc.Add(
-                                new global::Lucene.Net.Documents.Field(
-                                    field.Name,
-                                    field.Value.ToString(),
-                                    field.Stored ? global::Lucene.Net.Documents.Field.Store.YES : global::Lucene.Net.Documents.Field.Store.NO,
-                                    field.Analyzed ? global::Lucene.Net.Documents.Field.Index.ANALYZED : global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
+                                field.Analyzed
+                                    ? new TextField(
+                                        field.Name,
+                                        field.Value.ToString(),
+                                        field.Stored ? global::Lucene.Net.Documents.Field.Store.YES : global::Lucene.Net.Documents.Field.Store.NO)
+                                    : new StringField(
+                                        field.Name,
+                                        field.Value.ToString(),
+                                        field.Stored ? global::Lucene.Net.Documents.Field.Store.YES : global::Lucene.Net.Documents.Field.Store.NO));
                             break;
 
                         case IndexingResult.FieldType.Date:
+                            // Dates are indexed as the calendar day given, not shifted to UTC.
+                            var day = DateTools.DateToString(DateTime.SpecifyKind((DateTime)field.Value, DateTimeKind.Utc), DateResolution.DAY);
                             doc.Add(
-                                new global::Lucene.Net.Documents.Field(
-                                    field.Name,
-                                    DateTools.DateToString((DateTime)field.Value, DateTools.Resolution.DAY),
-                                    field.Stored ? global::Lucene.Net.Documents.Field.Store.YES : global::Lucene.Net.Documents.Field.Store.NO,
-                                    field.Analyzed ? global::Lucene.Net.Documents.Field.Index.ANALYZED : global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
+                                field.Analyzed
+                                    ? new TextField(
+                                        field.Name,
+                                        day,
+                                        field.Stored ? global::Lucene.Net.Documents.Field.Store.YES : global::Lucene.Net.Documents.Field.Store.NO)
+                                    : new StringField(
+                                        field.Name,
+                                        day,
+                                        field.Stored ? global::Lucene.Net.Documents.Field.Store.YES : global::Lucene.Net.Documents.Field.Store.NO));
                             break;
                     }
                 }
@@ -491,9 +500,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
             Analyzer analyzer = null;
             switch (mode)
             {
-                case Common.Search.IndexingMode.WordBreaks:
+                case Common.Search.IndexingMode.Default:
                     return;
-                case Common.Search.IndexingMode.IntegralTerm:
+                case Common.Search.IndexingMode.Keyword:
                     analyzer = new KeywordAnalyzer();
                     break;
             }
@@ -502,7 +511,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
 
             if (_analyzer != null)
             {
-                _analyzer.AddAnalyzer(field, analyzer);
+                CreateAnalyzer();
+                ReopenWriter();
             }
         }
 
@@ -554,7 +564,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
             {
                 hits = _searcher.Search(q, MAX_RESULTS);
             }
-            catch (global::Lucene.Net.Search.BooleanQuery.TooManyClauses tmcex)
+            catch (global::Lucene.Net.Search.BooleanQuery.TooManyClausesException tmcex)
             {
                 LoggingWrapper.Error(string.Format("Too many clauses searching: {0}", freeText), tmcex);
                 throw new SearchException("Error parsing query", tmcex);
@@ -637,8 +647,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
         {
             var term = new Term("DeclarationDataType", type);
             var query = new TermQuery(term);
-            using (IndexSearcher searcher = new IndexSearcher(IndexReader.Open(_db, true)))
+            using (IndexReader reader = DirectoryReader.Open(_db))
             {
+                IndexSearcher searcher = new IndexSearcher(reader);
                 var hitResults = searcher.Search(query, MAX_RESULTS);
                 return hitResults.TotalHits;
             }
@@ -646,19 +657,19 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
 
         public int GetMaxDocs()
         {
-            return _writer.MaxDoc();
+            return _writer.MaxDoc;
         }
 
         public int GetNumDocs()
         {
-            return _writer.NumDocs();
+            return _writer.NumDocs;
         }
 
         public void Optimize()
         {
             if (GetMaxDocs() > GetNumDocs())
             {
-                _writer.Optimize(true);
+                _writer.ForceMerge(1, true);
                 ReopenSearcher();
             }
         }

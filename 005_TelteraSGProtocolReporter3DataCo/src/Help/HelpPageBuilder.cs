@@ -5,7 +5,7 @@ using System;
 
 namespace Teltera.SG.ProtocolReporter3.Data.Common.Help
 {
-    public class HelpPageBuilder
+    public partial class HelpPageBuilder
     {
         private HelpRepository _repo;
         private HelpPageTemplaterBase _tpl;

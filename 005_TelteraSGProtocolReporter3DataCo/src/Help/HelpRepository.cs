@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
-using Teltera.SG.ProtocolReporter3.Data.Common.Factories;
 using Teltera.SG.ProtocolReporter3.Data.Common.Logging;
 
 namespace Teltera.SG.ProtocolReporter3.Data.Common.Help

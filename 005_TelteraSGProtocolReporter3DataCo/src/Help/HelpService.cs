@@ -1,4 +1,3 @@
-using Teltera.SG.ProtocolReporter3.Data.Common.Factories;
 namespace Teltera.SG.ProtocolReporter3.Data.Common.Help
 {
 	public class HelpService

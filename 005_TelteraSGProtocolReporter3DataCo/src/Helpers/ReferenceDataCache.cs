@@ -281,7 +281,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Helpers
                 {
                     using (var entryReader = new EntryReader(_repo))
                     {
-                        var entry = entryReader.GetEntryHeaderById(entryId).FirstOrDefault();
+                        var entry = entryReader.GetEntryHeaderById(new[] { entryId }).FirstOrDefault();
                         if (entry != null)
                         {
                             return StoreEntry(entry);

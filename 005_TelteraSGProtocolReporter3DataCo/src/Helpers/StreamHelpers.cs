@@ -20,7 +20,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Helpers
         /// Safely reads to the end of a stream, stopping after the maximum number of lines within the stream.
         /// This protects against issues where applications treat the '\r' character as a newline where none is present, allowing reading from misformatted streams.
         /// </summary>
-        public static string SafeReadToEnd(Stream stream)
+        public static string SafeReadToEnd(this Stream stream)
         {
             StringBuilder result = new StringBuilder();
             using (StreamReader reader = new StreamReader(stream))

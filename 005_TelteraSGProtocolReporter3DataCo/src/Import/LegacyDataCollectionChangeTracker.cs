@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Teltera.SG.ProtocolReporter3.Data.Common.Property;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using System.Globalization;
 

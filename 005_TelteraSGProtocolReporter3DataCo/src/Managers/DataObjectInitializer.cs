@@ -12,9 +12,7 @@ using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
 using Teltera.SG.ProtocolReporter3.Data.Common.Logging;
 using System.IO;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
-using Teltera.SG.ProtocolReporter3.Data.Common.Keys;
 using Teltera.SG.ProtocolReporter3.Data.Common.Helpers;
-using Teltera.SG.ProtocolReporter3.Data.Common.Extensions;
 
 namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
 {
@@ -214,7 +212,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
                 if (dec.Entries != null && dec.Entries.Count > 0)
                 {
                     dec.DeclarationType = dec.Entries.Any(e => e.EntryType != PR3EntryType.NoChange)
-                        ? PR3DeclarationType.Main : PR3DeclarationType.Supplementary;
+                        ? PR3DeclarationType.NewInformation : PR3DeclarationType.NoChange;
                 }
 
             }

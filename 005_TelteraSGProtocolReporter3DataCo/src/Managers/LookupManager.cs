@@ -205,7 +205,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
                 structure = _structure[id];
 
                 // ensure the lookup type is going to be set to editable if the code requires that
-                if (structure.LookupType == LookupTableType.External && lookupType == LookupTableType.Editable)
+                if (structure.LookupType == LookupTableType.NonEditable && lookupType == LookupTableType.Editable)
                 {
                     structure.LookupType = LookupTableType.Editable;
                 }
@@ -291,7 +291,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
                 structure = _structure[lookupStructureDto.ID];
 
                 // ensure the lookup type is going to be set to editable if the code requires that
-                if (structure.LookupType == LookupTableType.External && lookupStructureDto.LookupType == LookupTableType.Editable)
+                if (structure.LookupType == LookupTableType.NonEditable && lookupStructureDto.LookupType == LookupTableType.Editable)
                 {
                     structure.LookupType = LookupTableType.Editable;
                 }

@@ -1,3 +1,4 @@
+using SQLite;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Newtonsoft.Json;

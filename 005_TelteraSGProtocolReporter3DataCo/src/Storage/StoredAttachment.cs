@@ -1,3 +1,4 @@
+using SQLite;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using System;
 using System.Collections.Generic;

@@ -12,17 +12,20 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
         public XmlNodeRequired FieldType { get; set; }
         public ExportLevel ExportLevel { get; set; }
         public XmlExportStructure Structure { get; set; }
+        public XmlExportStructure XmlStructure { get { return Structure; } set { Structure = value; } }
+
+        public PR3ExportableFieldAttribute() : this(default(XmlExportStructure)) { }
 
         public PR3ExportableFieldAttribute(
-            XmlExportStructure Structure, 
-            string NodeName = null, 
-            ExportLevel ExportLevel = ExportLevel.Internal, 
-            XmlNodeRequired FieldType = XmlNodeRequired.Required)
+            XmlExportStructure structure, 
+            string nodeName = null, 
+            ExportLevel level = ExportLevel.Internal, 
+            XmlNodeRequired required = XmlNodeRequired.Required)
         {
-            this.ElementName = NodeName;
-            this.Structure = Structure;
-            this.ExportLevel = ExportLevel;
-            this.FieldType = FieldType;
+            this.ElementName = nodeName;
+            this.Structure = structure;
+            this.ExportLevel = level;
+            this.FieldType = required;
         }
     }
 }

@@ -209,16 +209,16 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
                         var simpleElement = new XmlSchemaElement();
                         simpleElement.Name = attributeDef.ElementName;
                         simpleElement.SchemaTypeName = GetBuiltinType(property.PropertyType);
-                        simpleElement.MinOccurs = attributeDef.FieldType == XmlNodeRequired.Mandatory ? 1 : 0;
+                        simpleElement.MinOccurs = attributeDef.FieldType == XmlNodeRequired.Required ? 1 : 0;
                         simpleElement.MaxOccurs = 1;
-                        simpleElement.IsNillable = attributeDef.FieldType == XmlNodeRequired.Mandatory ? false : true;
+                        simpleElement.IsNillable = attributeDef.FieldType == XmlNodeRequired.Required ? false : true;
                         choice.Items.Add(simpleElement);
                         break;
                     case XmlExportStructure.SingleValueElementCollection:
                     case XmlExportStructure.ElementCDataCollection:
                         var simpleCollection = new XmlSchemaElement();
                         simpleCollection.Name = attributeDef.ElementName;
-                        simpleCollection.MinOccurs = attributeDef.FieldType == XmlNodeRequired.Mandatory ? 1 : 0;
+                        simpleCollection.MinOccurs = attributeDef.FieldType == XmlNodeRequired.Required ? 1 : 0;
                         simpleCollection.MaxOccurs = 1;
                         simpleCollection.IsNillable = true;
 
@@ -247,7 +247,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
                             collection.Name = attributeDef.ElementName;
                             XmlSchemaComplexType inner = new XmlSchemaComplexType();
                             collection.SchemaType = inner;
-                            collection.MinOccurs = attributeDef.FieldType == XmlNodeRequired.Mandatory ? 1 : 0;
+                            collection.MinOccurs = attributeDef.FieldType == XmlNodeRequired.Required ? 1 : 0;
                             collection.MaxOccurs = 1;
                             collection.IsNillable = true;
 
@@ -275,9 +275,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
                         else
                         {
                             var element = ToSchemaElement(attributeDef.ElementName, property.PropertyType);
-                            element.MinOccurs = attributeDef.FieldType == XmlNodeRequired.Mandatory ? 1 : 0;
+                            element.MinOccurs = attributeDef.FieldType == XmlNodeRequired.Required ? 1 : 0;
                             element.MaxOccurs = 1;
-                            element.IsNillable = attributeDef.FieldType == XmlNodeRequired.Mandatory ? false : true;
+                            element.IsNillable = attributeDef.FieldType == XmlNodeRequired.Required ? false : true;
 
                             choice.Items.Add(element);
                         }
@@ -289,9 +289,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
                         //connect to pre-built PreviousEntry
                         pe.SchemaTypeName = new XmlQualifiedName(name);
 
-                        pe.MinOccurs = attributeDef.FieldType == XmlNodeRequired.Mandatory ? 1 : 0;
+                        pe.MinOccurs = attributeDef.FieldType == XmlNodeRequired.Required ? 1 : 0;
                         pe.MaxOccurs = 1;
-                        pe.IsNillable = attributeDef.FieldType == XmlNodeRequired.Mandatory ? false : true;
+                        pe.IsNillable = attributeDef.FieldType == XmlNodeRequired.Required ? false : true;
 
                         choice.Items.Add(pe);
                         break;

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Web.UI;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -15,7 +14,6 @@ using Ionic.Zip;
 using Newtonsoft.Json;
 
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
-using Teltera.SG.ProtocolReporter3.Data.Common.Excel;
 using Teltera.SG.ProtocolReporter3.Data.Common.Helpers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Logging;
 using Teltera.SG.ProtocolReporter3.Data.Managers;

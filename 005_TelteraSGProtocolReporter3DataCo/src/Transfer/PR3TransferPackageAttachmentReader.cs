@@ -121,7 +121,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
                      : submission.DocumentReferences.Where(dr => !string.IsNullOrWhiteSpace(dr.AttachedDataID))).ToList();
 
             // find all document references, declaration level
-            var declarations = submission.Declarations ?? new PR3Declaration[]{};
+            var declarations = (System.Collections.Generic.IEnumerable<PR3Declaration>)submission.Declarations ?? new PR3Declaration[]{};
             var declarationLevelDocuments = 
                 (from d in declarations
                  where d.DocumentReferences != null

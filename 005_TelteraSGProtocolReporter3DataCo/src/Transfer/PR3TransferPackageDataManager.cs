@@ -213,7 +213,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 				submissionn.DocumentReferences.Where(dr => !string.IsNullOrWhiteSpace(dr.AttachedDataID)).Select(dr => dr.AttachedDataID);
 
 			//Declarations
-			var declarations = submissionn.Declarations == null ? new Teltera.SG.ProtocolReporter3.Data.Common.DataTypes.PR3Declaration[] { } : submissionn.Declarations;
+			var declarations = submissionn.Declarations == null ? new Teltera.SG.ProtocolReporter3.Data.Common.DataTypes.PR3Declaration[] { } : submissionn.Declarations.ToArray();
 			var declarationAttachmentIds = declarations.Where(d => d.DocumentReferences != null).SelectMany(d => d.DocumentReferences).Where(dr => !string.IsNullOrWhiteSpace(dr.AttachedDataID)).Select(dr => dr.AttachedDataID);
 
 			//Entry

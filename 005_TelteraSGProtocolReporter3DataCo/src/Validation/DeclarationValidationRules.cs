@@ -118,7 +118,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Validation
         }
         static void NewInformationDeclarationMustContainEntries(PR3Declaration dec, ValidationContext ctx)
         {
-            ctx.ValidateConditionIsFalse(dec.DeclarationType == PR3DeclarationType.New && (dec.Entries == null || !dec.Entries.Any()), "Entries",
+            ctx.ValidateConditionIsFalse(dec.DeclarationType == PR3DeclarationType.NewInformation && (dec.Entries == null || !dec.Entries.Any()), "Entries",
                         ValidationMessageType.Error, ValidationMessages.NewInformationDeclarationMustContainEntries);
         }
         static void NothingToDeclareDeclarationMustNotContainEntries(PR3Declaration dec, ValidationContext ctx)

@@ -33,7 +33,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Validation
         /// <param name="ctx">The validation context in which the condition(s) will be evaluated.</param>
         public static void ExecuteRuleSet(PR3Reference reference, ValidationContext ctx)
         {
-            if (ctx.ContainingEntry != null && ctx.ContainingEntry.EntryType == PR3EntryType.Additional
+            if (ctx.ContainingEntry != null && ctx.ContainingEntry.EntryType == PR3EntryType.NewInformation
                 && reference.ReferenceType == PR3ReferenceType.Update)
             {
                 ctx.AddResult("ReferenceType", ValidationMessageType.Error, ValidationMessages.NewInformationWithUpdateReference);

@@ -414,7 +414,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Validation
 		/// <param name="emptyCollectionMessage"></param>
 		public void ValidateCollection<T>(IList<T> collection, Action<T, ValidationContext> validationRule,
 			Func<T, bool> emptyTest, string fieldName, string friendlyName, ValidationMessageType? emptyItemSeverity, string emptyItemMessage,
-			ValidationMessageType? emptyCollectionSeverity, string emptyCollectionMessage)
+			ValidationMessageType? emptyCollectionSeverity = null, string emptyCollectionMessage = null)
 		{
 			if (collection != null && collection.Any())
 			{

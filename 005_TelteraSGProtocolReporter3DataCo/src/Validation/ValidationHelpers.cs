@@ -5,7 +5,6 @@ using System.Data;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using System.Xml.Serialization;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
-using Teltera.SG.ProtocolReporter3.Data.Common.RecordSets;
 using Teltera.SG.ProtocolReporter3.Data.Common.Lookups;
 
 namespace Teltera.SG.ProtocolReporter3.Data.Common.Validation

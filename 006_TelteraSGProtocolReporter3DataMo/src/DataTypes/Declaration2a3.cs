@@ -18,10 +18,10 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
     [PR3ExportableClass("Declaration2a3")]
     public class Declaration2a3 : PR3Declaration
     {
-        [PR3ExportableField(XmlExportStructure.Element, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
         public string SiteCode { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.Element, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
         public string SiteName { get { return _siteName; }
             // Only this property raises change notification. A null property name tells WPF
             // bindings that every property changed, so DisplayName and MatchKey refresh too.
@@ -34,16 +34,16 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
             } }
         private string _siteName;
 
-        [PR3ExportableField(XmlExportStructure.TextElement, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
+        [PR3ExportableField(XmlExportStructure.ElementCData, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
         public string WorkingHours { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.TextElement, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
+        [PR3ExportableField(XmlExportStructure.ElementCData, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
         public string SiteHolidays { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.ComplexElement, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
         public GeoCoordinates Coordinates { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.TextElement, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
+        [PR3ExportableField(XmlExportStructure.ElementCData, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
         public string SiteAddress { get; set; }
 
         /// <summary>

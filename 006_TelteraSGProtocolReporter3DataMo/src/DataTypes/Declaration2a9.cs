@@ -22,9 +22,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
         /// </summary>
         [JsonIgnore]
         private string _agencyRequestNumber;
-        [PR3ExportableField(XmlExportStructure.Element, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
         public DateTime? AgencyRequestDate { get; set; }
-        [PR3ExportableField(XmlExportStructure.Element, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
         public string AgencyRequestNumber
         {
             get { return _agencyRequestNumber; }

@@ -18,9 +18,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
     {
         [JsonIgnore]
         private string _agencyRequestNumber;
-        [PR3ExportableField(XmlExportStructure.Element, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
         public DateTime? AgencyRequestDate { get; set; }
-        [PR3ExportableField(XmlExportStructure.Element, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
         public string AgencyRequestNumber
         {
             get { return _agencyRequestNumber; }
@@ -34,7 +34,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
                 if (changed) OnPropertyChanged((string)null);
             }
         }
-        [PR3ExportableField(XmlExportStructure.Element, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = default(ExportLevel))]
         public string RelatedSiteName { get; set; }
 
         /// <summary>

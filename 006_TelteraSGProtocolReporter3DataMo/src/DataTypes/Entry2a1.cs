@@ -47,7 +47,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Collection of Fuel Cycle Stages.
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.Collection)]
+		[PR3ExportableField(XmlExportStructure.SingleValueElementCollection)]
 		public ObservableCollection<string> FuelCycleStages
 		{
 			get;
@@ -76,7 +76,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Collection of Locations.
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.ObjectCollection)]
+		[PR3ExportableField(XmlExportStructure.StructuredElement)]
 		public ObservableCollection<PR3Location> Locations
 		{
 			get;
@@ -86,7 +86,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Title of the collaboration.
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.Text)]
+		[PR3ExportableField(XmlExportStructure.SingleValueElement)]
 		public string ProjectTitle
 		{
 			get;
@@ -96,7 +96,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Identifier of the collaboration.
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.Text)]
+		[PR3ExportableField(XmlExportStructure.SingleValueElement)]
 		public string ProjectID
 		{
 			get;
@@ -106,7 +106,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Description of the state's relationship to the collaboration.
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.Paragraph)]
+		[PR3ExportableField(XmlExportStructure.ElementCData)]
 		public string RelationshipOfActivityToState
 		{
 			get;
@@ -116,7 +116,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// What the state would like to accomplish by participating in the collaboration.
 		/// </summary>
-        [PR3ExportableField(XmlExportStructure.Paragraph)]
+        [PR3ExportableField(XmlExportStructure.ElementCData)]
 		public string Description
 		{
 			get;
@@ -126,7 +126,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Organizations involved in the collaboration.
 		/// </summary>
-        [PR3ExportableField(XmlExportStructure.ObjectCollection)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement)]
 		public ObservableCollection<OrganizationInvolvement> Organizations
 		{
 			get;
@@ -136,7 +136,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Objectives to be met by the collaboration.
 		/// </summary>
-        [PR3ExportableField(XmlExportStructure.Paragraph)]
+        [PR3ExportableField(XmlExportStructure.ElementCData)]
 		public string Objectives
 		{
 			get;
@@ -146,7 +146,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Description of how the objectives have (or have not) been met.
 		/// </summary>
-        [PR3ExportableField(XmlExportStructure.Paragraph)]
+        [PR3ExportableField(XmlExportStructure.ElementCData)]
 		public string DegreeToWhichObjectivesMet
 		{
 			get;
@@ -156,7 +156,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Planned or intended use of the items / information going out.
 		/// </summary>
-        [PR3ExportableField(XmlExportStructure.Paragraph)]
+        [PR3ExportableField(XmlExportStructure.ElementCData)]
 		public string IntendedApplication
 		{
 			get;
@@ -166,7 +166,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Collection of entities foreign collaborators.
 		/// </summary>
-        [PR3ExportableField(XmlExportStructure.ObjectCollection)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement)]
 		public ObservableCollection<ForeignCollaboration> ForeignCollaboration
 		{
 			get;
@@ -176,7 +176,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Start time of collaboration.
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.ObjectCollection)]
+		[PR3ExportableField(XmlExportStructure.StructuredElement)]
 		public PartialDate ProjectStartPeriod
 		{
 			// Unlike the collections, this is not created in the constructor and is null until
@@ -188,7 +188,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// End time of collaboration.
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.ObjectCollection)]
+		[PR3ExportableField(XmlExportStructure.StructuredElement)]
 		public PartialDate ProjectEndPeriod
 		{
 			get;

@@ -51,7 +51,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 
 		#region Properties
 		
-		[PR3ExportableField(XmlExportStructure.Text)]
+		[PR3ExportableField(XmlExportStructure.SingleValueElement)]
 		public string SiteName
 		{
 			get { return _siteName; }
@@ -87,7 +87,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Unique identifier assigned to the building.
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.Text)]
+		[PR3ExportableField(XmlExportStructure.SingleValueElement)]
 		public string BuildingID
 		{
 			get;
@@ -97,7 +97,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// How many floors the building has
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.Text)]
+		[PR3ExportableField(XmlExportStructure.SingleValueElement)]
 		public uint? NumberOfFloors
 		{
 			// Null means the count was not given; the unsigned type rules out negative counts.
@@ -108,7 +108,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Size of building in square meters
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.ObjectCollection)]
+		[PR3ExportableField(XmlExportStructure.StructuredElement)]
 		public PR3Quantity BuildingSize
 		{
 			get;
@@ -118,7 +118,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Current use of building
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.Paragraph)]
+		[PR3ExportableField(XmlExportStructure.ElementCData)]
 		public string Use
 		{
 			get;
@@ -128,7 +128,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Previous use of building
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.Paragraph)]
+		[PR3ExportableField(XmlExportStructure.ElementCData)]
 		public string PreviousUse
 		{
 			get;
@@ -138,7 +138,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Major equipment and materials in building
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.Paragraph)]
+		[PR3ExportableField(XmlExportStructure.ElementCData)]
 		public string Contents
 		{
 			get;
@@ -148,7 +148,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Building's construction and characteristics
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.Paragraph)]
+		[PR3ExportableField(XmlExportStructure.ElementCData)]
 		public string PhysicalDescription
 		{
 			get;
@@ -158,7 +158,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Geographic coordinates of the building
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.ObjectCollection)]
+		[PR3ExportableField(XmlExportStructure.StructuredElement)]
 		public GeoCoordinates Coordinates
 		{
 			get;
@@ -168,7 +168,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Is this building subject to some sort of access control by the state
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.Text)]
+		[PR3ExportableField(XmlExportStructure.SingleValueElement)]
 		public bool ManagedAccess
 		{
 			// Not nullable, so an unanswered value cannot be told apart from false.
@@ -179,7 +179,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Site or LoF identifiers
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.ObjectCollection)]
+		[PR3ExportableField(XmlExportStructure.StructuredElement)]
 		public ObservableCollection<FacilityLofIdentifier> FacilityLofCodes
 		{
 			get;
@@ -189,7 +189,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
 		/// <summary>
 		/// Address (if any) of building
 		/// </summary>
-		[PR3ExportableField(XmlExportStructure.Paragraph)]
+		[PR3ExportableField(XmlExportStructure.ElementCData)]
 		public string Address
 		{
 			get;

@@ -49,34 +49,34 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
             }
         }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public string WasteType { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public uint? NumberOfItems { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public string TypeOfItems { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public string ConditionedForm { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PR3Quantity QuantityPu { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PR3Quantity QuantityHEU { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PR3Quantity QuantityU233 { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PR3Quantity QuantityNpAm { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PR3Location PreviousLocation{ get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PR3Location NewLocation { get; set; }
 
         /// <summary>

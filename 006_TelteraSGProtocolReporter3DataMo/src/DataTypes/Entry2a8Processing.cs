@@ -51,47 +51,47 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
             }
         }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public string WasteType { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public uint? NumberOfItems { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public string TypeOfItems { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public string ConditionedForm { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PR3Quantity QuantityPu { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PR3Quantity QuantityHEU { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PR3Quantity QuantityU233 { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PR3Quantity QuantityNpAm { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public ObservableCollection<PR3Location> Locations { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PR3Location ProcessingLocation { get; set; }
 
         /// <summary>
         /// The dates are nullable, so an entry can exist before its dates are known. Both are
         /// passed to the index as nullable values, even when they are null.
         /// </summary>
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public DateTime? StartDate { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public DateTime? EndDate { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.LastChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public string ProcessingPurpose { get; set; }
 
         /// <summary>

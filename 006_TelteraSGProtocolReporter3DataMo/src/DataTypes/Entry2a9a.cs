@@ -26,25 +26,25 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
             this.ActualDate = true;
         }
 
-        [PR3ExportableField(XmlExportStructure.LastChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public string ItemIdentity{ get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public GroupedLookupValue AnnexII { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public string ExportDestinationState { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public string ExportDestinationStateCode { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PR3Quantity Quantity { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.FirstChildNode, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public PartialDate ExportDate { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public bool ExpectedDate { get; set; }
 
         /// <summary>
@@ -54,10 +54,10 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
         [JsonIgnore]
         public bool ActualDate { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public string ExportDestinationOrganization { get; set; }
 
-        [PR3ExportableField(XmlExportStructure.NodeInnerValue, FieldType = XmlNodeRequired.Yes, ExportLevel = ExportLevel.Regulatory)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Required, ExportLevel = ExportLevel.Declarable)]
         public string ExportDestinationAddress { get; set; }
 
         [JsonIgnore]

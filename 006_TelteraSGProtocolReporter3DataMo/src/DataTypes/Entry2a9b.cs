@@ -37,7 +37,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
         private DateTime? _agencyRequestDate;
         #endregion
 
-        [PR3ExportableField(FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(FieldType = XmlNodeRequired.Optional)]
         public string AgencyRequestNumber
         {
             get
@@ -52,7 +52,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
                 OnPropertyChanged("AgencyRequestNumber");
             }
         }
-        [PR3ExportableField(FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(FieldType = XmlNodeRequired.Optional)]
         public DateTime? AgencyRequestDate
         {
             get
@@ -84,37 +84,37 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
         }
 
         
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Top, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Optional)]
         public string ItemIdentity
         { get; set; }
 
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Element, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Optional)]
         public GroupedLookupValue AnnexII
         { get; set; }
 
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Top, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Optional)]
         public string CountryOfOrigin
         { get; set; }
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Top, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Optional)]
         public string CountryOfOriginCode
         { get; set; }
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Top, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Optional)]
         public string ExportedFromAddress
         { get; set; }
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Top, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Optional)]
         public string ExportedFromOrganization
         { get; set; }
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Element, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Optional)]
         public PR3Quantity Quantity
         { get; set; }
 
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Element, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Optional)]
         public ObservableCollection<PR3Location> LocationsOfIntendedUse
         { get; set; }
         /// <summary>
         /// Exported as a plain flag, unlike ActualDate, which JsonIgnore keeps out of JSON.
         /// </summary>
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Top, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Optional)]
         public bool ExpectedDate
         { get; set; }
         
@@ -125,7 +125,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
         [JsonIgnore]
         public bool ActualDate
         { get; set; }
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Element, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Optional)]
         public PartialDate ImportDate
         { get; set; }
 

@@ -25,7 +25,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
     [PR3ExportableClassAttribute("Entry2b1")]
     public class Entry2b1 : PR3Entry
     {
-        [PR3ExportableField(XmlStructure = XmlExportStructure.List, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.SingleValueElementCollection, FieldType = XmlNodeRequired.Optional)]
         public ObservableCollection<string> FuelCycleStages
         { get; set; }
         /// <summary>
@@ -43,46 +43,46 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
                 return string.Join(", ", FuelCycleStages.ToArray());
             }
         }
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Element, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Optional)]
         public ObservableCollection<PR3Location> Locations
         { get; set; }
 
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Top, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Optional)]
         public string ProjectTitle
         { get; set; }
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Top, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.SingleValueElement, FieldType = XmlNodeRequired.Optional)]
         public string ProjectID
         { get; set; }
         /// <summary>
         /// Description, Objectives, DegreeToWhichObjectivesMet and IntendedApplication use the
         /// Attribute export structure, while the title and ID use Top.
         /// </summary>
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Attribute, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.Attribute, FieldType = XmlNodeRequired.Optional)]
         public string Description
         { get; set; }
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Element, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Optional)]
         public ObservableCollection<OrganizationInvolvement> Organizations
         { get; set; }
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Attribute, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.Attribute, FieldType = XmlNodeRequired.Optional)]
         public string Objectives
         { get; set; }
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Attribute, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.Attribute, FieldType = XmlNodeRequired.Optional)]
         public string DegreeToWhichObjectivesMet
         { get; set; }
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Attribute, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.Attribute, FieldType = XmlNodeRequired.Optional)]
         public string IntendedApplication
         { get; set; }
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Element, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Optional)]
         public ObservableCollection<ForeignCollaboration> ForeignCollaboration
         { get; set; }
         /// <summary>
         /// Both periods are PartialDate values that the constructor leaves null, and indexing
         /// passes null for an unset one.
         /// </summary>
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Element, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Optional)]
         public PartialDate ProjectStartPeriod
         { get; set; }        
-        [PR3ExportableField(XmlStructure = XmlExportStructure.Element, FieldType = XmlNodeRequired.Actual)]
+        [PR3ExportableField(XmlStructure = XmlExportStructure.StructuredElement, FieldType = XmlNodeRequired.Optional)]
         public PartialDate ProjectEndPeriod
         { get; set; }
         /// <summary>

@@ -34,14 +34,14 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
         /// </summary>
         public string LocationName { get { if (Location == null) return null; return Location.Name; } }
 
-        [PR3ExportableField(XmlExportStructure.Value, null, ExportLevel.States3, XmlNodeRequired.Yes, FieldType = XmlNodeRequired.No, ExportLevel = ExportLevel.Facility)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, null, ExportLevel.Internal, XmlNodeRequired.Required, FieldType = XmlNodeRequired.Optional, ExportLevel = ExportLevel.Declarable)]
         public string AgencyRequestNumber { get { return _agencyRequestNumber; } set { _agencyRequestNumber = value; OnPropertyChanged("AgencyRequestNumber"); } }
 
 
-        [PR3ExportableField(XmlExportStructure.Value, null, ExportLevel.States3, XmlNodeRequired.Yes, FieldType = XmlNodeRequired.No, ExportLevel = ExportLevel.Facility)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, null, ExportLevel.Internal, XmlNodeRequired.Required, FieldType = XmlNodeRequired.Optional, ExportLevel = ExportLevel.Declarable)]
         public DateTime? AgencyRequestDate { get { return _agencyRequestDate; } set { _agencyRequestDate = value; OnPropertyChanged("AgencyRequestDate"); } }
 
-        [PR3ExportableField(XmlExportStructure.Value, null, ExportLevel.States3, XmlNodeRequired.Yes, FieldType = XmlNodeRequired.No, ExportLevel = ExportLevel.Facility)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, null, ExportLevel.Internal, XmlNodeRequired.Required, FieldType = XmlNodeRequired.Optional, ExportLevel = ExportLevel.Declarable)]
         public string RelatedSiteName { get { return _relatedSiteName; } set { _relatedSiteName = value; OnPropertyChanged("RelatedSiteName"); } }
 
         /// <summary>
@@ -65,13 +65,13 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
         }
 
 
-        [PR3ExportableField(XmlExportStructure.Element, null, ExportLevel.States3, XmlNodeRequired.Yes, FieldType = XmlNodeRequired.No, ExportLevel = ExportLevel.Facility)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, null, ExportLevel.Internal, XmlNodeRequired.Required, FieldType = XmlNodeRequired.Optional, ExportLevel = ExportLevel.Declarable)]
         public PR3Location Location { get; set; }
-        [PR3ExportableField(XmlExportStructure.Attribute, null, ExportLevel.States3, XmlNodeRequired.Yes, FieldType = XmlNodeRequired.No, ExportLevel = ExportLevel.Facility)]
+        [PR3ExportableField(XmlExportStructure.Attribute, null, ExportLevel.Internal, XmlNodeRequired.Required, FieldType = XmlNodeRequired.Optional, ExportLevel = ExportLevel.Declarable)]
         public string PhysicalFeatures { get; set; }
-        [PR3ExportableField(XmlExportStructure.Attribute, null, ExportLevel.States3, XmlNodeRequired.Yes, FieldType = XmlNodeRequired.No, ExportLevel = ExportLevel.Facility)]
+        [PR3ExportableField(XmlExportStructure.Attribute, null, ExportLevel.Internal, XmlNodeRequired.Required, FieldType = XmlNodeRequired.Optional, ExportLevel = ExportLevel.Declarable)]
         public string DescriptionOfActivities { get; set; }
-        [PR3ExportableField(XmlExportStructure.Element, null, ExportLevel.States3, XmlNodeRequired.Yes, FieldType = XmlNodeRequired.No, ExportLevel = ExportLevel.Facility)]
+        [PR3ExportableField(XmlExportStructure.StructuredElement, null, ExportLevel.Internal, XmlNodeRequired.Required, FieldType = XmlNodeRequired.Optional, ExportLevel = ExportLevel.Declarable)]
         public ObservableCollection<OrganizationInvolvement> CarriedOutBy { get; set; }
 
         /// <summary>

@@ -24,11 +24,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
         [JsonIgnore]
         DateTime? _agencyRequestDate;
 
-        [PR3ExportableField(XmlExportStructure.Value, null, ExportLevel.States3, XmlNodeRequired.Yes, FieldType = XmlNodeRequired.No, ExportLevel = ExportLevel.Facility)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, null, ExportLevel.Internal, XmlNodeRequired.Required, FieldType = XmlNodeRequired.Optional, ExportLevel = ExportLevel.Declarable)]
         public string AgencyRequestNumber { get { return _agencyRequestNumber; } set { _agencyRequestNumber = value; OnPropertyChanged("AgencyRequestNumber"); } }
 
 
-        [PR3ExportableField(XmlExportStructure.Value, null, ExportLevel.States3, XmlNodeRequired.Yes, FieldType = XmlNodeRequired.No, ExportLevel = ExportLevel.Facility)]
+        [PR3ExportableField(XmlExportStructure.SingleValueElement, null, ExportLevel.Internal, XmlNodeRequired.Required, FieldType = XmlNodeRequired.Optional, ExportLevel = ExportLevel.Declarable)]
         public DateTime? AgencyRequestDate { get { return _agencyRequestDate; } set { _agencyRequestDate = value; OnPropertyChanged("AgencyRequestDate"); } }
 
         public override void UpdateEntryFromSubmission(PR3Entry submissionCopy)
@@ -49,7 +49,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
         /// An auto-property, so unlike the request values, setting it raises no change
         /// notification.
         /// </summary>
-        [PR3ExportableField(XmlExportStructure.Attribute, null, ExportLevel.States3, XmlNodeRequired.Yes, FieldType = XmlNodeRequired.No, ExportLevel = ExportLevel.Facility)]
+        [PR3ExportableField(XmlExportStructure.Attribute, null, ExportLevel.Internal, XmlNodeRequired.Required, FieldType = XmlNodeRequired.Optional, ExportLevel = ExportLevel.Declarable)]
         public string Response { get; set; }
 
         public override void IndexForSearch(IndexingResult result)

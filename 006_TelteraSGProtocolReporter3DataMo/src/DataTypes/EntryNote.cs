@@ -12,7 +12,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
     [PR3ExportableClass("EntryNote")]
     public class EntryNote : PR3Entry
     {
-        [PR3ExportableField(XmlExportStructure.Attribute, null, ExportLevel.States3, XmlNodeRequired.Yes, FieldType = XmlNodeRequired.No, ExportLevel = ExportLevel.Facility)]
+        [PR3ExportableField(XmlExportStructure.Attribute, null, ExportLevel.Internal, XmlNodeRequired.Required, FieldType = XmlNodeRequired.Optional, ExportLevel = ExportLevel.Declarable)]
         public string GeneralDescription { get; set; }
 
         public override void IndexForSearch(IndexingResult result)

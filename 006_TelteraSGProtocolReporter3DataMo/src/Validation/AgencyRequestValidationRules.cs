@@ -23,7 +23,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
             // Without a containing submission its article cannot be read, so nothing is checked.
             if (ctx.ContainingSubmission != null) {
 
-                bool is_retraction = dec.DeclarationType == PR3DeclarationType.Retraction;
+                bool is_retraction = dec.DeclarationType == PR3DeclarationType.NothingToDeclare;
                 bool submission_is_general = ctx.ContainingSubmission.APArticle == "General";
                 bool submission_is_art_3g = ctx.ContainingSubmission.APArticle == "3.g";
 
@@ -44,7 +44,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
         {
             // Declaration2b2 and Declaration2c need the request data whenever they are not
             // retractions, whatever submission they are in.
-            if (dec.DeclarationType != PR3DeclarationType.Retraction) {
+            if (dec.DeclarationType != PR3DeclarationType.NothingToDeclare) {
                 AgencyRequestFieldsValidator.ValidateAgencyRequestNumberField(dec.AgencyRequestNumber, ctx);
                 AgencyRequestFieldsValidator.ValidateAgencyRequestDateField(dec.AgencyRequestDate, ctx);
             }
@@ -52,7 +52,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 
         public static void ExecuteRuleSet(Declaration2c dec, ValidationContext ctx)
         {
-            if (dec.DeclarationType != PR3DeclarationType.Retraction) {
+            if (dec.DeclarationType != PR3DeclarationType.NothingToDeclare) {
                 AgencyRequestFieldsValidator.ValidateAgencyRequestNumberField(dec.AgencyRequestNumber, ctx);
                 AgencyRequestFieldsValidator.ValidateAgencyRequestDateField(dec.AgencyRequestDate, ctx);
             }

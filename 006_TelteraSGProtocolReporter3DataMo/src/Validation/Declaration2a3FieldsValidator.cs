@@ -26,8 +26,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 		/// </summary>
 		public static bool CanValidate(Declaration2a3 declaration)
 		{
-			return declaration.DeclarationType == PR3DeclarationType.Application 
-				|| (declaration.DeclarationType == PR3DeclarationType.AdditionalProtocolReport && declaration.Entries.Any());
+			return declaration.DeclarationType == PR3DeclarationType.NewInformation 
+				|| (declaration.DeclarationType == PR3DeclarationType.NoChange && declaration.Entries.Any());
 			
 		}
 
@@ -68,21 +68,21 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 			// Working hours, holidays and address are optional, so a blank value gives only an
 			// Information result and nothing else is checked.
 			if (string.IsNullOrWhiteSpace(value)) {
-				ctx.AddResult(nameof(Declaration2a3.WorkingHours), ValidationMessageType.Information, ModelAPValidationMessages.WorkingHoursIsBlank);
+				ctx.AddResult(nameof(Declaration2a3.WorkingHours), ValidationMessageType.Info, ModelAPValidationMessages.WorkingHoursIsBlank);
 			}
 		}
 
 		public static void ValidateSiteHolidaysField(string value, ValidationContext ctx)
 		{
 			if (string.IsNullOrWhiteSpace(value)) {
-				ctx.AddResult(nameof(Declaration2a3.SiteHolidays), ValidationMessageType.Information, ModelAPValidationMessages.SiteHolidaysIsBlank);
+				ctx.AddResult(nameof(Declaration2a3.SiteHolidays), ValidationMessageType.Info, ModelAPValidationMessages.SiteHolidaysIsBlank);
 			}
 		}
 
 		public static void ValidateSiteAddressField(string value, ValidationContext ctx)
 		{
 			if (string.IsNullOrWhiteSpace(value)) {
-				ctx.AddResult(nameof(Declaration2a3.SiteAddress), ValidationMessageType.Information, ModelAPValidationMessages.SiteAddressIsBlank);
+				ctx.AddResult(nameof(Declaration2a3.SiteAddress), ValidationMessageType.Info, ModelAPValidationMessages.SiteAddressIsBlank);
 			}
 		}
 

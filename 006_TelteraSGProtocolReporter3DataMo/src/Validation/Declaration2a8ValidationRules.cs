@@ -25,7 +25,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 			// Change} or no entries give Error.
 			bool includes_just_processing_article = declaration.Entries.Any(e => e.APArticle == "2.a.(viii) Processing") && !includes_2aviii_location_change;
 			ValidationMessageType reporting_period_required = includes_just_processing_article
-				? ValidationMessageType.Information
+				? ValidationMessageType.Info
 				: ValidationMessageType.Error ;
 			
 			// One result covers both dates. It is filed under the start field when the start is

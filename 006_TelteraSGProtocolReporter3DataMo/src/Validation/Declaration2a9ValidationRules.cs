@@ -25,7 +25,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 			// For example, the entries {(ix)(b)} give Information, while {(ix)(a), (ix)(b)} or an
 			// empty list give Error.
 			bool includes_2aix_final_without_initial = includes_2aix_final && !includes_2aix_decl_initial;
-			ValidationMessageType reporting_period_required = includes_2aix_final_without_initial ? ValidationMessageType.Information : ValidationMessageType.Error;
+			ValidationMessageType reporting_period_required = includes_2aix_final_without_initial ? ValidationMessageType.Info : ValidationMessageType.Error;
 
 			// A single result is filed under the start field if the start is missing, otherwise
 			// under the end field.

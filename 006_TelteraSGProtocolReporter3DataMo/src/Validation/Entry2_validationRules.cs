@@ -50,7 +50,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 				// check if requested fields are specified
 
 				ctx.ValidateConditionIsTrue(isOtherSelected || !isOtherIsRequired.Value, "OtherChemicalComposition",
-					ValidationMessageType.Critical, ModelAPValidationMessages.Entry2a6OtherRequired);
+					ValidationMessageType.Error, ModelAPValidationMessages.Entry2a6OtherRequired);
 						
 				
 				
@@ -171,7 +171,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
             // Fails at Critical level when the list is null or every item's Description is blank,
             // so one described item is enough. Example: items described "" and "Port A" pass.
             ctx.ValidateConditionIsFalse(entry.InterimDestinations == null || !entry.InterimDestinations.Where(x => !string.IsNullOrWhiteSpace(x.Description)).Any(),
-                "InterimDestinations", ValidationMessageType.Critical,
+                "InterimDestinations", ValidationMessageType.Error,
             ModelAPValidationMessages.InterimDestinationIsBlank);
 			
 			// A date outside the entry's reporting period only warns, while a missing ExportDate
@@ -184,7 +184,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 			// An unknown composition is Critical, whereas an unknown destination at the end only
 			// warns.
 			ctx.ValidateLookupKey(entry.ChemicalComposition, "ChemicalComposition", "Model ChemicalCompositions",
-				ValidationMessageType.Critical, ModelAPValidationMessages.ChemicalCompositionNotFoundInLookup);
+				ValidationMessageType.Error, ModelAPValidationMessages.ChemicalCompositionNotFoundInLookup);
 			ValidateOtherOption(entry, ctx);
 			ctx.ValidateLookupData(entry.Destination, "Destination", "States", "Name",
 				ValidationMessageType.Warning, ModelAPValidationMessages.DestinationNotFoundInLookup);
@@ -218,7 +218,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 				// check if requested fields are specified
 
 				ctx.ValidateConditionIsTrue(isOtherSelected || !isOtherIsRequired.Value, "OtherChemicalComposition",
-					ValidationMessageType.Critical, ModelAPValidationMessages.Entry2a6OtherRequired);
+					ValidationMessageType.Error, ModelAPValidationMessages.Entry2a6OtherRequired);
 
 
 
@@ -325,7 +325,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 			
 			ctx.ValidateDateWithinReasonableRange(entry.ImportDate, "ImportDate");
 
-			ctx.ValidateLookupKey(entry.ChemicalComposition, "ChemicalComposition", "Model ChemicalCompositions", ValidationMessageType.Critical,
+			ctx.ValidateLookupKey(entry.ChemicalComposition, "ChemicalComposition", "Model ChemicalCompositions", ValidationMessageType.Error,
 				ModelAPValidationMessages.ChemicalCompositionNotFoundInLookup);
 			ValidateOtherOption(entry, ctx);
 			// An exporting state missing from the States lookup only warns.

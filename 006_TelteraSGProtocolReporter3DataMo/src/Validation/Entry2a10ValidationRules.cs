@@ -38,7 +38,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 				nameof(Entry2a10.Collaboration), 
 				FormLabels.ForeignCollaboration, 
 				ValidationMessageType.Warning, Common.Validation.ValidationMessages.ForeignCollabIsBlank, 
-				ValidationMessageType.Information, Common.Validation.ValidationMessages.ForeignCollabsIsBlank);
+				ValidationMessageType.Info, Common.Validation.ValidationMessages.ForeignCollabsIsBlank);
 
 			// Organizations follow the same pattern, except that the collection-level message
 			// comes from ModelAPValidationMessages rather than from the common messages.
@@ -49,7 +49,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 				nameof(Entry2a10.Organizations), 
 				FormLabels.InStateOrganizations, 
 				ValidationMessageType.Warning, Common.Validation.ValidationMessages.OrgInvolvementIsBlank,
-				ValidationMessageType.Information, ModelAPValidationMessages.InstateOrganizationsIsBlank);
+				ValidationMessageType.Info, ModelAPValidationMessages.InstateOrganizationsIsBlank);
 
 			// An empty plan type or plan description is an error, a stricter grade than the
 			// Warning and Information passed for the collections above.

@@ -73,7 +73,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
                 && entry.Locations.Any(l => l != null && !string.IsNullOrWhiteSpace(l.FacilityLofCode));
             // Only references of type ExternalDocument count here.
             bool hasReference = entry.References != null
-                && entry.References.Any(r => r.ReferenceType == PR3ReferenceType.ExternalDocument);
+                && entry.References.Any(r => r.ReferenceType == PR3ReferenceType.Related);
             // The reference rule runs only when a LOF code is present and a data reader is
             // available. Inside, the && short-circuits, so HasReferenceOfType is queried only when
             // an ExternalDocument reference exists, and the declaration number passed is null when
@@ -158,12 +158,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
             //The 2a5 list is empty it the DocReference properties on the entry and the declaration ancestor
             if (ctx.ContainingDeclaration == null)
                 ctx.ValidateConditionIsFalse(entry.DocumentReferences == null || entry.DocumentReferences.Count == 0,
-                    "DocumentReferences", ValidationMessageType.Information, ModelAPValidationMessages.Attachments2a5AreEmptyEntryOnly);
+                    "DocumentReferences", ValidationMessageType.Info, ModelAPValidationMessages.Attachments2a5AreEmptyEntryOnly);
             else
                 ctx.ValidateConditionIsFalse(
                     (entry.DocumentReferences == null || entry.DocumentReferences.Count == 0) &&
                     (ctx.ContainingDeclaration.DocumentReferences == null || ctx.ContainingDeclaration.DocumentReferences.Count == 0),
-                    "DocumentReferences", ValidationMessageType.Information, ModelAPValidationMessages.Attachments2a5AreEmptyDeclarationIncluded);
+                    "DocumentReferences", ValidationMessageType.Info, ModelAPValidationMessages.Attachments2a5AreEmptyDeclarationIncluded);
 
 
             //lookup tests

@@ -38,7 +38,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
                 bool otherSelected = isOther.HasValue && isOther.Value;
 
                 ctx.ValidateConditionIsTrue(hasOtherDescription || !otherSelected,
-                    "OtherChemicalComposition", ValidationMessageType.Information, ModelAPValidationMessages.Entry2a6OtherRequired);
+                    "OtherChemicalComposition", ValidationMessageType.Info, ModelAPValidationMessages.Entry2a6OtherRequired);
             }
         }
 
@@ -142,7 +142,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
             // A composition missing from the lookup is only Information, while an unknown
             // intended-use code is a Warning.
             ctx.ValidateLookupKey(entry.ChemicalComposition, "ChemicalComposition", "Model ChemicalCompositions",
-                ValidationMessageType.Information,
+                ValidationMessageType.Info,
                 ModelAPValidationMessages.ChemicalCompositionNotFoundInLookup);
 
             ctx.ValidateLookupKey(entry.IntendedUseCode, "IntendedUseCode", "Model IntendedUseCodes",

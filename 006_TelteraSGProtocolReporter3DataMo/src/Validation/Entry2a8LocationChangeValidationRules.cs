@@ -25,13 +25,13 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
             // Each quantity is validated on its own at Critical level, with IsEmpty deciding
             // whether it counts as blank.
             ctx.ValidateObject(entry.QuantityPu, Common.Validation.PR3QuantityValidationRules.ExecuteRuleSet, Common.Validation.PR3QuantityValidationRules.IsEmpty,
-                "QuantityPu", Controls.FormLabels.QuantityPu, ValidationMessageType.Critical, ModelAPValidationMessages.QuantityPuIsBlank, null);
+                "QuantityPu", Controls.FormLabels.QuantityPu, ValidationMessageType.Error, ModelAPValidationMessages.QuantityPuIsBlank, null);
             ctx.ValidateObject(entry.QuantityHEU, Common.Validation.PR3QuantityValidationRules.ExecuteRuleSet, Common.Validation.PR3QuantityValidationRules.IsEmpty,
-                "QuantityHEU", Controls.FormLabels.QuantityHEU, ValidationMessageType.Critical, ModelAPValidationMessages.QuantityHEUIsBlank, null);
+                "QuantityHEU", Controls.FormLabels.QuantityHEU, ValidationMessageType.Error, ModelAPValidationMessages.QuantityHEUIsBlank, null);
             ctx.ValidateObject(entry.QuantityU233, Common.Validation.PR3QuantityValidationRules.ExecuteRuleSet, Common.Validation.PR3QuantityValidationRules.IsEmpty,
-                "QuantityU233", Controls.FormLabels.QuantityU233, ValidationMessageType.Critical, ModelAPValidationMessages.QuantityU233IsBlank, null);
+                "QuantityU233", Controls.FormLabels.QuantityU233, ValidationMessageType.Error, ModelAPValidationMessages.QuantityU233IsBlank, null);
             ctx.ValidateObject(entry.QuantityNpAm, Common.Validation.PR3QuantityValidationRules.ExecuteRuleSet, Common.Validation.PR3QuantityValidationRules.IsEmpty,
-                "QuantityNpAm", Controls.FormLabels.QuantityNpAm, ValidationMessageType.Critical, ModelAPValidationMessages.QuantityNpAmIsBlank, null);
+                "QuantityNpAm", Controls.FormLabels.QuantityNpAm, ValidationMessageType.Error, ModelAPValidationMessages.QuantityNpAmIsBlank, null);
 
             // Raises an error only when all four quantities are empty by IsEmpty, and files it
             // under the combined key "Quantities" rather than one field. Example: with only

@@ -37,19 +37,19 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
             // the rule that at least one must be given is enforced by the combined check further
             // down.
             ctx.ValidateObject(entry.QuantityPu, PR3QuantityValidationRules.ExecuteRuleSet, PR3QuantityValidationRules.IsEmpty,
-                               "QuantityPu", FormLabels.QuantityPu, ValidationMessageType.Suggestion,
+                               "QuantityPu", FormLabels.QuantityPu, ValidationMessageType.Info,
                                ModelAPValidationMessages.QuantityPuIsBlank);
 
             ctx.ValidateObject(entry.QuantityHEU, PR3QuantityValidationRules.ExecuteRuleSet, PR3QuantityValidationRules.IsEmpty,
-                               "QuantityHEU", FormLabels.QuantityHEU, ValidationMessageType.Suggestion,
+                               "QuantityHEU", FormLabels.QuantityHEU, ValidationMessageType.Info,
                                ModelAPValidationMessages.QuantityHEUIsBlank);
 
             ctx.ValidateObject(entry.QuantityU233, PR3QuantityValidationRules.ExecuteRuleSet, PR3QuantityValidationRules.IsEmpty,
-                               "QuantityU233", FormLabels.QuantityU233, ValidationMessageType.Suggestion,
+                               "QuantityU233", FormLabels.QuantityU233, ValidationMessageType.Info,
                                ModelAPValidationMessages.QuantityU233IsBlank);
 
             ctx.ValidateObject(entry.QuantityNpAm, PR3QuantityValidationRules.ExecuteRuleSet, PR3QuantityValidationRules.IsEmpty,
-                               "QuantityNpAm", FormLabels.QuantityNpAm, ValidationMessageType.Suggestion,
+                               "QuantityNpAm", FormLabels.QuantityNpAm, ValidationMessageType.Info,
                                ModelAPValidationMessages.QuantityNpAmIsBlank);
 
             // Two severities are passed in order: Warning with LocationIsBlank for a single blank
@@ -72,10 +72,10 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 
             // A missing start or end date is only a Suggestion, and the range checks below receive
             // the same nullable values whether or not they are set.
-            ctx.ValidateConditionIsTrue(entry.StartDate.HasValue, "StartDate", ValidationMessageType.Suggestion,
+            ctx.ValidateConditionIsTrue(entry.StartDate.HasValue, "StartDate", ValidationMessageType.Info,
                                         ModelAPValidationMessages.ProcessingStartDateIsBlank);
 
-            ctx.ValidateConditionIsTrue(entry.EndDate.HasValue, "EndDate", ValidationMessageType.Suggestion,
+            ctx.ValidateConditionIsTrue(entry.EndDate.HasValue, "EndDate", ValidationMessageType.Info,
                                         ModelAPValidationMessages.ProcessingEndDateIsBlank);
 
             ctx.ValidateDateWithinReasonableRange(entry.StartDate, "StartDate");

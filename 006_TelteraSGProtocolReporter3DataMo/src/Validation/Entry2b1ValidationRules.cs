@@ -67,16 +67,16 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 
             ctx.ValidateCollection(entry.ForeignCollaboration, ForeignCollaborationValidationRules.ExecuteRuleSet, ForeignCollaborationValidationRules.IsEmpty,
                                     "ForeignCollaboration", FormLabels.ForeignCollaboration, ValidationMessageType.Warning,
-                                    ValidationMessages.ForeignCollabIsBlank, ValidationMessageType.Suggestion, ValidationMessages.ForeignCollabsIsBlank);
+                                    ValidationMessages.ForeignCollabIsBlank, ValidationMessageType.Info, ValidationMessages.ForeignCollabsIsBlank);
 
             ctx.ValidateCollection(entry.Organizations, OrganizationInvolvementValidationRules.ExecuteRuleSet, OrganizationInvolvementValidationRules.IsEmpty,
                                     "Organizations", FormLabels.InStateOrganizations, ValidationMessageType.Warning,
-                                    ValidationMessages.OrgInvolvementIsBlank, ValidationMessageType.Suggestion, ValidationMessages.OrgInvolvementsIsBlank);
+                                    ValidationMessages.OrgInvolvementIsBlank, ValidationMessageType.Info, ValidationMessages.OrgInvolvementsIsBlank);
 
-            ctx.ValidateStringNotEmpty(entry.ProjectTitle, "ProjectTitle", ValidationMessageType.Suggestion,
+            ctx.ValidateStringNotEmpty(entry.ProjectTitle, "ProjectTitle", ValidationMessageType.Info,
                                        ModelAPValidationMessages.ProjectTitleIsBlank);
 
-            ctx.ValidateStringNotEmpty(entry.ProjectID, "ProjectID", ValidationMessageType.Suggestion,
+            ctx.ValidateStringNotEmpty(entry.ProjectID, "ProjectID", ValidationMessageType.Info,
                                        ModelAPValidationMessages.ProjectIDIsBlank);
 
             // Description is the only text field whose absence is an Error; the other text fields
@@ -84,13 +84,13 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
             ctx.ValidateStringNotEmpty(entry.Description, "Description", ValidationMessageType.Error,
                                        ModelAPValidationMessages.DescriptionIsBlank);
 
-            ctx.ValidateStringNotEmpty(entry.Objectives, "Objectives", ValidationMessageType.Suggestion,
+            ctx.ValidateStringNotEmpty(entry.Objectives, "Objectives", ValidationMessageType.Info,
                                        ModelAPValidationMessages.ObjectivesIsBlank);
 
-            ctx.ValidateStringNotEmpty(entry.DegreeToWhichObjectivesMet, "DegreeToWhichObjectivesMet", ValidationMessageType.Suggestion,
+            ctx.ValidateStringNotEmpty(entry.DegreeToWhichObjectivesMet, "DegreeToWhichObjectivesMet", ValidationMessageType.Info,
                                        ModelAPValidationMessages.DegreeMetIsBlank);
 
-            ctx.ValidateStringNotEmpty(entry.IntendedApplication, "IntendedApplication", ValidationMessageType.Suggestion,
+            ctx.ValidateStringNotEmpty(entry.IntendedApplication, "IntendedApplication", ValidationMessageType.Info,
                                        ModelAPValidationMessages.IntendedApplicationIsBlank);
 
             //If the FinalEntry checkbox is checked, then the ProjectEndDate must also be valid
@@ -98,11 +98,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 
             //The following are EXPECTED, but not REQUIRED
             //Project Start Date
-            ctx.ValidateConditionIsTrue(entry.ProjectStartPeriod != null && entry.ProjectStartPeriod.IsValidDate, "ProjectStartPeriod", ValidationMessageType.Suggestion,
+            ctx.ValidateConditionIsTrue(entry.ProjectStartPeriod != null && entry.ProjectStartPeriod.IsValidDate, "ProjectStartPeriod", ValidationMessageType.Info,
                                         ModelAPValidationMessages.ProjectStartDateIsBlank);
 
             //Project End Date
-            ctx.ValidateConditionIsTrue(entry.ProjectEndPeriod != null && entry.ProjectEndPeriod.IsValidDate, "ProjectEndPeriod", ValidationMessageType.Suggestion,
+            ctx.ValidateConditionIsTrue(entry.ProjectEndPeriod != null && entry.ProjectEndPeriod.IsValidDate, "ProjectEndPeriod", ValidationMessageType.Info,
                                         ModelAPValidationMessages.ProjectEndDateIsBlank);
 
             // For a final entry with no valid end date, ProjectEndPeriod collects both the Error

@@ -28,7 +28,7 @@ namespace Teltera.SG.ProtocolReporter3.Models
 
         /// <summary>
         /// Contributor Action Required node for entries. It keeps Draft, UpdateRequired,
-        /// RejectedBySRA and Invalid entries, and its three children split exactly that set, so
+        /// RevisionRequired and AgencyRevisionRequested entries, and its three children split exactly that set, so
         /// their counts add up to this node's count. It starts selected.
         /// </summary>
         private static DataManagerCategory ContributorEntryActionRequired()
@@ -167,7 +167,7 @@ namespace Teltera.SG.ProtocolReporter3.Models
 
         /// <summary>
         /// Contributor Action Required node for submissions. It uses _sra_action_sub_statuses, so
-        /// it matches Draft, RevisionRequired and ReadyForSRA submissions, the same set as
+        /// it matches Draft, RevisionRequired and AgencyRevisionRequested submissions, the same set as
         /// SraSubmissionActionRequired.
         /// </summary>
         private static DataManagerCategory ContributorSubmissionActionRequired()
@@ -186,7 +186,7 @@ namespace Teltera.SG.ProtocolReporter3.Models
                     new DataManagerCategory {                            
                         // Both leaves allow marking a submission ready for agency. The Revision
                         // Required leaf filters on _revision_sub_statuses, which also holds
-                        // ReadyForSRA, so Draft plus Revision Required together cover the parent's
+                        // AgencyRevisionRequested, so Draft plus Revision Required together cover the parent's
                         // three statuses exactly.
                         Name = FormLabels.Draft,
                         HeaderName = FormLabels.DraftSubmissions,
@@ -494,7 +494,7 @@ namespace Teltera.SG.ProtocolReporter3.Models
         /// so an entry falls under at most one top-level branch. An entry whose status is in none
         /// of them is counted only by the All Entries root.
         /// </summary>
-        private static readonly PR3EntryStatus[] _contributor_action_statuses = { PR3EntryStatus.Draft, PR3EntryStatus.UpdateRequired, PR3EntryStatus.RejectedBySRA, PR3EntryStatus.Invalid };
+        private static readonly PR3EntryStatus[] _contributor_action_statuses = { PR3EntryStatus.Draft, PR3EntryStatus.UpdateRequired, PR3EntryStatus.RevisionRequired, PR3EntryStatus.AgencyRevisionRequested };
         private static readonly PR3EntryStatus[] _contributor_pending_statuses = { PR3EntryStatus.ReadyForSRA };
         private static readonly PR3EntryStatus[] _contributor_processed_statuses = { PR3EntryStatus.SRAReview, PR3EntryStatus.ReadyForAgency, PR3EntryStatus.SubmittedToAgency, PR3EntryStatus.Cancelled, PR3EntryStatus.AcceptedByAgency, PR3EntryStatus.Updated };
 
@@ -502,7 +502,7 @@ namespace Teltera.SG.ProtocolReporter3.Models
         /// Used by the Revision Required leaves of both entry trees. Both statuses are also in each
         /// tree's action array, so these leaves never hold items outside their parent.
         /// </summary>
-        private static readonly PR3EntryStatus[] _revision_entry_statuses = {  PR3EntryStatus.RejectedBySRA, PR3EntryStatus.Invalid };
+        private static readonly PR3EntryStatus[] _revision_entry_statuses = {  PR3EntryStatus.RevisionRequired, PR3EntryStatus.AgencyRevisionRequested };
 
         /// <summary>
         /// Contributor entry root. With Filter left null, the Filter getter yields an always-true
@@ -549,15 +549,15 @@ namespace Teltera.SG.ProtocolReporter3.Models
         /// Submission status groups shared by both trees. The three arrays are disjoint, and the
         /// action array also holds back the Pending Transfer highlight.
         /// </summary>
-        private static readonly PR3SubmissionStatus[] _sra_action_sub_statuses = { PR3SubmissionStatus.Draft, PR3SubmissionStatus.RevisionRequired, PR3SubmissionStatus.ReadyForSRA };
+        private static readonly PR3SubmissionStatus[] _sra_action_sub_statuses = { PR3SubmissionStatus.Draft, PR3SubmissionStatus.RevisionRequired, PR3SubmissionStatus.AgencyRevisionRequested };
         private static readonly PR3SubmissionStatus[] _sra_pending_sub_statuses = { PR3SubmissionStatus.ReadyForAgency };
         private static readonly PR3SubmissionStatus[] _sra_processed_sub_statuses = { PR3SubmissionStatus.SubmittedToAgency, PR3SubmissionStatus.AcceptedByAgency };
 
         /// <summary>
-        /// Holds ReadyForSRA as well as RevisionRequired, so the Revision Required submission
-        /// leaves list ReadyForSRA submissions too.
+        /// Holds AgencyRevisionRequested as well as RevisionRequired, so the Revision Required submission
+        /// leaves list AgencyRevisionRequested submissions too.
         /// </summary>
-        private static readonly PR3SubmissionStatus[] _revision_sub_statuses = {  PR3SubmissionStatus.ReadyForSRA, PR3SubmissionStatus.RevisionRequired };
+        private static readonly PR3SubmissionStatus[] _revision_sub_statuses = {  PR3SubmissionStatus.AgencyRevisionRequested, PR3SubmissionStatus.RevisionRequired };
         /// <summary>
         /// SRA submission root. It has no VisiblePredicate, so Visible is always true, even with no
         /// submissions.
@@ -580,7 +580,7 @@ namespace Teltera.SG.ProtocolReporter3.Models
         /// SRA entry status groups, also disjoint. ReadyForSRA and SRAReview count as needing
         /// action here, whereas the contributor arrays place them under pending and processed.
         /// </summary>
-        private static readonly PR3EntryStatus[] _sra_action_statuses = { PR3EntryStatus.Draft, PR3EntryStatus.UpdateRequired, PR3EntryStatus.RejectedBySRA, PR3EntryStatus.Invalid, PR3EntryStatus.ReadyForSRA, PR3EntryStatus.SRAReview };
+        private static readonly PR3EntryStatus[] _sra_action_statuses = { PR3EntryStatus.Draft, PR3EntryStatus.UpdateRequired, PR3EntryStatus.RevisionRequired, PR3EntryStatus.AgencyRevisionRequested, PR3EntryStatus.ReadyForSRA, PR3EntryStatus.SRAReview };
         private static readonly PR3EntryStatus[] _sra_pending_statuses = { PR3EntryStatus.ReadyForAgency };
         private static readonly PR3EntryStatus[] _sra_processed_statuses = { PR3EntryStatus.SubmittedToAgency, PR3EntryStatus.Cancelled, PR3EntryStatus.AcceptedByAgency, PR3EntryStatus.Updated };
        

@@ -378,17 +378,17 @@ namespace Teltera.SG.ProtocolReporter3.Models
 
                     foreach(var item in new PR3EntryStatus[]
                     {
-                        PR3EntryStatus.None, 
-                        PR3EntryStatus.NotChecked, 
-                        PR3EntryStatus.Flagged,
-                        PR3EntryStatus.Accepted,
-                        PR3EntryStatus.Rejected,
-                        PR3EntryStatus.Received,
-                        PR3EntryStatus.Rework,
-                        PR3EntryStatus.Resubmitted,
-                        PR3EntryStatus.Archived,
-                        PR3EntryStatus.Convert,
-                        PR3EntryStatus.New
+                        PR3EntryStatus.Cancelled, 
+                        PR3EntryStatus.ReadyForSRA, 
+                        PR3EntryStatus.SRAReview,
+                        PR3EntryStatus.ReadyForAgency,
+                        PR3EntryStatus.RevisionRequired,
+                        PR3EntryStatus.AcceptedByAgency,
+                        PR3EntryStatus.AgencyRevisionRequested,
+                        PR3EntryStatus.SubmittedToAgency,
+                        PR3EntryStatus.Updated,
+                        PR3EntryStatus.UpdateRequired,
+                        PR3EntryStatus.Draft
                     })
                     {
                         string displayText;
@@ -417,11 +417,11 @@ namespace Teltera.SG.ProtocolReporter3.Models
             {
                 if (_bulkEntryTypeMenu == null)
                 {
-                    // "Update" carries PR3EntryType.New and "No change" carries PR3EntryType.None.
+                    // "Update" carries PR3EntryType.Update and "No change" carries PR3EntryType.NoChange.
                     _bulkEntryTypeMenu = new MenuViewModel[]
                     {
-                        new MenuViewModel(MenuResources.DataManager_BulkEntryType_Update, null, null, PR3EntryType.New),
-                        new MenuViewModel(MenuResources.DataManager_BulkEntryType_NoChange, null, null, PR3EntryType.None),
+                        new MenuViewModel(MenuResources.DataManager_BulkEntryType_Update, null, null, PR3EntryType.Update),
+                        new MenuViewModel(MenuResources.DataManager_BulkEntryType_NoChange, null, null, PR3EntryType.NoChange),
                     };
                 }
 
@@ -439,16 +439,14 @@ namespace Teltera.SG.ProtocolReporter3.Models
                 {
                     var menu = new List<MenuViewModel>();
 
-                    // Unlike the entry status menu, this list has no None value, and Confirmed is
-                    // specific to submissions.
                     foreach (var item in new PR3SubmissionStatus[]
                     {
-                        PR3SubmissionStatus.NotChecked,
-                        PR3SubmissionStatus.Flagged,
-                        PR3SubmissionStatus.Accepted,
-                        PR3SubmissionStatus.Rejected,
-                        PR3SubmissionStatus.Received,
-                        PR3SubmissionStatus.Confirmed,
+                        PR3SubmissionStatus.Draft,
+                        PR3SubmissionStatus.AgencyRevisionRequested,
+                        PR3SubmissionStatus.ReadyForAgency,
+                        PR3SubmissionStatus.RevisionRequired,
+                        PR3SubmissionStatus.AcceptedByAgency,
+                        PR3SubmissionStatus.SubmittedToAgency,
                     })
                     {
                         string displayText;

@@ -5,7 +5,6 @@ using SQLite;
 using System.Collections.Generic;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Storage;
-using Teltera.SG.ProtocolReporter3.Data.Common.UI;
 using System.Reflection;
 using Teltera.SG.ProtocolReporter3.Data.Common.Logging;
 
@@ -551,7 +550,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Storage.DataSources
                 return true;
 
             //Method 2: "Update" or "Update & Copy" reference will exist in destination entry if it has a valid internal ID.
-            count = _db.CreateCommand("SELECT COUNT(*) FROM EntryReferences WHERE ToInternalID = ? AND (ReferenceType = ? OR ReferenceType = ?)", entryId, PR3ReferenceType.Update, PR3ReferenceType.UpdateAndCopy).ExecuteScalar<int>();
+            count = _db.CreateCommand("SELECT COUNT(*) FROM EntryReferences WHERE ToInternalID = ? AND (ReferenceType = ? OR ReferenceType = ?)", entryId, PR3ReferenceType.Update, PR3ReferenceType.Update).ExecuteScalar<int>();
             if (count > 0)
                 return true;
 
@@ -562,11 +561,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.Storage.DataSources
             //Method 3: Join entries and references tables on Entries.INTID=EntryReferences.FromINTID, where the ToStateName or ToStateCode is specified and the ToDN&EN. Referencing entry not needed.
             if (declarationNumber.HasValue && entryNumber.HasValue)
             {
-                count = _db.CreateCommand("SELECT COUNT(*)\r\n\t\t\t\t\t\t\tFROM EntryReferences\r\n\t\t\t\t\t\t\tWHERE (ToStateName = ? OR ToStateCode = ?)\r\n\t\t\t\t\t\t\t\tAND ToDeclarationNumber = ?\r\n\t\t\t\t\t\t\t\tAND ToEntryNumber = ?\r\n\t\t\t\t\t\t\t\tAND (ReferenceType = ? OR ReferenceType = ?)", state, stateCode, declarationNumber, entryNumber, PR3ReferenceType.Update, PR3ReferenceType.UpdateAndCopy).ExecuteScalar<int>();
+                count = _db.CreateCommand("SELECT COUNT(*)\r\n\t\t\t\t\t\t\tFROM EntryReferences\r\n\t\t\t\t\t\t\tWHERE (ToStateName = ? OR ToStateCode = ?)\r\n\t\t\t\t\t\t\t\tAND ToDeclarationNumber = ?\r\n\t\t\t\t\t\t\t\tAND ToEntryNumber = ?\r\n\t\t\t\t\t\t\t\tAND (ReferenceType = ? OR ReferenceType = ?)", state, stateCode, declarationNumber, entryNumber, PR3ReferenceType.Update, PR3ReferenceType.Update).ExecuteScalar<int>();
                 if (count > 0)
                     return true;
                 //Method 4: Join entries and references tables on Entries.INTID=EntryReferences.FromINTID on its ToStIN ToStCD and this ones SubmIN, where the ToStateName or ToStateCode are not specified (as in, they're null or equal to an empty string) and the ToDN&EN.
-                count = _db.CreateCommand("SELECT COUNT(*)\r\n\t\t\t\t\t\t\tFROM EntryReferences\r\n\t\t\t\t\t\t\tINNER JOIN Entries ON EntryReferences.FromInternalID=Entries.InternalID\r\n\t\t\t\t\t\t\tWHERE ToStateCode IS NULL AND ToStateName IS NULL AND\r\n\t\t\t\t\t\t\t\t(\r\n\t\t\t\t\t\t\t\t\t(Entries.State = ? AND Entries.State IS NOT NULL AND Entries.State <> '') OR\r\n\t\t\t\t\t\t\t\t\t(Entries.StateCode = ? AND Entries.StateCode IS NOT NULL AND Entries.StateCode <> '')\r\n\t\t\t\t\t\t\t\t)\r\n\t\t\t\t\t\t\t\tAND ToDeclarationNumber = ?\r\n\t\t\t\t\t\t\t\tAND ToEntryNumber = ?\r\n\t\t\t\t\t\t\t\tAND (ReferenceType = ? OR ReferenceType = ?)", state, stateCode, declarationNumber, entryNumber, PR3ReferenceType.Update, PR3ReferenceType.UpdateAndCopy).ExecuteScalar<int>();
+                count = _db.CreateCommand("SELECT COUNT(*)\r\n\t\t\t\t\t\t\tFROM EntryReferences\r\n\t\t\t\t\t\t\tINNER JOIN Entries ON EntryReferences.FromInternalID=Entries.InternalID\r\n\t\t\t\t\t\t\tWHERE ToStateCode IS NULL AND ToStateName IS NULL AND\r\n\t\t\t\t\t\t\t\t(\r\n\t\t\t\t\t\t\t\t\t(Entries.State = ? AND Entries.State IS NOT NULL AND Entries.State <> '') OR\r\n\t\t\t\t\t\t\t\t\t(Entries.StateCode = ? AND Entries.StateCode IS NOT NULL AND Entries.StateCode <> '')\r\n\t\t\t\t\t\t\t\t)\r\n\t\t\t\t\t\t\t\tAND ToDeclarationNumber = ?\r\n\t\t\t\t\t\t\t\tAND ToEntryNumber = ?\r\n\t\t\t\t\t\t\t\tAND (ReferenceType = ? OR ReferenceType = ?)", state, stateCode, declarationNumber, entryNumber, PR3ReferenceType.Update, PR3ReferenceType.Update).ExecuteScalar<int>();
                 if (count > 0)
                     return true;
             }
@@ -654,11 +653,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.Storage.DataSources
 
             string stateFilter = statesDefined ? "State IN ({0}) AND" : string.Empty;
             string statusFilterText = string.Empty;
-            if (statusFilter == SubmissionHistoryStatusFilter.SubmittedAndRolledBack)
+            if (statusFilter == SubmissionHistoryStatusFilter.Submitted)
             {
                 statusFilterText = "Status IN (?, ?) AND";
-                parms.Add((int)PR3SubmissionStatus.Submitted);
-                parms.Add((int)PR3SubmissionStatus.RolledBackBySubmission);
+                parms.Add((int)PR3SubmissionStatus.SubmittedToAgency);
+                parms.Add((int)PR3SubmissionStatus.AgencyRevisionRequested);
             }
 
             parms.Add(dataTemplate);
@@ -719,7 +718,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Storage.DataSources
 					AND (
 						((? IS NULL OR ? = '') AND (? IS NULL OR ? = '')) OR State = ? OR StateCode = ?)
 					ORDER BY SubmissionDate DESC
-					LIMIT 1", articleCodes, dataTemplateCode, PR3SubmissionStatus.Rejected, PR3SubmissionStatus.UnknownInitialResponse, PR3SubmissionStatus.Received, state, state, stateCode, stateCode, state, stateCode).FirstOrDefault();
+					LIMIT 1", articleCodes, dataTemplateCode, PR3SubmissionStatus.AgencyRevisionRequested, PR3SubmissionStatus.SubmittedToAgency, PR3SubmissionStatus.AcceptedByAgency, state, state, stateCode, stateCode, state, stateCode).FirstOrDefault();
 
             return lastSubmission;
         }
@@ -904,11 +903,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.Storage.DataSources
         public bool HasReferenceOfType(IEnumerable<PR3Reference> references, string dataTemplateCode, string apArticle, int? defaultDeclaration = null, string defaultState = null, string defaultStateCode = null)
         {
             var checkedReferences = (from rf in references
-                                     where rf.ReferenceType == PR3ReferenceType.Copy && String.IsNullOrWhiteSpace(rf.InternalID) && rf.Entry != null && (rf.Declaration != null || defaultDeclaration != null) && (!String.IsNullOrWhiteSpace(rf.StateCode) || !String.IsNullOrWhiteSpace(rf.State) || !String.IsNullOrWhiteSpace(defaultStateCode) || !String.IsNullOrWhiteSpace(defaultState))
+                                     where rf.ReferenceType == PR3ReferenceType.Related && String.IsNullOrWhiteSpace(rf.InternalID) && rf.Entry != null && (rf.Declaration != null || defaultDeclaration != null) && (!String.IsNullOrWhiteSpace(rf.StateCode) || !String.IsNullOrWhiteSpace(rf.State) || !String.IsNullOrWhiteSpace(defaultStateCode) || !String.IsNullOrWhiteSpace(defaultState))
                                      select EntryRef.FromPR3Reference(rf, defaultState, defaultStateCode, defaultDeclaration));
 
             var actualInternal_Ids = (from x in references
-                                      where x.ReferenceType == PR3ReferenceType.Copy && !String.IsNullOrWhiteSpace(x.InternalID)
+                                      where x.ReferenceType == PR3ReferenceType.Related && !String.IsNullOrWhiteSpace(x.InternalID)
                                       select x.InternalID).ToArray();
 
             int count = 0;
@@ -938,7 +937,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Storage.DataSources
             var head = _db.CreateCommand("SELECT * FROM Entries WHERE InternalID = ?", entryId).ExecuteQuery<PR3EntryHeader>().FirstOrDefault();
             if (head == null)
                 return results;
-            results.Add(new UpdateQueryResult() { EntryHeader = head, ResultType = UpdateQueryResultType.Current });
+            results.Add(new UpdateQueryResult() { EntryHeader = head, ResultType = UpdateQueryResultType.Self });
 
             //Upwards references, previous updates and their references, and their upwards references
             var previousEntry = head;
@@ -946,7 +945,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Storage.DataSources
             {
                 previousEntry = _db.CreateCommand("SELECT * FROM Entries WHERE InternalID = ?", previousEntry.PreviousEntryID).ExecuteQuery<PR3EntryHeader>().FirstOrDefault();
                 if (previousEntry != null)
-                    results.Insert(0, new UpdateQueryResult() { EntryHeader = previousEntry, ResultType = UpdateQueryResultType.Previous });
+                    results.Insert(0, new UpdateQueryResult() { EntryHeader = previousEntry, ResultType = UpdateQueryResultType.Ancestor });
             }
 
             //Downwards references, where the browsed updated entry ID in one of the Prev's INTIDs;
@@ -955,13 +954,13 @@ namespace Teltera.SG.ProtocolReporter3.Data.Storage.DataSources
             {
                 previousEntry = _db.CreateCommand("SELECT * FROM Entries WHERE PreviousEntryID = ?", previousEntry.InternalID).ExecuteQuery<PR3EntryHeader>().FirstOrDefault();
                 if (previousEntry != null)
-                    results.Add(new UpdateQueryResult() { EntryHeader = previousEntry, ResultType = UpdateQueryResultType.SubsequentReferencing });
+                    results.Add(new UpdateQueryResult() { EntryHeader = previousEntry, ResultType = UpdateQueryResultType.Descendant });
             }
 
-            var tail = results.LastOrDefault(r => r.ResultType == UpdateQueryResultType.SubsequentReferencing);
+            var tail = results.LastOrDefault(r => r.ResultType == UpdateQueryResultType.Descendant);
             if (tail != null)
                 tail.LatestVersion = true;
-            var upperHead = results.LastOrDefault(r => r.ResultType == UpdateQueryResultType.Previous);
+            var upperHead = results.LastOrDefault(r => r.ResultType == UpdateQueryResultType.Ancestor);
             if (upperHead != null)
                 upperHead.LatestVersion = true;
             return results;
