@@ -35,7 +35,6 @@ using Teltera.SG.ProtocolReporter3.Data.Common.Templates.UI;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
 using Microsoft.Win32;
-using Microsoft.Windows.Controls;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;

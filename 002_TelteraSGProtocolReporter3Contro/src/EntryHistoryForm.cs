@@ -13,7 +13,7 @@ using Teltera.SG.ProtocolReporter3.Data.Common.Storage;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
 using Teltera.SG.ProtocolReporter3.Data.Common.Workflow;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using Xceed.Wpf.Toolkit;
 
 namespace Teltera.SG.ProtocolReporter3.Controls

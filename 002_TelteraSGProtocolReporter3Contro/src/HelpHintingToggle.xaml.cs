@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using Teltera.SG.ProtocolReporter3.Controls.Common;
 
 namespace Teltera.SG.ProtocolReporter3.Controls

@@ -1,5 +1,5 @@
 using Teltera.SG.ProtocolReporter3.Data.Common.Help;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System;
 using System.Web;
 using System.Windows;

@@ -2,6 +2,7 @@ using Teltera.SG.ProtocolReporter3.Data.Common;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
 using Teltera.SG.ProtocolReporter3.Data;
+using System.Windows;
 
 namespace Teltera.SG.ProtocolReporter3.Controls.Common {
   /// <summary>

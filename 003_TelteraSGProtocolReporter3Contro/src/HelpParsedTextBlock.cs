@@ -94,10 +94,10 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                         if (helpId != null)
                         {
                             HelpViewer.Open(
-                                owner: System.Windows.Window.GetWindow(this),
-                                codeTemplate: helpId.Value.TemplateCode,
-                                topicID: helpId.Value.TopicID,
-                                headingID: helpId.Value.Anchor);
+                                callingWindow: System.Windows.Window.GetWindow(this),
+                                templateCode: helpId.Value.TemplateCode,
+                                id: helpId.Value.TopicID,
+                                anchor: helpId.Value.Anchor);
 
                             args.Handled = true;
                         }

@@ -32,7 +32,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
             window.Show();
         }
 
-        public static bool? ShowDialog(Window window, Window owner)
+        public static bool? ShowDialog(this Window window, Window owner)
         {
 
             window.WindowStartupLocation = owner!=null?WindowStartupLocation.CenterOwner:WindowStartupLocation.CenterScreen;

@@ -1,7 +1,7 @@
 using Teltera.SG.ProtocolReporter3.Controls.Common;
 using Teltera.SG.ProtocolReporter3.Controls.Common.Converters;
 using Teltera.SG.ProtocolReporter3.Controls.Common.Extensions;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System;
 using System.Linq;
 using System.Windows;
@@ -173,7 +173,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
             };
             minimizeButton.SetValue(Grid.RowProperty, 1);
             minimizeButton.SetValue(Grid.ColumnProperty, 4);
-            minimizeButton.Command = Microsoft.Windows.Controls.Ribbon.RibbonCommands.MinimizeRibbonCommand;
+            minimizeButton.Command = System.Windows.Controls.Ribbon.RibbonCommands.MinimizeRibbonCommand;
             BindingOperations.SetBinding(minimizeButton, UIElement.VisibilityProperty, new Binding()
             {
                 Source = ribbon,
@@ -193,7 +193,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
             };
             maximizeButton.SetValue(Grid.RowProperty, 1);
             maximizeButton.SetValue(Grid.ColumnProperty, 4);
-            maximizeButton.Command = Microsoft.Windows.Controls.Ribbon.RibbonCommands.MaximizeRibbonCommand;
+            maximizeButton.Command = System.Windows.Controls.Ribbon.RibbonCommands.MaximizeRibbonCommand;
             BindingOperations.SetBinding(maximizeButton, UIElement.VisibilityProperty, new Binding()
             {
                 Source = ribbon,

@@ -10,9 +10,9 @@ using System.Windows.Input;
 using System.Windows;
 using Teltera.SG.ProtocolReporter3.Controls.Common;
 using Teltera.SG.ProtocolReporter3.Data.Common.Helpers;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Windows.Controls;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using Teltera.SG.ProtocolReporter3.Data.Common.Entities;
 using Teltera.SG.ProtocolReporter3.Data.Common;
 

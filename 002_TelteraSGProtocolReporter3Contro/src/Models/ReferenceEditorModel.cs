@@ -2,7 +2,7 @@ using System.ComponentModel;
 using Teltera.SG.ProtocolReporter3.Data.Common.Lookups;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 
 namespace Teltera.SG.ProtocolReporter3.Controls.Models

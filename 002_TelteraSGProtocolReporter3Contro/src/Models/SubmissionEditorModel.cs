@@ -13,7 +13,7 @@ using Teltera.SG.ProtocolReporter3.Controls.Wizards;
 using System.Windows.Input;
 using Teltera.SG.ProtocolReporter3.Data.Common.Templates.SubmissionEditorConfiguration;
 using Teltera.SG.ProtocolReporter3.Data.Common.Logging;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using Teltera.SG.ProtocolReporter3.Controls.Common.Extensions;
 using Teltera.SG.ProtocolReporter3.Controls.Common;
 

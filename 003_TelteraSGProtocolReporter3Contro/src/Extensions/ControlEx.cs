@@ -34,7 +34,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions
             return search;
         }
 
-        public static void WaitForDataBindingUpdateAsync(this Window window, FrameworkElement focus, System.Delegate operation)
+        public static void WaitForDataBindingUpdateAsync(this Window window, FrameworkElement focus, System.Delegate operation = null)
         {
             FocusManager.SetFocusedElement(window, focus);
             if (operation != null)
@@ -59,7 +59,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions
                 wnd.Dispatcher.Invoke(operation, DispatcherPriority.Render);
         }
 
-        public static void WaitForDataBindingUpdateAsync(this DependencyObject control, FrameworkElement focus, System.Delegate operation)
+        public static void WaitForDataBindingUpdateAsync(this DependencyObject control, FrameworkElement focus, System.Delegate operation = null)
         {
             var wnd = Window.GetWindow(control);
             if (wnd == null)
@@ -71,7 +71,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions
         }
 
         /// <typeparam name="T">Type of the control to search for</typeparam>
-        public static T FindChild<T>(DependencyObject parent, string name) where T : FrameworkElement
+        public static T FindChild<T>(this DependencyObject parent, string name) where T : FrameworkElement
         {
             int count = VisualTreeHelper.GetChildrenCount(parent);
             for (int i = 0; i < count; i++)
@@ -93,7 +93,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions
         }
 
         /// <typeparam name="T">Type of the control to search for</typeparam>
-        public static IEnumerable<T> FindChildrenOfType<T>(DependencyObject parent) where T : DependencyObject
+        public static IEnumerable<T> FindChildrenOfType<T>(this DependencyObject parent) where T : DependencyObject
         {
             int numberChildren = VisualTreeHelper.GetChildrenCount(parent);
 

@@ -165,7 +165,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
                 if (submission != null)
                 {
                     entry.SubmissionID = submission.InternalID;
-                    entry.SubmissionTitle = submission.ObjectTitle.Trim();
+                    entry.SubmissionTitle = submission.ObjectTitle?.Trim();
                     entry.State = submission.State;
                     entry.StateCode = submission.StateCode;
                     entry.SubmissionID = submission.InternalID;

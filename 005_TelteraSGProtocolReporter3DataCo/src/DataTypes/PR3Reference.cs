@@ -180,9 +180,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
         public void IndexForSearch(IndexingResult result)
         {
             result.IndexField("ReferenceType", this.ReferenceType.ToString());
-            result.IndexField("State", this.DisplayState);
-            result.IndexField("DeclarationNumber", this.DisplayDeclarationNumber);
-            result.IndexField("EntryNumber", this.DisplayEntryNumber);
+            result.IndexField("DisplayState", this.DisplayState);
+            result.IndexField("DisplayDeclarationNumber", this.DisplayDeclarationNumber);
+            result.IndexField("DisplayEntryNumber", this.DisplayEntryNumber);
             result.IndexField("Notes", this.Notes);
         }
 

@@ -69,8 +69,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
             LoggingWrapper.Info("Creating DataRepository for database {0}", _dataSource.DatabasePath);
 
             DataRepositoryLocker = new DataRepositoryLocker(_dataSource.LockFilename);
-            DataRepositoryLocker.Lock();
+            // Prepare first: it creates the database folder the lock file goes into.
             _dataSource.Prepare();
+            DataRepositoryLocker.Lock();
         }
 
         public DataRepositoryLocker DataRepositoryLocker { get; private set; }

@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
+using Teltera.SG.ProtocolReporter3.Data.Common.Help;
+using Teltera.SG.ProtocolReporter3.Data.Common.Lookups;
+using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
+using Teltera.SG.ProtocolReporter3.Data.Common.Search;
+using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
+using Teltera.SG.ProtocolReporter3.Data.Common.Transfer;
+using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
+using Teltera.SG.ProtocolReporter3.Data.Managers;
+using Teltera.SG.ProtocolReporter3.Data.Storage.DataSources;
+using Xunit;
+
+namespace Teltera.SG.ProtocolReporter3.Tests
+{
+    /// <summary>Data template installed from plugins\ for these tests: it makes plain submissions, declarations and entries.</summary>
+    public class TestTemplatePlugin : DataTemplatePluginBase
+    {
+        public const string Code = "TEST";
+
+        public TestTemplatePlugin()
+        {
+            Info = new DataTemplateInfo(Code, "Test template", null);
+            ObjectFactory = new Factory();
+        }
+
+        public override void RegisterLookupTables() { }
+        public override IEnumerable<LookupFileTable> CreateLookupFileTables() => new LookupFileTable[0];
+        public override IEnumerable<FieldAnalyzer> CreateSearchAnalyzers() => new FieldAnalyzer[0];
+
+        class Factory : DataObjectFactoryBase
+        {
+            public override PR3Submission InitializeSubmission(string article) => new PR3Submission { APArticle = article };
+            public override PR3Declaration InitializeDeclaration(string article) => new PR3Declaration { APArticle = article };
+            public override PR3Entry InitializeEntry(string article) => new PR3Entry { APArticle = article };
+        }
+    }
+
+    /// <summary>Data.Common jobs, wired as the startup tasks wire them.</summary>
+    [Collection("Singletons")]
+    public class DataCommonTests : IDisposable
+    {
+        readonly string _dir = Directory.CreateTempSubdirectory().FullName;
+
+        public DataCommonTests()
+        {
+            DataRepository.Initialize(new SqliteSource(Path.Combine(_dir, "data", "test.sqlite")));
+            var plugins = Directory.CreateDirectory(Path.Combine(_dir, PluginManager.PLUGINS_DIRECTORY)).FullName;
+            File.Copy(typeof(TestTemplatePlugin).Assembly.Location, Path.Combine(plugins, "TestTemplate.dll"));
+            PluginManager.Initialize(plugins, TestTemplatePlugin.Code);
+        }
+
+        public void Dispose()
+        {
+            if (DataRepository.IsInitialized) DataRepository.Current.Dispose();
+        }
+
+        static PR3Submission NewSubmission()
+        {
+            var sub = new PR3Submission { InternalID = Guid.NewGuid().ToString(), ObjectTitle = "Annual report", DataTemplateCode = TestTemplatePlugin.Code, APArticle = "2.a", State = "Ruritania", StateCode = "RU", Status = PR3SubmissionStatus.ReadyForAgency, SubmissionDate = new DateTime(2024, 5, 1), DeclarableComments = "For the state", InternalComments = "Not for the state" };
+            for (int i = 1; i <= 2; i++)
+            {
+                var decl = new PR3Declaration { InternalID = Guid.NewGuid().ToString(), DataTemplateCode = TestTemplatePlugin.Code, APArticle = "2.a.(i)", INFCIRC = "540", ReportingPeriodStart = new DateTime(2023, 1, 1), ReportingPeriodEnd = new DateTime(2023, 12, 31), DeclarableComments = "Declaration " + i };
+                decl.Entries.Add(new PR3Entry { InternalID = Guid.NewGuid().ToString(), DataTemplateCode = TestTemplatePlugin.Code, APArticle = "2.a.(i)", LocalID = "E-" + i, ObjectTitle = "Hot cell " + i, EntryType = PR3EntryType.NoChange, InternalComments = "Entry note" });
+                sub.Declarations.Add(decl);
+            }
+            return sub;
+        }
+
+        [Fact]
+        public void SavedSettingsAreReadByANewManager()
+        {
+            SettingsManager.Initialize(_dir);
+            SettingsManager.Current.GeneralSettings.ContributorMode = true;
+            SettingsManager.Current.GeneralSettings.ContributorUsername = "inspector";
+            SettingsManager.Current.GeneralSettings.DefaultEIFDate = new DateTime(2004, 4, 30);
+            SettingsManager.Current.SaveChanges();
+
+            SettingsManager.Initialize(_dir);
+            Assert.True(SettingsManager.Current.GeneralSettings.ContributorMode);
+            Assert.Equal("inspector", SettingsManager.Current.GeneralSettings.ContributorUsername);
+            Assert.Equal(new DateTime(2004, 4, 30), SettingsManager.Current.GeneralSettings.DefaultEIFDate);
+        }
+
+        [Fact]
+        public void TransferPackageReadsBackTheDeclarableFieldsOfTheSubmission()
+        {
+            var sub = NewSubmission();
+            var file = Path.Combine(_dir, "export.pr3");
+            PR3TransferPackage.Create(file, ExportLevel.Declarable, DataRepository.Current, DataRepository.Current, null).DataManager.AddSubmissionToPackage(sub);
+
+            var package = PR3TransferPackage.Create(file, ExportLevel.Declarable, DataRepository.Current, DataRepository.Current, null);
+            var item = Assert.Single(package.Items);
+            Assert.Equal(sub.InternalID, item.InternalID);
+            var errors = new List<XmlImportMessage>();
+            var back = Assert.Single(package.DataReader.RetrieveAllSubmissions(package.Items, errors));
+            Assert.Empty(errors);
+
+            Assert.Equal(new object[] { sub.InternalID, sub.State, sub.Status, sub.SubmissionDate, sub.DeclarableComments },
+                new object[] { back.InternalID, back.State, back.Status, back.SubmissionDate, back.DeclarableComments });
+            Assert.Equal(sub.Declarations.Select(d => (d.InternalID, d.INFCIRC, d.ReportingPeriodEnd, d.DeclarableComments)), back.Declarations.Select(d => (d.InternalID, d.INFCIRC, d.ReportingPeriodEnd, d.DeclarableComments)));
+            Assert.Equal(new int?[] { 1, 2 }, back.Declarations.Select(d => d.DeclarationNumber));
+            Assert.Equal(sub.Declarations.Select(d => (d.Entries[0].InternalID, d.Entries[0].LocalID, d.Entries[0].ObjectTitle, d.Entries[0].EntryType)),
+                back.Declarations.Select(d => (Assert.Single(d.Entries).InternalID, d.Entries[0].LocalID, d.Entries[0].ObjectTitle, d.Entries[0].EntryType)));
+            // Internal-only fields stay home at Declarable level.
+            Assert.Null(back.InternalComments);
+            Assert.Null(back.ObjectTitle);
+            Assert.All(back.Declarations.SelectMany(d => d.Entries), e => Assert.Null(e.InternalComments));
+        }
+
+        [Fact]
+        public void ChecksumIsStableAndFollowsOnlyExportableFields()
+        {
+            var sub = NewSubmission();
+            var value = new PR3Checksum(sub).Value;
+            Assert.False(string.IsNullOrEmpty(value));
+            Assert.Equal(value, new PR3Checksum(sub).Value);
+
+            sub.InternalComments = "Changed internally";
+            sub.Declarations[1].Entries[0].InternalComments = "Changed internally";
+            Assert.Equal(value, new PR3Checksum(sub).Value);
+
+            sub.Declarations[1].Entries[0].LocalID = "E-2b";
+            Assert.NotEqual(value, new PR3Checksum(sub).Value);
+        }
+
+        [Fact]
+        public void LookupFileInAppDataIsLoadedAndQueried()
+        {
+            SettingsManager.Initialize(_dir);
+            LookupManager.Initialize();
+            LookupManager.Current.RegisterLookupTable(LookupStructureFactory.CreateStates());
+            var file = new LookupFile
+            {
+                Header = new LookupFileHeader { Author = "Agency", ReleaseDate = new DateTime(2024, 1, 1) },
+                LookupLists = new[] { new LookupFileTable { ID = "States", LookupData = new[] {
+                    new Dictionary<string, string> { { "TELTERACode", "RU" }, { "Name", "Ruritania" } },
+                    new Dictionary<string, string> { { "TELTERACode", "FR" }, { "Name", "Freedonia" } } } } }
+            };
+            Directory.CreateDirectory(Path.Combine(_dir, LookupLoader.LOOKUPS_DIRECTORY));
+            File.WriteAllText(Path.Combine(_dir, LookupLoader.LOOKUPS_DIRECTORY, "States.pr3l"), new JsonLookupSerializer().Serialize(file, true));
+            SettingsManager.Current.LookupFileSettings.StateFile = "States.pr3l";
+
+            LookupLoader.Initialize(_dir, LookupManager.Current, SettingsManager.Current);
+            LookupLoader.Current.Load();
+
+            Assert.True(LookupLoader.Current.WasStateFileLoaded);
+            Assert.Equal("FR", LookupHelpers.GetRowByQuery("States", new Dictionary<string, object> { { "Name", "Freedonia" } })["TELTERACode"]);
+            Assert.Equal("Ruritania", LookupHelpers.GetStringValueForQuery("States", "Name", new Dictionary<string, object> { { "TELTERACode", "RU" } }));
+            Assert.Null(LookupHelpers.GetRowByQuery("States", new Dictionary<string, object> { { "Name", "Atlantis" } }));
+        }
+
+        [Fact]
+        public void HelpBuildWritesTheTableOfContents()
+        {
+            HelpCompiler.Initialize(_dir, new JsonTooltipDataSource(_dir));
+            HelpCompiler.Current.ProcessAssembly(typeof(HelpCompiler).Assembly);
+            HelpCompiler.Current.BuildContent();
+
+            var help = Path.Combine(_dir, "help");
+            Assert.Contains("<html", File.ReadAllText(Path.Combine(help, "toc.html")), StringComparison.OrdinalIgnoreCase);
+            Assert.True(File.Exists(Path.Combine(help, "searchdata.js")));
+        }
+
+        [Fact]
+        public void EntryValidationGivesTheMessagesOfBlankRequiredFields()
+        {
+            var entry = NewSubmission().Declarations[0].Entries[0];
+            entry.ObjectTitle = " ";
+            ValidationResultSet results;
+            using (var manager = new ValidationManager(DataRepository.Current)) results = manager.ValidateEntry(entry);
+
+            Assert.Contains(results, r => r.FieldPath == "ObjectTitle" && r.MessageType == ValidationMessageType.Warning && r.MessageText == "Entry title is blank.");
+            Assert.Contains(results, r => r.FieldPath == "State" && r.MessageText == "State is blank.");
+            Assert.Contains(results, r => r.FieldPath == "Contributor" && r.MessageText == ValidationMessages.ContributorIsBlank);
+            Assert.DoesNotContain(results, r => r.FieldPath == "LocalID");
+        }
+    }
+}
