@@ -16,6 +16,7 @@ using System.Windows.Markup;
 using Teltera.SG.ProtocolReporter3.Data.Common;
 
 using Teltera.SG.ProtocolReporter3.Controls.Common;
+using FormLabels = Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls.FormLabels;
 using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 

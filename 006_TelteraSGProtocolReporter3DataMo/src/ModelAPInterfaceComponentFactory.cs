@@ -10,6 +10,7 @@ using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
 using System.Windows.Controls;
 using Teltera.SG.ProtocolReporter3.Controls.Common;
 using Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls;
+using FormLabels = Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls.FormLabels;
 using Teltera.SG.ProtocolReporter3.Data.ModelAP.Import;
 using Teltera.SG.ProtocolReporter3.Data.Common.Import;
 

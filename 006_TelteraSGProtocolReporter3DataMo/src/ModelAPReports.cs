@@ -47,12 +47,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
 		public ModelAPReports()
 		{
             _assembly = Assembly.GetExecutingAssembly();
-            // A reflection-only load reads metadata without running the assembly's code. Only
-            // missing-file, load and bad-image failures are caught and logged, so construction
-            // still succeeds; any other exception propagates to the caller.
+            // Loads the Controls assembly (the host has it loaded already). Only missing-file,
+            // load and bad-image failures are caught and logged, so construction still succeeds;
+            // any other exception propagates to the caller.
             try
             {
-                _controlsAssembly = Assembly.ReflectionOnlyLoad("Teltera.SG.ProtocolReporter3.Controls");
+                _controlsAssembly = Assembly.Load("Teltera.SG.ProtocolReporter3.Controls");
             }
             catch (System.IO.FileNotFoundException fnfe)
             {

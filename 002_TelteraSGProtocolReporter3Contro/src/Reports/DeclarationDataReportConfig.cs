@@ -6,7 +6,6 @@ using Teltera.SG.ProtocolReporter3.Data.Common;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Reports;
 using Teltera.SG.ProtocolReporter3.Controls.Common;
-using Teltera.SG.ProtocolReporter3.Data.Common.Collections;
 using System.Collections.ObjectModel;
 
 namespace Teltera.SG.ProtocolReporter3.Controls.Reports

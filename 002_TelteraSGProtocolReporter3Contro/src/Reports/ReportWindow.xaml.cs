@@ -280,6 +280,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 			if (!hasFailed)
 			{
 				InitializeDataSources();
+				ReportRefresh();
 			}
 			else
 			{

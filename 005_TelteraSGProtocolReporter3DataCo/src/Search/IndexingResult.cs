@@ -65,7 +65,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Search
             IndexField(FULLTEXT, string.Join(DataSeparator, currentFullTextValue.Peek()), Storage.No, FieldType.String);
         }
 
-        public void IndexSubfield(string name, IIndexable subfield, bool storeCombined)
+        public void IndexSubfield(string name, IIndexable subfield, bool storeCombined = true)
         {
             if (subfield == null)
             {
@@ -99,7 +99,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Search
         /// <param name="name">The name.</param>
         /// <param name="subfields">The subfields.</param>
         /// <param name="storeCombined">if set to <c>true</c> [store combined].</param>
-        public void IndexSubfield(string name, IEnumerable<IIndexable> subfields, bool storeCombined)
+        public void IndexSubfield(string name, IEnumerable<IIndexable> subfields, bool storeCombined = true)
         {
             if (subfields == null)
             {

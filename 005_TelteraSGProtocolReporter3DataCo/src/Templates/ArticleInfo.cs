@@ -62,7 +62,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Templates
             this.MaximumAllowable = maximum;
         }
 
-        public DeclarationArticleInfo(ArticleInfo articleInfo, int minimum, int? maximum)
+        public DeclarationArticleInfo(ArticleInfo articleInfo, int minimum=0, int? maximum=null)
             : base(articleInfo.ID, articleInfo.DisplayName, articleInfo.SubarticleDescription)
         {
             this.MinimumRequired = minimum;

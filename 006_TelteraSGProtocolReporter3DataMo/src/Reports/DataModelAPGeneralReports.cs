@@ -235,7 +235,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Reports
         /// </param>
         public Entry2a4LocationsReport(string name, Assembly assembly, string embeddedResourcePath,
             Type resourceFile = null)
-            : base(name, assembly, embeddedResourcePath, typeof(Entry2a1), resourceFile)
+            : base(name, assembly, embeddedResourcePath, typeof(Entry2a4), resourceFile)
         {
         }
 
