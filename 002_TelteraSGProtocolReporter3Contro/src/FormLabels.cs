@@ -21,6 +21,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         public static string AddDeclarationMenuTooltip_Optional => Get();
         public static string AddDeclarationMenuTooltip_Unlimited => Get();
         public static string AddExistingEntries => Get();
+        public static string AgencyExport => Get();
+        public static string AgencyExportFailed => Get();
         public static string All => Get();
         public static string AllOtherStatuses => Get();
         public static string APArticle => Get();

@@ -138,7 +138,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         {
             // An Apply alone leaves this false, so the window stays open.
             if (this._closeOnApply)
-                this.wSettingsWindow.Close();
+                this.Close();
         }
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)

@@ -26,7 +26,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
             window.Show();
         }
 
-        public static void ShowWindow(Window window)
+        public static void ShowWindow(this Window window)
         {
             window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             window.Show();

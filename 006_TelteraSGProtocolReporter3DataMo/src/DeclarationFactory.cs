@@ -11,8 +11,6 @@ using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Lookups;
 using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
-using Teltera.SG.ProtocolReporter3.Data.Common.DataSets;
-using Teltera.SG.ProtocolReporter3.Data.Common.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,8 +10,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 using Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes;
-using Teltera.SG.ProtocolReporter3.Data.ModelAP.Help;
-using Teltera.SG.ProtocolReporter3.Data.ModelAP.Help.Form;
 using Teltera.SG.ProtocolReporter3.Data.ModelAP.Lookups;
 using Teltera.SG.ProtocolReporter3.Data.Common.Help;
 
@@ -20,12 +18,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
     using Common.Templates;
     using Common.Lookups;
     using Common.Search;
-    using Common.Submissions;
-    using Common.DataTypes.Validation;
 
-    using ReportConfiguration;
     using Validation;
-    using Configuration;
 
     /// <summary>
     /// ModelAPDataTemplate: A container for the Model Additional Protocol Data Template Info

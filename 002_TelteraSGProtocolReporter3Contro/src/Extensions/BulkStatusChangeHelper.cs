@@ -143,7 +143,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
             return affectedSubs;
         }
 
-        public static bool PromptForBulkStatusChange<T>(DependencyObject parentControl, Enum status, IEnumerable<T> items)
+        public static bool PromptForBulkStatusChange<T>(this DependencyObject parentControl, Enum status, IEnumerable<T> items)
         {
             int itemsCount = items.Count();
             var dlg = new BulkStatusChangeConfirmationDialog(

@@ -42,7 +42,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
         /// <param name="entryType">Type of the entry.</param>
         /// <param name="items">The entries.</param>
         /// <returns>System.Boolean.</returns>
-        public static bool PromptForBulkEntryTypeChange(DependencyObject parentControl, PR3EntryType entryType, IEnumerable<PR3Entry> items)
+        public static bool PromptForBulkEntryTypeChange(this DependencyObject parentControl, PR3EntryType entryType, IEnumerable<PR3Entry> items)
         {
             int items_Count = items.Count();
 

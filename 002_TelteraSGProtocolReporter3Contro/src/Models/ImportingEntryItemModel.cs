@@ -107,7 +107,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
       // Now make a copy - so that our changes don't hose the original.
       if (_viewable != null)
       {
-        _viewable = DataObjectInitializer.CloneEntry(_viewable, addSuffix: false);
+        _viewable = DataObjectInitializer.CloneEntry(_viewable, generateNewId: false);
         _viewable.InternalID = string.Format("PREVIEW_{0}", _viewable.InternalID);
 
         foreach (var d in _viewable.DocumentReferences)

@@ -40,7 +40,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models {
             package.DataReader.CanMergeAndFixupData = false;
 
             if (_viewable == null) {
-                _viewable = package.DataReader.RetrieveSubmission(Item.InternalID, null).CloneSubmission(false);
+                _viewable = DataObjectInitializer.CloneSubmission(package.DataReader.RetrieveSubmission(Item.InternalID, null), false);
                 if (_viewable != null) {
                     _viewable.InternalID = string.Format("PREVIEW_{0}", _viewable.InternalID);
 

@@ -110,57 +110,57 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
             {
                 new ReportParameterPrompt(
                         name: "DataTemplate",
-                        displayName: Controls.Common.FormLabels.DataTemplate,
+                        label: Controls.Common.FormLabels.DataTemplate,
                         type: ReportParameterPrompt.ParameterType.ComboBox,
-                        value: GetDefaultTemplateCode(),
+                        defaultValue: GetDefaultTemplateCode(),
                         options: GetTemplateCodes(),
-                        helpURL: "#DueDatesParameters_DataTemplate",
-                        helpTopic: "DueDatesParameters_DataTemplate"
+                        clickHelpTopic: "#DueDatesParameters_DataTemplate",
+                        hoverHelpTopic: "DueDatesParameters_DataTemplate"
                 ),
                 new ReportParameterPrompt(
                         name: "StartDate",
-                        displayName: ReportResources.DueDatesStartingAfter,
+                        label: ReportResources.DueDatesStartingAfter,
                         type: ReportParameterPrompt.ParameterType.Date,
-                        value: GetDefaultStartDate(),
+                        defaultValue: GetDefaultStartDate(),
                         options: null,
-                        helpURL: "#DueDatesParameters_DateStart",
-                        helpTopic: "DueDatesParameters_DateStart"
+                        clickHelpTopic: "#DueDatesParameters_DateStart",
+                        hoverHelpTopic: "DueDatesParameters_DateStart"
                 ),
                 new ReportParameterPrompt(
                         name: "EndDate",
-                        displayName: ReportResources.DueDatesEndingBefore,
+                        label: ReportResources.DueDatesEndingBefore,
                         type: ReportParameterPrompt.ParameterType.Date,
-                        value: DateTime.Today.AddYears(2),
+                        defaultValue: DateTime.Today.AddYears(2),
                         options: null,
-                        helpURL: "#DueDatesParameters_DateEnd",
-                        helpTopic: "DueDatesParameters_DateEnd"
+                        clickHelpTopic: "#DueDatesParameters_DateEnd",
+                        hoverHelpTopic: "DueDatesParameters_DateEnd"
                 ),
                 new ReportParameterPrompt(
                         name: "EIFDate",
-                        displayName: ReportResources.DueDatesEIF,
+                        label: ReportResources.DueDatesEIF,
                         type: ReportParameterPrompt.ParameterType.Date,
-                        value: GetDefaultEIFDate(),
+                        defaultValue: GetDefaultEIFDate(),
                         options: null,
-                        helpURL: "#DueDatesParameters_EIFDate",
-                        helpTopic: "DueDatesParameters_EIFDate"
+                        clickHelpTopic: "#DueDatesParameters_EIFDate",
+                        hoverHelpTopic: "DueDatesParameters_EIFDate"
                 ),
                 new ReportParameterPrompt(
                         name: "AsOfDate",
-                        displayName: ReportResources.DueDatesAsOf,
+                        label: ReportResources.DueDatesAsOf,
                         type: ReportParameterPrompt.ParameterType.Date,
-                        value: GetDefaultAsOfDate(),
+                        defaultValue: GetDefaultAsOfDate(),
                         options: null,
-                        helpURL: "#DueDatesParameters_AsOfDate",
-                        helpTopic: "DueDatesParameters_AsOfDate"
+                        clickHelpTopic: "#DueDatesParameters_AsOfDate",
+                        hoverHelpTopic: "DueDatesParameters_AsOfDate"
                 ),
                 new ReportParameterPrompt(
                         name: "State",
-                        displayName: Controls.Common.FormLabels.State,
+                        label: Controls.Common.FormLabels.State,
                         type: ReportParameterPrompt.ParameterType.ComboBox,
-                        value: SettingsManager.Current.GeneralSettings.DefaultState,
+                        defaultValue: SettingsManager.Current.GeneralSettings.DefaultState,
                         options: GetStates(),
-                        helpURL: "#DueDatesParameters_State",
-                        helpTopic: "DueDatesParameters_State"
+                        clickHelpTopic: "#DueDatesParameters_State",
+                        hoverHelpTopic: "DueDatesParameters_State"
                 )
             };
         }

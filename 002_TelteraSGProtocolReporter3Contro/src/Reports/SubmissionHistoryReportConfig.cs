@@ -4,11 +4,11 @@ using System.Linq;
 using System.Reflection;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
-using Common = Teltera.SG.ProtocolReporter3.Data.Common;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
 
 namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 {
+  using Common = Teltera.SG.ProtocolReporter3.Data.Common; // inside the namespace, so it is found before the Controls.Common namespace
   public class SubmissionHistoryReportConfig : Common.Reports.ReportConfig
   {
     #region Constants

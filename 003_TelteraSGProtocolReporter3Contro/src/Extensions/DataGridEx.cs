@@ -86,7 +86,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions {
             };
         }
 
-        public static DataGridTemplateColumn CreateBoolCheckboxColumn(BindingBase binding, DataGridLength width, string header) {
+        public static DataGridTemplateColumn CreateBoolCheckboxColumn(this BindingBase binding, DataGridLength width, string header) {
             var trigger = new DataTrigger { Binding = binding, Value = false };
             trigger.Setters.Add(new Setter {
                 Property = UIElement.VisibilityProperty,

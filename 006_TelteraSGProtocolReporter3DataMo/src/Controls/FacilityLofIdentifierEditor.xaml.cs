@@ -8,8 +8,6 @@
  */
 using Teltera.SG.ProtocolReporter3.Controls.Common;
 using Teltera.SG.ProtocolReporter3.Controls.Common.Extensions;
-using Teltera.SG.ProtocolReporter3.Controls.Common.ViewModels;
-using Teltera.SG.ProtocolReporter3.Data.Common.Converters;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
 using System;

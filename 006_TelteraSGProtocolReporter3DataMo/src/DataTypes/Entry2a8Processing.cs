@@ -11,7 +11,6 @@ using System;
 using Teltera.SG.ProtocolReporter3.Data.Common.Transfer;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
-using Teltera.SG.ProtocolReporter3.Data.Common.Backup;
 using Teltera.SG.ProtocolReporter3.Data.Common.Search;
 using System.Collections.ObjectModel;
 

@@ -15,7 +15,6 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
     using Newtonsoft.Json.Serialization;
     using System.Security.AccessControl;
     using Teltera.SG.ProtocolReporter3.Data.Common.Search;
-    using Teltera.SG.ProtocolReporter3.Data.Common.Extensions;
 
     /// <summary>
     /// Entry 2.a.9(b)

@@ -18,7 +18,6 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
     using Newtonsoft.Json;
     using Newtonsoft.Json.Serialization;
     using Teltera.SG.ProtocolReporter3.Data.Common.Search;
-    using Teltera.SG.ProtocolReporter3.Data.Common.Extensions;
     /// <summary>
     /// Entry2b1
     /// </summary>

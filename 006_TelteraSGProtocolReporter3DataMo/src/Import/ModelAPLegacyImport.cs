@@ -9,11 +9,8 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Xml.Xsl;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
-using Teltera.SG.ProtocolReporter3.Data.Common.Constants;
-using Teltera.SG.ProtocolReporter3.Data.Common.DatabaseManager;
 using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
-using Teltera.SG.ProtocolReporter3.Data.Common.XmlSchemaManager;
 using Teltera.SG.ProtocolReporter3.Data.Common.Import;
 
 namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Import

@@ -10,14 +10,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Windows;
-using Teltera.SG.ProtocolReporter3.Controls.Common.Events;
-using Teltera.SG.ProtocolReporter3.Data.Common.Constants;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
-using Teltera.SG.ProtocolReporter3.Data.Common.DatabaseManager;
 using Teltera.SG.ProtocolReporter3.Data.Common.Import;
 using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
-using Teltera.SG.ProtocolReporter3.Data.Common.XmlSchemaManager;
 using Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes;
 
 namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Import

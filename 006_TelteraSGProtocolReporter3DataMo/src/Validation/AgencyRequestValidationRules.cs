@@ -8,7 +8,6 @@
 using System.Linq;
 
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
-using Teltera.SG.ProtocolReporter3.Data.Common.Filters;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Teltera.SG.ProtocolReporter3.Data.Common.Annotations;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes;

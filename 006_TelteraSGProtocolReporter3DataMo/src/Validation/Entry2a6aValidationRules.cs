@@ -8,7 +8,6 @@
  */
 using System.Collections.Generic;
 using System.Linq;
-using Teltera.SG.ProtocolReporter3.Data.Common.Annotations;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes;

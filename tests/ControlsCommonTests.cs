@@ -1,0 +1,40 @@
+using System.IO;
+using Teltera.SG.ProtocolReporter3.Controls.Common;
+using Teltera.SG.ProtocolReporter3.Controls.Common.DataGridFilters;
+using Xunit;
+
+namespace Teltera.SG.ProtocolReporter3.Tests
+{
+    /// <summary>The parts of Controls.Common (003) that run without a WPF dispatcher.</summary>
+    [Collection("Singletons")]
+    public class ControlsCommonTests
+    {
+        [Fact]
+        public void TabChoiceIsKeptAcrossStartsAndForgottenOnNull()
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            UIPersistence.Initialize(folder);
+            UIPersistence.SaveLastSelectedTab("entry-1", "Locations");
+            UIPersistence.SaveLastSelectedTab("entry-2", "General");
+
+            UIPersistence.Initialize(folder);
+            Assert.Equal("Locations", UIPersistence.GetLastSelectedTab("entry-1"));
+
+            UIPersistence.SaveLastSelectedTab("entry-1", null);
+            UIPersistence.Initialize(folder);
+            Assert.Null(UIPersistence.GetLastSelectedTab("entry-1"));
+            Assert.Equal("General", UIPersistence.GetLastSelectedTab("entry-2"));
+        }
+
+        [Fact]
+        public void DistinctValuesFilterMatchesChosenValuesOnly()
+        {
+            Assert.True(new DistinctValuesFilter().IsMatch("anything"));
+            var filter = new DistinctValuesFilter(new[] { "Draft", "5" });
+            Assert.True(filter.IsMatch("Draft"));
+            Assert.True(filter.IsMatch(5));
+            Assert.False(filter.IsMatch("Cancelled"));
+            Assert.False(filter.IsMatch(null));
+        }
+    }
+}
