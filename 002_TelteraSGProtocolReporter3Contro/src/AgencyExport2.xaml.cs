@@ -123,7 +123,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
 
         private void BrowseButton_Click(object sender, RoutedEventArgs e)
         {
-            var filename = WindowHelpers.ShowSaveFileSelector(filters: new WindowHelpers.FileFilter[1] 
+            var filename = WindowHelpers.ShowSaveFileSelector(null, filters: new WindowHelpers.FileFilter[1] 
             { 
                 new WindowHelpers.FileFilter("PR3 Agency Export", "*.pr3a") 
             },

@@ -31,7 +31,6 @@ using Teltera.SG.ProtocolReporter3.Data.Common.Helpers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Reports;
 using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
-using Teltera.SG.ProtocolReporter3.Data.Common.Templates.UI;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
 using Microsoft.Win32;
@@ -518,7 +517,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                 // submission ID is brought to the front instead.
                 if (submission != null)
                 {
-                    SubmissionEditor editor = EditorWindowManager.OpenSubmissionWindow(this, submission);
+                    SubmissionEditor editor = EditorWindowManager.OpenSubmissionWindow(this, submission, false, false);
                     // Selecting a declaration is skipped when no editor window came back or the
                     // entry has no declaration ID.
                     if (editor == null || String.IsNullOrWhiteSpace(_model.Entry.DeclarationID))
@@ -1185,6 +1184,22 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             }
             PR3ValidationUI.UpdateInWindowValidationResults(this, null);
             e.Handled = true;
+        }
+
+        /// <summary>
+        /// Brings up and focuses the field of a validation result's path (called by the results grid).
+        /// </summary>
+        public void GoToFieldForValidationPath(string path)
+        {
+            new ControlFocusHelper(this, Dispatcher).FindAdorner(path);
+        }
+
+        /// <summary>
+        /// Shows the given validation results on this window's fields.
+        /// </summary>
+        public void UpdateInWindowValidationResults(IEnumerable<PR3ValidationResult> results)
+        {
+            PR3ValidationUI.UpdateInWindowValidationResults(this, results);
         }
 
         /// <summary>

@@ -11,7 +11,6 @@ using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Help;
 using Teltera.SG.ProtocolReporter3.Data.Common.Storage;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
-using Teltera.SG.ProtocolReporter3.Data.Common.Workflow;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
 using System.Windows.Shell;
 using Xceed.Wpf.Toolkit;

@@ -21,6 +21,7 @@ using Teltera.SG.ProtocolReporter3.Data.Common.Settings;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Controls.Common;
 using MessageBox = Xceed.Wpf.Toolkit.MessageBox;
+using SettingsFile = Teltera.SG.ProtocolReporter3.Data.Common.Settings.SettingsFileProvider;
 
 namespace Teltera.SG.ProtocolReporter3.Controls
 {
@@ -460,14 +461,14 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         {
             // Opens the file picker limited to the .pr3s filter and returns the selected path. The
             // handlers above treat an empty or whitespace result as nothing selected.
-            return Common.WindowHelpers.ShowOpenFileSelector(filters: new Common.WindowHelpers.FileFilter[] { JsonFileFilter }, default_extension_mask: JsonFileFilter.ExtensionMask, check_file_exists: false);
+            return Common.WindowHelpers.ShowOpenFileSelector(null, filters: new Common.WindowHelpers.FileFilter[] { JsonFileFilter }, defaultExtension: JsonFileFilter.ExtensionMask.TrimStart('*'), checkFileExists: false);
         }
 
         private string SaveSettingsFileName()
         {
             // Uses the same filter and extension as the open dialog, so exports and imports agree
             // on the file type.
-            return Common.WindowHelpers.ShowSaveFileSelector(filters: new Common.WindowHelpers.FileFilter[] { this.JsonFileFilter }, default_extension_mask: JsonFileFilter.ExtensionMask);
+            return Common.WindowHelpers.ShowSaveFileSelector(null, filters: new Common.WindowHelpers.FileFilter[] { this.JsonFileFilter }, defaultExtension: JsonFileFilter.ExtensionMask.TrimStart('*'));
         }
 
         #region Load messages

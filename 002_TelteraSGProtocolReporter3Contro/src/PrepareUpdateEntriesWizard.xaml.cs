@@ -67,7 +67,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             {
                 // if we aren't skipping the question, get the default from the settings
                 // dont surpress the null reference warnings, we want to die if something is wrong
-                DataTemplateSettings settings = SettingsManager.Current.DataTemplateSettings;
+                Data.Common.Settings.DataTemplateSettings settings = SettingsManager.Current.DataTemplateSettings;
                 _model.SelectedTemplate = _model.TemplateQuestionAnswers.FirstOrDefault(t => t.ID == settings.Default);
                 //clear the StateOptions
                 if (_model.StateOptions != null) _model.StateOptions.Clear();

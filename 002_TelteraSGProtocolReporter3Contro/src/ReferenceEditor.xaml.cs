@@ -8,10 +8,7 @@ using System.Windows.Input;
 
 using Teltera.SG.ProtocolReporter3.Controls.Common;
 using Teltera.SG.ProtocolReporter3.Controls.Common.Extensions;
-using Teltera.SG.ProtocolReporter3.Controls.Common.Modification;
-using Teltera.SG.ProtocolReporter3.Controls.Common.Validation;
 using Teltera.SG.ProtocolReporter3.Controls.Models;
-using Teltera.SG.ProtocolReporter3.Data.Common.Configuration.Plugin;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Helpers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Storage;

@@ -76,7 +76,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Commands
             var newFile = WindowHelpers.ShowSaveFileSelector(Path.GetDirectoryName(dbLocation),
                                                         new[] { DB_FILE_FILTER}, 
                                                         DB_FILE_EXTENSION,
-                                                        functionalityText: "Choose a filename to save under");
+                                                        title: "Choose a filename to save under");
             if (newFile == null) return;
 
             ChangedFilePath = newFile;
@@ -95,7 +95,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Commands
         {
             var dbLocation = SettingsManager.Current.DatabaseSettings.DatabaseLocation;
             var openedFile = WindowHelpers.ShowOpenFileSelector(Path.GetDirectoryName(dbLocation), new[] { DB_FILE_FILTER }, DB_FILE_EXTENSION, true,
-                                                                functionalityText: "Choose a database file");
+                                                                title: "Choose a database file");
             if (openedFile == null) return;
 
             ChangedFilePath = openedFile;
@@ -140,7 +140,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Commands
             var dbLocation = SettingsManager.Current.DatabaseSettings.DatabaseLocation;
             var fileDirPath = Path.GetDirectoryName(dbLocation);
             var backupFile = WindowHelpers.ShowOpenFileSelector(fileDirPath, new[] { DB_BACKUPFILE_FILTER }, DB_BACKUPFILE_EXTENSION, true,
-                                                                functionalityText: "Choose a database backup file");
+                                                                title: "Choose a database backup file");
             if (backupFile == null) return;
 
             if (!File.Exists(backupFile)) return;

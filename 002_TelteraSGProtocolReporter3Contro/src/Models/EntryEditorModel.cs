@@ -13,7 +13,6 @@ using Teltera.SG.ProtocolReporter3.Data.Common.Helpers;
 using System.Windows.Controls.Ribbon;
 using System.Windows.Controls;
 using System.Windows.Shell;
-using Teltera.SG.ProtocolReporter3.Data.Common.Entities;
 using Teltera.SG.ProtocolReporter3.Data.Common;
 
 namespace Teltera.SG.ProtocolReporter3.Controls.Models

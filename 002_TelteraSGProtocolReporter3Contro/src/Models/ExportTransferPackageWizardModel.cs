@@ -5,7 +5,6 @@ using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common;
-using Teltera.SG.ProtocolReporter3.DataTransfer;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
 using System.Xml.Serialization;
 using System.Xml.Schema;

@@ -6,7 +6,6 @@ using System.Data;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Lookups;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
-using Teltera.SG.ProtocolReporter3.Data.Common.Messaging;
 using Teltera.SG.ProtocolReporter3.Data.Common.Reports;
 using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Teltera.SG.ProtocolReporter3.Data.Common.Reports;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
-using Teltera.SG.ProtocolReporter3.Data.Common.Messaging;
 using System.Reflection;
 
 namespace Teltera.SG.ProtocolReporter3.Controls.Reports

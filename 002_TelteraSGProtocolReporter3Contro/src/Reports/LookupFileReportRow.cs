@@ -4,7 +4,6 @@ using System.IO;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Lookups;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
-using Teltera.SG.ProtocolReporter3.Data.Common.Messaging;
 
 namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 {

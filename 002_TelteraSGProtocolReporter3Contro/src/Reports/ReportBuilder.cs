@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Teltera.SG.ProtocolReporter3.Controls.Common.Extensions;
-using Teltera.SG.ProtocolReporter3.Controls.Resources;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Helpers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Logging;

@@ -1,0 +1,41 @@
+/*
+ * Fuel-cycle stages of a 2.a.(x) entry: Add puts the stage chosen in the lookup into the entry's list
+ * once; Remove takes out the stage selected in the list.
+ */
+using Teltera.SG.ProtocolReporter3.Controls.Common.Extensions;
+using Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls
+{
+    /// <summary>
+    /// Interaction logic for Entry2a10Editor1.xaml
+    /// </summary>
+    public partial class Entry2a10Editor1 : UserControl
+    {
+        public Entry2a10Editor1()
+        {
+            InitializeComponent();
+        }
+
+        private void AddFuelCycleStage_Click(object sender, RoutedEventArgs e)
+        {
+            var entry = this.GetEntry<Entry2a10>();
+            var stage = FuelCycleStageComboBox.SelectedValue as string;
+            if (entry is not null && !string.IsNullOrWhiteSpace(stage) && !entry.FuelCycleStages.Contains(stage))
+            {
+                entry.FuelCycleStages.Add(stage);
+            }
+        }
+
+        private void RemoveFuelCycleStage_Click(object sender, RoutedEventArgs e)
+        {
+            var entry = this.GetEntry<Entry2a10>();
+            if (entry is not null && FuelCycleStagesList.SelectedItem is string stage)
+            {
+                entry.FuelCycleStages.Remove(stage);
+            }
+        }
+    }
+}

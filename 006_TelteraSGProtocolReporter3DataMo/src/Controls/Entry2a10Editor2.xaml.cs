@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls
+{
+    /// <summary>
+    /// Interaction logic for Entry2a10Editor2.xaml
+    /// </summary>
+    public partial class Entry2a10Editor2 : UserControl
+    {
+        public Entry2a10Editor2()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls
+{
+    /// <summary>
+    /// Interaction logic for Entry2a9aEditor1.xaml
+    /// </summary>
+    public partial class Entry2a9aEditor1 : UserControl
+    {
+        public Entry2a9aEditor1()
+        {
+            InitializeComponent();
+        }
+    }
+}
