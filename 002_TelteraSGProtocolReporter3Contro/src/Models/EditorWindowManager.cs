@@ -243,7 +243,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models {
 
         public static void PromptForRestart(Window parent) {
             if (CustomConfirmationBox.Show(parent, FormLabels.RestartRequiredMessage,
-                FormLabels.RestartRequired_Caption, MessageBoxButton.YesNo, FormLabels.RestartRequired_Now, FormLabels.RestartRequired_Later) == MessageBoxResult.Yes) {
+                FormLabels.RestartRequired_Caption, MessageBoxButton.YesNo, FormLabels.RestartRequired_Now, FormLabels.RestartRequired_Later, null, null) == MessageBoxResult.Yes) {
                 Restart();
             }
         }
