@@ -19,7 +19,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
         public PR3ExportableFieldAttribute(
             XmlExportStructure structure, 
             string nodeName = null, 
-            ExportLevel level = ExportLevel.Internal, 
+            ExportLevel level = ExportLevel.Declarable, 
             XmlNodeRequired required = XmlNodeRequired.Required)
         {
             this.ElementName = nodeName;
