@@ -24,7 +24,6 @@ using Teltera.SG.ProtocolReporter3.Controls.Models;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Storage;
-using Teltera.SG.ProtocolReporter3.Data.Common.Storage.Helpers;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
 using Teltera.SG.ProtocolReporter3.Models;
 using MessageBox = Xceed.Wpf.Toolkit.MessageBox;
@@ -77,7 +76,9 @@ namespace Teltera.SG.ProtocolReporter3
 		{
 			InitializeComponent();
 
-			_model = new DataManagerModel(Window.GetWindow(this));
+			// The control is not in a window yet, so the main window (set before its content is
+			// built) is the owner of the editors opened from the model's menus.
+			_model = new DataManagerModel(MainWindow.Current);
 
 			DataContext = _model;
 			
@@ -856,7 +857,7 @@ namespace Teltera.SG.ProtocolReporter3
 			foreach (var ent in entries)
 			{
 				targetingEntries[ent.InternalID] = ent;
-				results[ent.InternalID] = reader.GetEntriesThatReference(ent.InternalID);
+				results[ent.InternalID] = reader.GetEntriesThatReference(ent.InternalID, ent.State, ent.StateCode, ent.DeclarationNumber, ent.EntryNumber);
 			}
 
 			var entryCount = results.Where(kvp => kvp.Value.Any()).Count();
@@ -925,6 +926,25 @@ namespace Teltera.SG.ProtocolReporter3
 			sb.AppendLine(itemsCount > 1 ? string.Format(FormLabels.DeleteEntriesWithRef_GroupedMessage, targetedEntries, itemsCount) : FormLabels.DeleteEntryWithRef_GroupedMessage1);
 
 			return sb.ToString();
+		}
+
+		private bool PromptForDeletionEntries(List<PR3Entry> entries)
+		{
+			return MessageBox.Show(string.Format(FormLabels.DeleteEntriesMessage, entries.Count), GetCaption(entries.Count),
+				MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK;
+		}
+
+		private bool PromptForDeletionSubmissions(List<PR3Submission> submissions)
+		{
+			return MessageBox.Show(string.Format(FormLabels.DeleteSubmissionsMessage, submissions.Count), FormLabels.DeleteSubmissionsCaption,
+				MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK;
+		}
+
+		private DeleteReferencedEntryConfirmationDialog.ConfirmationResult PromptForDeletionReferencedEntry(PR3Entry entry, IEnumerable<ReferenceQueryResult> references)
+		{
+			var dialog = new DeleteReferencedEntryConfirmationDialog(entry, references);
+			WindowHelpers.ShowDialog(dialog, Window.GetWindow(this));
+			return dialog.Confirmation;
 		}
 
 		/// <summary>

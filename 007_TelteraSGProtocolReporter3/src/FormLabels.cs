@@ -6,7 +6,7 @@ namespace Teltera.SG.ProtocolReporter3
     /// <summary>
     /// Labels and messages of the program, read from FormLabels.resx.
     /// </summary>
-    internal static class FormLabels
+    public static class FormLabels
     {
         private static readonly ResourceManager ResourceManager = new ResourceManager("Teltera.SG.ProtocolReporter3.FormLabels", typeof(FormLabels).Assembly);
 
@@ -40,9 +40,12 @@ namespace Teltera.SG.ProtocolReporter3
         public static string DatabaseLock_LockNotDeleted => Get();
         public static string DatabaseLocked => Get();
         public static string DeleteEntriesCaption => Get();
+        public static string DeleteEntriesMessage => Get();
         public static string DeleteEntriesWithRef_GroupedMessage => Get();
         public static string DeleteEntryCaption => Get();
         public static string DeleteEntryWithRef_GroupedMessage1 => Get();
+        public static string DeleteSubmissionsCaption => Get();
+        public static string DeleteSubmissionsMessage => Get();
         public static string Draft => Get();
         public static string DraftEntries => Get();
         public static string DraftSubmissions => Get();
@@ -51,6 +54,7 @@ namespace Teltera.SG.ProtocolReporter3
         public static string EditLargeNumberOfEntries => Get();
         public static string EditLargeNumberOfSubmissions => Get();
         public static string EditSubmissions => Get();
+        public static string HelpHints => Get();
         public static string InternalLookupLoadFailedWarning => Get();
         public static string LogDebug_TestForDatabaseLock => Get();
         public static string LogInfo_DeleteDatabaseLockFailed => Get();
@@ -82,6 +86,7 @@ namespace Teltera.SG.ProtocolReporter3
         public static string SRAMode => Get();
         public static string SRAReview => Get();
         public static string SRAReviewEntries => Get();
+        public static string SavePendingChanges => Get();
         public static string Search => Get();
         public static string SearchError => Get();
         public static string SelectedEntryDetails => Get();

@@ -217,6 +217,7 @@ namespace Teltera.SG.ProtocolReporter3
                 new InitializeSearchTask(),
                 new OptimizeDatabaseTask(),
                 new RebuildSearchIndexTask(),
+                new OptimizeSearchTask(),           // merges away the deleted documents, e.g. of a rebuild
                 new InitializeLookupsTask(),
                 new GeneratePluginTasksTask(),      // generate a task for each plugin
                 new LoadLookupDataTask(),
@@ -248,9 +249,14 @@ namespace Teltera.SG.ProtocolReporter3
             // ProcessTask may call RunWorkerAsync on it again.
             _worker.RunWorkerCompleted += (s, args) =>
                 {
-                    // Check for error
+                    // Check for error; Result cannot be read then, and startup cannot go on
                     if (args.Error != null)
+                    {
                         LoggingWrapper.Error("Error during startup task", args.Error);
+                        Xceed.Wpf.Toolkit.MessageBox.Show(this, args.Error.Message, FormLabels.ProtocolReporter3, MessageBoxButton.OK, MessageBoxImage.Error);
+                        CancelStartup();
+                        return;
+                    }
 
                     var task = args.Result as StartupTask;
                     if (task != null)

@@ -10,7 +10,6 @@ using System.Linq;
 using System.Windows;
 using Teltera.SG.ProtocolReporter3.Controls.Common;
 using Teltera.SG.ProtocolReporter3.Controls.Common.Extensions;
-using Teltera.SG.ProtocolReporter3.Controls.Loaders;
 using Teltera.SG.ProtocolReporter3.Controls.Models;
 using Teltera.SG.ProtocolReporter3.Controls.Properties;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;

@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
-using Teltera.SG.ProtocolReporter3.Utilities;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
 
 namespace Teltera.SG.ProtocolReporter3.Models

@@ -22,11 +22,8 @@ using Teltera.SG.ProtocolReporter3.Data.Common.Helpers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Search;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
-using Teltera.SG.ProtocolReporter3.Data.Models;
 using Microsoft.Win32;
 using System.Windows.Media.Imaging;
-using Teltera.SG.ProtocolReporter3.Controls.ViewModel;
-using Teltera.SG.ProtocolReporter3.Controls.Common.WaitControl;
 
 namespace Teltera.SG.ProtocolReporter3.Models
 {

@@ -75,8 +75,9 @@ namespace Teltera.SG.ProtocolReporter3.SoftwareLicenses
                     Uri uriResult;
                     if (Uri.TryCreate(_model.Selected.Url, UriKind.Absolute, out uriResult))
                     {
-                        // Only a well-formed absolute http or https address reaches this call.
-                        Process.Start(uriResult.ToString());
+                        // Only a well-formed absolute http or https address reaches this call; .NET
+                        // opens it in the browser only through the shell.
+                        Process.Start(new ProcessStartInfo(uriResult.ToString()) { UseShellExecute = true });
                     }
                 }
             }
