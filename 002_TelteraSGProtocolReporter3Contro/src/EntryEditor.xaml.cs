@@ -1489,6 +1489,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         protected override void OnClosing(CancelEventArgs e)
         {
             base.OnClosing(e);
+            // The main window has already asked about pending changes.
+            if (EditorWindowManager.IsApplicationClosing) return;
             // With changes, Yes cancels this close, saves with IsEditingComplete true and closes
             // again from the save callback. No closes without saving, and Cancel keeps the window
             // open.

@@ -519,6 +519,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         protected override void OnClosing(CancelEventArgs e)
         {
             base.OnClosing(e);
+            // The main window has already asked about pending changes.
+            if (EditorWindowManager.IsApplicationClosing) return;
             if (!_model.HasChanges() && (_model.ReadOnlyMode || WasSaved)) return;
 
             var result = Xceed.Wpf.Toolkit.MessageBox.Show(this, FormLabels.WouldYouLikeToSaveBeforeClosing,
