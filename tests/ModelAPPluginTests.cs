@@ -53,7 +53,7 @@ namespace Teltera.SG.ProtocolReporter3.Tests
         /// Without WPF (the tests run on .NET alone) neither the plug-in's editor types nor its constructor, which makes the
         /// WPF editor factory, can load: the template is set up here as that constructor sets it up, less the editor factory.
         /// </summary>
-        static DataTemplatePluginBase AddWithoutEditors(Assembly assembly)
+        internal static DataTemplatePluginBase AddWithoutEditors(Assembly assembly)
         {
             var plugin = (DataTemplatePluginBase)RuntimeHelpers.GetUninitializedObject(assembly.GetType(Ns + "ModelAPDataTemplate"));
             object New(string type, params object[] args) => Activator.CreateInstance(assembly.GetType(Ns + type), args);
