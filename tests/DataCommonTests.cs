@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
-using Teltera.SG.ProtocolReporter3.Data.Common.Help;
 using Teltera.SG.ProtocolReporter3.Data.Common.Lookups;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Search;
@@ -151,18 +150,6 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             Assert.Equal("FR", LookupHelpers.GetRowByQuery("States", new Dictionary<string, object> { { "Name", "Freedonia" } })["TELTERACode"]);
             Assert.Equal("Ruritania", LookupHelpers.GetStringValueForQuery("States", "Name", new Dictionary<string, object> { { "TELTERACode", "RU" } }));
             Assert.Null(LookupHelpers.GetRowByQuery("States", new Dictionary<string, object> { { "Name", "Atlantis" } }));
-        }
-
-        [Fact]
-        public void HelpBuildWritesTheTableOfContents()
-        {
-            HelpCompiler.Initialize(_dir, new JsonTooltipDataSource(_dir));
-            HelpCompiler.Current.ProcessAssembly(typeof(HelpCompiler).Assembly);
-            HelpCompiler.Current.BuildContent();
-
-            var help = Path.Combine(_dir, "help");
-            Assert.Contains("<html", File.ReadAllText(Path.Combine(help, "toc.html")), StringComparison.OrdinalIgnoreCase);
-            Assert.True(File.Exists(Path.Combine(help, "searchdata.js")));
         }
 
         [Fact]

@@ -18,6 +18,7 @@ using Teltera.SG.ProtocolReporter3.Data.Common.Transfer;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Storage.DataSources;
+using Teltera.SG.ProtocolReporter3.Startup;
 using Xunit;
 
 namespace Teltera.SG.ProtocolReporter3.Tests
@@ -111,6 +112,35 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             Assert.Equal(14, factory.GetDeclarationArticles().Length);
             Assert.Equal(new[] { "3.a", "3.b", "3.c", "3.d", "3.e", "3.f", "3.g", "Response to Agency Request", "General" }, factory.GetSubmissionArticles().Select(a => a.ID));
             Assert.Equal(new[] { "2.a.(vi)(b)", "2.a.(vi)(c)" }, factory.GetEntryArticlesForDeclaration("2.a.(vi)", "3.c").Select(a => a.ID));
+        }
+
+        /// <summary>
+        /// LoadHelpTask and BuildHelpTask (less HelpViewer, a window): the program's and the plug-in's topics are built into
+        /// pages and the contents, and the summaries come back for the tooltips.
+        /// </summary>
+        [Fact]
+        public void HelpIsBuiltFromTheProgramAndThePluginWithContentsAndTooltips()
+        {
+            var ctx = (StartupContext)RuntimeHelpers.GetUninitializedObject(typeof(StartupContext));
+            ctx.ApplicationDataFolder = _dir;
+            new LoadHelpTask().DoWork(ctx);
+            HelpCompiler.Current.BuildContent();
+
+            // F1 in the main window and in the editor of a 2.a.(i) entry. Pages lie in a folder per template code,
+            // written in lower case (the same folder on Windows).
+            var help = Path.Combine(_dir, "help");
+            var entryHelp = _plugin.HelpService.GetEntryEditorHelpTopic("2.a.(i)").Value;
+            Assert.Equal(("Entry2a1EditorAll", ModelAP), (entryHelp.TopicID, entryHelp.TemplateCode));
+            Assert.Contains("<h1>Data Manager</h1>", File.ReadAllText(Path.Combine(help, "__General__", "DataManagerGeneral.html")));
+            Assert.Contains("R&D Project Details", File.ReadAllText(Path.Combine(help, "modelap", "Entry2a1EditorAll.html")));
+            var toc = File.ReadAllText(Path.Combine(help, "toc.html"));
+            Assert.Contains("/__General__/DataManagerGeneral.html", toc);
+            Assert.Contains("/ModelAP/Entry2a1EditorAll.html", toc);
+            Assert.True(File.Exists(Path.Combine(help, "searchdata.js")));
+
+            // The header of the first tab of a 2.a.(i) entry (HELP_ENTRY2A1_TAB1) shows its topic's summary as its tooltip.
+            var tab = HelpIdentifier.Parse("Entry2a1Editor1;ModelAP").Value;
+            Assert.Contains("fuel cycle stages", HelpCompiler.Current.GetSummary(tab.TemplateCode, tab.TopicID).Summary);
         }
 
         [Fact]
