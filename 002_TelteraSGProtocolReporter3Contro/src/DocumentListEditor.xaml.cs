@@ -3,7 +3,8 @@
  * routed commands. Each row's template binds both commands itself, and the handlers expect the
  * command parameter to be that row's PR3Document, so this control keeps no selection state. These
  * commands are separate static instances from the single-document editor's, so the bindings of one
- * editor never answer the other's commands.
+ * editor never answer the other's commands. Add shows a new document in a DocumentEditor dialog
+ * and adds it to ItemsSource; each row's Remove drops its document. IsReadOnly disables both.
  */
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using System.Collections.Generic;
@@ -97,6 +98,30 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         }
 
         #endregion Custom commands
+
+        #region Add and remove
+
+        /// <summary>
+        /// Shows a new document in a DocumentEditor dialog and adds it on OK unless it is empty.
+        /// </summary>
+        private void AddButton_Click(object sender, RoutedEventArgs e)
+        {
+            var documents = ItemsSource as ICollection<PR3Document>;
+            if (documents == null)
+                return;
+            var document = new PR3Document();
+            if (ReferenceListEditor.ShowEditorDialog(new DocumentEditor() { Value = document }, Window.GetWindow(this)))
+                documents.Add(document);
+        }
+
+        private void RemoveButton_Click(object sender, RoutedEventArgs e)
+        {
+            var documents = ItemsSource as ICollection<PR3Document>;
+            if (documents != null)
+                documents.Remove(((FrameworkElement)sender).DataContext as PR3Document);
+        }
+
+        #endregion Add and remove
 
 
         #region Constructors

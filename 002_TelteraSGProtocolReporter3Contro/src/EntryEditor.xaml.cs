@@ -163,6 +163,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             {
                 HelpUI.SetF1HelpTopic(this, DEFAULT_HELP_TOPIC);
             }
+            HelpUI.SetSupportsF1Help(this, true);
         }
 
         /// <summary>
@@ -236,6 +237,14 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                     // and blocks until it has run, so the controls are changed only on their own
                     // thread.
                     Dispatcher.Invoke(DispatcherPriority.Background, (Action) SetEnabled);
+                    break;
+                case "AllowedEntryTypes":
+                    // The combo offers only the allowed types and keeps the entry's own type
+                    // selected; the flag keeps that reselection from prompting.
+                    _entryTypeSelectionChangeHandled = true;
+                    EntryType.AllowableValues = _model.AllowedEntryTypes;
+                    EntryType.SelectedItem = _model.Entry.EntryType;
+                    _entryTypeSelectionChangeHandled = false;
                     break;
                 default: break;
             }

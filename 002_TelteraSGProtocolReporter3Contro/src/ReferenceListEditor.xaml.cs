@@ -114,6 +114,15 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                 ParentObject = model == null ? null : model.Entry,
                 ParentSelectionIDs = ItemsSource.Where(r => r != original).Select(r => r.InternalID).ToList()
             };
+            return ShowEditorDialog(editor, Window.GetWindow(this)) ? value : null;
+        }
+
+        /// <summary>
+        /// Shows a subfield editor in a small OK/Cancel dialog; true on OK unless its value is empty.
+        /// The document list editor shows its DocumentEditor the same way.
+        /// </summary>
+        internal static bool ShowEditorDialog(SubfieldEditorBase editor, Window owner)
+        {
             var okButton = new Button() { Content = "OK", IsDefault = true, MinWidth = 75, Margin = new Thickness(4) };
             var buttons = new StackPanel() { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             buttons.Children.Add(okButton);
@@ -128,7 +137,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             okButton.Click += (s, e) => window.DialogResult = true;
             editor.Loaded += (s, e) => Keyboard.Focus(editor.GetInitialFocus());
 
-            return window.ShowDialog(Window.GetWindow(this)) == true && !editor.IsValueEmpty() ? value : null;
+            return window.ShowDialog(owner) == true && !editor.IsValueEmpty();
         }
 
         private void RaiseItemChanged(object value)

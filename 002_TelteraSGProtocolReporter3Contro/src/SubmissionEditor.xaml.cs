@@ -179,6 +179,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                 };
                 DeclarationTabs.Items.Add(new TabItem { Header = article.ToString(), Content = grid });
             }
+            DeclarationTabs.Items.Add(Resources["DeclarationDocumentsTab"]);
             DeclarationTabs.SelectedIndex = Math.Max(0, Math.Min(tabIndex, DeclarationTabs.Items.Count - 1));
         }
 
@@ -490,6 +491,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                 ? _plugin.HelpService.GetSubmissionEditorHelpTopic(_model.Submission.APArticle)
                 : null;
             HelpUI.SetF1HelpTopic(this, help != null ? help.ToString() : DEFAULT_HELP_TOPIC);
+            HelpUI.SetSupportsF1Help(this, true);
         }
 
         private void HelpButton_Click(object sender, RoutedEventArgs e)

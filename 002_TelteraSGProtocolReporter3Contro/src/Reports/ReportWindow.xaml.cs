@@ -139,7 +139,10 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 				return;
 
 			if (_reportConfig != null && !string.IsNullOrWhiteSpace(_reportConfig.HelpTopic))
+			{
 				HelpUI.SetF1HelpTopic(this, _reportConfig.HelpTopic);
+				HelpUI.SetSupportsF1Help(this, true);
+			}
 
 			var reportToolbar = ReportViewerControl.Controls.Find("reportToolBar", true)[0];
 			if (reportToolbar != null)
