@@ -26,6 +26,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
         public static string APArticle => Get();
         public static string Add => Get();
         public static string AddExistingEntries => Get();
+        public static string Address => Get();
         public static string AgencyExport => Get();
         public static string AgencyLookup => Get();
         public static string All => Get();
@@ -47,14 +48,18 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
         public static string EntryNo => Get();
         public static string ExportLookupFileSuccessWarning => Get();
         public static string Help => Get();
+        public static string Involvement => Get();
         public static string ItemEditor => Get();
+        public static string Latitude => Get();
         public static string LoadFromLookup_FailedParsing => Get();
         public static string LoadFromLookup_FailedParsing_Field => Get();
         public static string LoadFromLookup_FailedParsing_Value => Get();
         public static string LocalID => Get();
+        public static string Longitude => Get();
         public static string LookupDataOverridesMessage => Get();
         public static string Open => Get();
         public static string OpenPrepareUpdateEntriesAssitant => Get();
+        public static string Organization => Get();
         public static string PrepareUpdateEntries => Get();
         public static string Remove => Get();
         public static string RemoveLookupItem => Get();

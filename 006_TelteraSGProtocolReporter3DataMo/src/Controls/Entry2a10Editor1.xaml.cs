@@ -1,6 +1,6 @@
 /*
- * Fuel-cycle stages of a 2.a.(x) entry: Add puts the stage chosen in the lookup into the entry's list
- * once; Remove takes out the stage selected in the list.
+ * Fuel-cycle stages of a 2.a.(x) entry: Add puts the stage chosen in the LookupStringEditor into the
+ * entry's list once; Remove takes out the stage selected in the list.
  */
 using Teltera.SG.ProtocolReporter3.Controls.Common.Extensions;
 using Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes;
@@ -17,13 +17,14 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls
         public Entry2a10Editor1()
         {
             InitializeComponent();
+            FuelCycleStageEditor.SetParameter("LookupTable=Model FuelCycleStages2a10&LookupSelectedValuePath=FuelCycleStage");
         }
 
         private void AddFuelCycleStage_Click(object sender, RoutedEventArgs e)
         {
             var entry = this.GetEntry<Entry2a10>();
-            var stage = FuelCycleStageComboBox.SelectedValue as string;
-            if (entry is not null && !string.IsNullOrWhiteSpace(stage) && !entry.FuelCycleStages.Contains(stage))
+            var stage = FuelCycleStageEditor.Value as string;
+            if (entry is not null && !FuelCycleStageEditor.IsValueEmpty() && !entry.FuelCycleStages.Contains(stage))
             {
                 entry.FuelCycleStages.Add(stage);
             }

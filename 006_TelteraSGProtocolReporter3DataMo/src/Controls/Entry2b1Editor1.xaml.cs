@@ -1,7 +1,7 @@
 /*
  * R&D project details tab of a 2.b.(i) entry: title, ID, start and end periods, description and
  * fuel-cycle stages, bound to the Entry of the editor's DataContext. Add puts the stage chosen in
- * the lookup into the entry's list once; Remove takes out the stage selected in the list.
+ * the LookupStringEditor into the entry's list once; Remove takes out the stage selected in the list.
  */
 using Teltera.SG.ProtocolReporter3.Controls.Common.Extensions;
 using Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes;
@@ -18,13 +18,14 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls
         public Entry2b1Editor1()
         {
             InitializeComponent();
+            FuelCycleStageEditor.SetParameter("LookupTable=Model FuelCycleStages2b1&LookupSelectedValuePath=FuelCycleStage");
         }
 
         private void AddFuelCycleStage_Click(object sender, RoutedEventArgs e)
         {
             var entry = this.GetEntry<Entry2b1>();
-            var stage = FuelCycleStageComboBox.SelectedValue as string;
-            if (entry is not null && !string.IsNullOrWhiteSpace(stage) && !entry.FuelCycleStages.Contains(stage))
+            var stage = FuelCycleStageEditor.Value as string;
+            if (entry is not null && !FuelCycleStageEditor.IsValueEmpty() && !entry.FuelCycleStages.Contains(stage))
             {
                 entry.FuelCycleStages.Add(stage);
             }

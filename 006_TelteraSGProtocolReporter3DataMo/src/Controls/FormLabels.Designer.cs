@@ -113,6 +113,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string CarriedOutBy {
+            get {
+                return ResourceManager.GetString("CarriedOutBy", resourceCulture);
+            }
+        }
+        
         public static string ConditionedForm {
             get {
                 return ResourceManager.GetString("ConditionedForm", resourceCulture);
@@ -257,6 +263,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string InterimDestinations {
+            get {
+                return ResourceManager.GetString("InterimDestinations", resourceCulture);
+            }
+        }
+        
         public static string ItemIdentity {
             get {
                 return ResourceManager.GetString("ItemIdentity", resourceCulture);
@@ -344,6 +356,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string OriginalLocation {
             get {
                 return ResourceManager.GetString("OriginalLocation", resourceCulture);
+            }
+        }
+        
+        public static string OtherChemicalComposition {
+            get {
+                return ResourceManager.GetString("OtherChemicalComposition", resourceCulture);
             }
         }
         
