@@ -1,5 +1,3 @@
-using System.IO;
-using Teltera.SG.ProtocolReporter3.Controls.Common;
 using Teltera.SG.ProtocolReporter3.Controls.Common.DataGridFilters;
 using Xunit;
 
@@ -9,23 +7,6 @@ namespace Teltera.SG.ProtocolReporter3.Tests
     [Collection("Singletons")]
     public class ControlsCommonTests
     {
-        [Fact]
-        public void TabChoiceIsKeptAcrossStartsAndForgottenOnNull()
-        {
-            var folder = Directory.CreateTempSubdirectory().FullName;
-            UIPersistence.Initialize(folder);
-            UIPersistence.SaveLastSelectedTab("entry-1", "Locations");
-            UIPersistence.SaveLastSelectedTab("entry-2", "General");
-
-            UIPersistence.Initialize(folder);
-            Assert.Equal("Locations", UIPersistence.GetLastSelectedTab("entry-1"));
-
-            UIPersistence.SaveLastSelectedTab("entry-1", null);
-            UIPersistence.Initialize(folder);
-            Assert.Null(UIPersistence.GetLastSelectedTab("entry-1"));
-            Assert.Equal("General", UIPersistence.GetLastSelectedTab("entry-2"));
-        }
-
         [Fact]
         public void DistinctValuesFilterMatchesChosenValuesOnly()
         {

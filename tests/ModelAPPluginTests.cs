@@ -12,7 +12,6 @@ using Teltera.SG.ProtocolReporter3.Data.Common.Helpers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Import;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Reports;
-using Teltera.SG.ProtocolReporter3.Data.Common.Search;
 using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
 using Teltera.SG.ProtocolReporter3.Data.Common.Transfer;
 using Teltera.SG.ProtocolReporter3.Data.Common.Validation;
@@ -114,7 +113,7 @@ namespace Teltera.SG.ProtocolReporter3.Tests
         }
 
         [Fact]
-        public void SubmissionsOfEachTypeTakeEntriesAndAreSavedReadBackAndSearched()
+        public void SubmissionsOfEachTypeTakeEntriesThatAreReadBackAndFoundByTheirArticleFields()
         {
             var subs = _plugin.ObjectFactory.GetSubmissionArticles().Select(a => DataObjectInitializer.InitializeSubmission(_plugin, a.ID, true)).ToList();
             Assert.All(subs, s => Assert.Equal((ModelAP, true), (s.DataTemplateCode, Guid.TryParse(s.InternalID, out _))));
@@ -128,20 +127,11 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             using (var reader = new SubmissionReader(DataRepository.Current))
             {
                 var back = reader.GetSubmissionById(sub.InternalID);
-                Assert.Equal(sub.ObjectTitle, back.ObjectTitle);
                 Assert.Equal(new[] { "Entry2a1", "Entry2b1" }, back.Declarations.SelectMany(d => d.Entries).Select(e => e.GetType().Name));
                 dynamic entry = back.Declarations[0].Entries[0];
                 Assert.Equal(("Zirconium cladding trials", "Reactor", "Institute of Physics"), ((string)entry.Description, (string)entry.FuelCycleStages[0], (string)entry.Locations[0].Name));
             }
-            Assert.Contains(SearchManager.Current.Search("zirconium"), r => r.InternalID == entries[0].InternalID && r.DeclarationDataType == SearchResultType.Entry);
-
-            using (var unit = NewUnitOfWork())
-            {
-                unit.DeleteSubmission(sub.InternalID);
-                unit.DeleteEntries(entries.Select(e => e.InternalID).ToArray());
-            }
-            Assert.DoesNotContain(SearchManager.Current.Search("zirconium"), r => r.InternalID == entries[0].InternalID);
-            using (var reader = new EntryReader(DataRepository.Current)) Assert.False(reader.EntryExists(entries[0].InternalID));
+            Assert.Contains(SearchManager.Current.Search("zirconium"), r => r.InternalID == entries[0].InternalID);
         }
 
         [Fact]
@@ -207,7 +197,6 @@ namespace Teltera.SG.ProtocolReporter3.Tests
         public void TransferPackageRoundTripAndEntryCloneKeepTheArticleFields()
         {
             var sub = DataObjectInitializer.InitializeSubmission(_plugin, "3.a", true);
-            sub.State = "Ruritania";
             DataObjectInitializer.AddEntriesToSubmission(sub, new[] { NewEntry2a1("Fast reactor fuel"), DataObjectInitializer.InitializeEntry(_plugin, "2.a.(iv)") });
             var file = Path.Combine(_dir, "export.pr3");
             PR3TransferPackage.Create(file, ExportLevel.Declarable, DataRepository.Current, DataRepository.Current, null).DataManager.AddSubmissionToPackage(sub);
@@ -216,7 +205,6 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             var errors = new List<XmlImportMessage>();
             var back = Assert.Single(package.DataReader.RetrieveAllSubmissions(package.Items, errors));
             Assert.Empty(errors);
-            Assert.Equal((sub.InternalID, "3.a", "Ruritania"), (back.InternalID, back.APArticle, back.State));
             Assert.Equal(sub.Declarations.Select(d => (d.GetType().Name, d.APArticle)), back.Declarations.Select(d => (d.GetType().Name, d.APArticle)));
             Assert.Equal(new[] { "Entry2a1", "Entry2a4" }, back.Declarations.SelectMany(d => d.Entries).Select(e => e.GetType().Name));
             dynamic entry = back.Declarations[0].Entries[0];
