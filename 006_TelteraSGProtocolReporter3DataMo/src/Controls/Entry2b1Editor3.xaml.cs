@@ -1,6 +1,5 @@
 /*
- * Location tab of a 2.b.(i) entry: a row per location of the entry's Locations list, with the
- * coordinates of the selected row below it.
+ * Location tab of a 2.b.(i) entry: the entry's Locations list in a LocationListEditor.
  */
 using System.Windows.Controls;
 

@@ -89,6 +89,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string Building {
+            get {
+                return ResourceManager.GetString("Building", resourceCulture);
+            }
+        }
+        
         public static string BuildingID {
             get {
                 return ResourceManager.GetString("BuildingID", resourceCulture);
@@ -209,6 +215,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string FacilityLofCode {
+            get {
+                return ResourceManager.GetString("FacilityLofCode", resourceCulture);
+            }
+        }
+        
         public static string FacilityLOFInformation {
             get {
                 return ResourceManager.GetString("FacilityLOFInformation", resourceCulture);
@@ -308,6 +320,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string MinePlantInformation {
             get {
                 return ResourceManager.GetString("MinePlantInformation", resourceCulture);
+            }
+        }
+        
+        public static string Name {
+            get {
+                return ResourceManager.GetString("Name", resourceCulture);
             }
         }
         
@@ -497,6 +515,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string Room {
+            get {
+                return ResourceManager.GetString("Room", resourceCulture);
+            }
+        }
+        
         public static string SiteInformation {
             get {
                 return ResourceManager.GetString("SiteInformation", resourceCulture);
@@ -518,6 +542,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string StateTotalInformation {
             get {
                 return ResourceManager.GetString("StateTotalInformation", resourceCulture);
+            }
+        }
+        
+        public static string Subarea {
+            get {
+                return ResourceManager.GetString("Subarea", resourceCulture);
             }
         }
         
