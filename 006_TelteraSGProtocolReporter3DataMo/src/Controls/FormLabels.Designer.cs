@@ -89,6 +89,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string Building {
+            get {
+                return ResourceManager.GetString("Building", resourceCulture);
+            }
+        }
+        
         public static string BuildingID {
             get {
                 return ResourceManager.GetString("BuildingID", resourceCulture);
@@ -110,6 +116,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string Capacity {
             get {
                 return ResourceManager.GetString("Capacity", resourceCulture);
+            }
+        }
+        
+        public static string CarriedOutBy {
+            get {
+                return ResourceManager.GetString("CarriedOutBy", resourceCulture);
             }
         }
         
@@ -203,6 +215,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string FacilityLofCode {
+            get {
+                return ResourceManager.GetString("FacilityLofCode", resourceCulture);
+            }
+        }
+        
         public static string FacilityLOFInformation {
             get {
                 return ResourceManager.GetString("FacilityLOFInformation", resourceCulture);
@@ -257,6 +275,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string InterimDestinations {
+            get {
+                return ResourceManager.GetString("InterimDestinations", resourceCulture);
+            }
+        }
+        
         public static string ItemIdentity {
             get {
                 return ResourceManager.GetString("ItemIdentity", resourceCulture);
@@ -296,6 +320,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string MinePlantInformation {
             get {
                 return ResourceManager.GetString("MinePlantInformation", resourceCulture);
+            }
+        }
+        
+        public static string Name {
+            get {
+                return ResourceManager.GetString("Name", resourceCulture);
             }
         }
         
@@ -344,6 +374,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string OriginalLocation {
             get {
                 return ResourceManager.GetString("OriginalLocation", resourceCulture);
+            }
+        }
+        
+        public static string OtherChemicalComposition {
+            get {
+                return ResourceManager.GetString("OtherChemicalComposition", resourceCulture);
             }
         }
         
@@ -479,6 +515,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string Room {
+            get {
+                return ResourceManager.GetString("Room", resourceCulture);
+            }
+        }
+        
         public static string SiteInformation {
             get {
                 return ResourceManager.GetString("SiteInformation", resourceCulture);
@@ -500,6 +542,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string StateTotalInformation {
             get {
                 return ResourceManager.GetString("StateTotalInformation", resourceCulture);
+            }
+        }
+        
+        public static string Subarea {
+            get {
+                return ResourceManager.GetString("Subarea", resourceCulture);
             }
         }
         
