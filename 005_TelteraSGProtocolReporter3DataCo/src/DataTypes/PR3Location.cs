@@ -11,6 +11,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
     [PR3ExportableClass("Location")]
     public class PR3Location : IIndexable
     {
+        public PR3Location()
+        {
+            this.Coordinates = new GeoCoordinates();
+        }
+
         [PR3ExportableField(XmlExportStructure.SingleValueElement, ExportLevel = ExportLevel.Declarable, FieldType = XmlNodeRequired.Optional)]
         public string Name { get; set; }
         [PR3ExportableField(XmlExportStructure.SingleValueElement, ExportLevel = ExportLevel.Declarable, FieldType = XmlNodeRequired.Optional)]

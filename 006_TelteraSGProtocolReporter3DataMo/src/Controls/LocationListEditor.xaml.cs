@@ -34,7 +34,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls
         {
             if (ItemsSource is not null)
             {
-                ItemsSource.Add(new PR3Location { Coordinates = new GeoCoordinates() });
+                ItemsSource.Add(new PR3Location());
             }
         }
 
