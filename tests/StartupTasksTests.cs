@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
+using Teltera.SG.ProtocolReporter3.Controls.Commands;
 using Teltera.SG.ProtocolReporter3.Controls.Common;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Help;
@@ -158,6 +159,47 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             Assert.Contains(_messages, m => m.Contains("BrokenPlugin.dll"));
             Assert.DoesNotContain(_messages, m => m.Contains("Garbage.dll"));
             Assert.NotNull(PluginManager.Current.GetPlugin("ModelAP"));
+        }
+
+        [Fact]
+        public void RestoredBackupIsSearchedAfreshAtTheNextStartAndAFailedCopyRestartsNothing()
+        {
+            _ctx.QueueTask(new InitializeSettingsTask(), new LoadPluginsTask(), new InitializeDatabaseTask(), new InitializeSearchTask(), new OptimizeDatabaseTask(), new RebuildSearchIndexTask());
+            RunQueue();
+            PR3Submission Save(string title)
+            {
+                var sub = DataObjectInitializer.InitializeSubmission(PluginManager.Current.GetPlugin("ModelAP"), "3.a", true);
+                sub.ObjectTitle = title;
+                using (var unit = new UnitOfWork(DataRepository.Current))
+                {
+                    unit.InjectSearchManager(SearchManager.Current);
+                    unit.SaveSubmission(sub);
+                }
+                return sub;
+            }
+            var kept = Save("Zirconium survey");
+            var backup = Path.Combine(_appData, "data", "ProtocolReporter3.backup");
+            File.Copy(SettingsManager.Current.DatabaseSettings.DatabaseLocation, backup);
+            var lost = Save("Hafnium survey");
+
+            // The main window's restore: its callback restarts the program, its error callback shows the message.
+            int restarts = 0;
+            var errors = new List<string>();
+            var restore = new DatabaseFileCommand(DatabaseFileCommandMode.Restore, c => restarts++, errors.Add);
+            using (File.Open(backup, FileMode.Open, FileAccess.Read, FileShare.None))
+                restore.RestoreFrom(backup);
+            Assert.Single(errors);
+            Assert.Equal(0, restarts);
+            Assert.False(SettingsManager.Current.DatabaseSettings.DatabaseLocationChanged);
+
+            restore.RestoreFrom(backup);
+            Assert.Equal(1, restarts);
+
+            // The next start reads the saved settings, reopens the restored database and rebuilds the search index.
+            _ctx.QueueTask(new InitializeSettingsTask(), new InitializeDatabaseTask(), new InitializeSearchTask(), new OptimizeDatabaseTask(), new RebuildSearchIndexTask());
+            RunQueue();
+            Assert.Contains(SearchManager.Current.Search("zirconium"), r => r.InternalID == kept.InternalID);
+            Assert.DoesNotContain(SearchManager.Current.Search("hafnium"), r => r.InternalID == lost.InternalID);
         }
     }
 }

@@ -143,6 +143,17 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Commands
                                                                 title: "Choose a database backup file");
             if (backupFile == null) return;
 
+            RestoreFrom(backupFile);
+        }
+
+        /// <summary>
+        /// Copies the backup over the database and saves the settings with the location marked as changed, so the
+        /// next start reconnects and rebuilds the search index. The callback (the restart) runs only after a
+        /// successful copy.
+        /// </summary>
+        public void RestoreFrom(string backupFile)
+        {
+            var dbLocation = SettingsManager.Current.DatabaseSettings.DatabaseLocation;
             if (!File.Exists(backupFile)) return;
             try
             {
@@ -158,11 +169,13 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Commands
             {
                 if (CallbackOnError != null)
                     CallbackOnError(e.Message);
+                return;
             }
 
             ChangedFilePath = dbLocation;
             SettingsManager.Current.DatabaseSettings.DatabaseLocation = ChangedFilePath;
             SettingsManager.Current.DatabaseSettings.DatabaseLocationChanged = true;   // force reconnection
+            SettingsManager.Current.SaveChanges();
 
             if (Callback != null)
                 Callback(this);
