@@ -610,6 +610,14 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         {
         }
 
+        /// <summary>
+        /// Each mode choice of ExportModePage carries its mode in Tag; leaving the page routes by it.
+        /// </summary>
+        private void ExportMode_Checked(object sender, RoutedEventArgs e)
+        {
+            _model.ExportMode = (ExportTransferPackageWizardMode)((FrameworkElement)sender).Tag;
+        }
+
         bool? _finish = null;
 
         /// <summary>

@@ -54,7 +54,6 @@ namespace Teltera.SG.ProtocolReporter3
         public static string EditLargeNumberOfEntries => Get();
         public static string EditLargeNumberOfSubmissions => Get();
         public static string EditSubmissions => Get();
-        public static string HelpHints => Get();
         public static string InternalLookupLoadFailedWarning => Get();
         public static string LogDebug_TestForDatabaseLock => Get();
         public static string LogInfo_DeleteDatabaseLockFailed => Get();
