@@ -257,9 +257,9 @@ namespace Teltera.SG.ProtocolReporter3
 
 		private void CanExecuteSelectStatusChangeCommand(object sender, CanExecuteRoutedEventArgs e)
 		{
-			// Enabled only when the parameter is an entry or submission status and the grid has a
-			// selection; Handled stops further routing of the query.
-			e.CanExecute = (e.Parameter is PR3EntryStatus || e.Parameter is PR3SubmissionStatus) && DataGridView.SelectedItems.Count > 0;
+			// Enabled only when the parameter is an entry or submission status (or an entry type) and
+			// the grid has a selection; Handled stops further routing of the query.
+			e.CanExecute = (e.Parameter is PR3EntryStatus || e.Parameter is PR3SubmissionStatus || e.Parameter is PR3EntryType) && DataGridView.SelectedItems.Count > 0;
 			e.Handled = true;
 		}
 
@@ -289,6 +289,12 @@ namespace Teltera.SG.ProtocolReporter3
 					DataGridView.SelectedItems.OfType<PR3Submission>().ToList(),
 					(PR3SubmissionStatus)e.Parameter
 				);
+			}
+			else if (e.Parameter is PR3EntryType)
+			{
+				e.Handled = true;
+
+				EntryTypeChange(DataGridView.SelectedItems.OfType<PR3Entry>().ToList(), (PR3EntryType)e.Parameter);
 			}
 		}
 
