@@ -50,6 +50,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         public static string ChooseContributorLookupFile => Get();
         public static string ChooseStateLookupFile => Get();
         public static string ConfirmLookupUninstall => Get();
+        public static string ContributorMode => Get();
         public static string CreateUpdateSubmission => Get();
         public static string CreateUpdateSubmissionWarning => Get();
         public static string Database => Get();
@@ -204,6 +205,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         public static string Some => Get();
         public static string SortOrder => Get();
         public static string Source => Get();
+        public static string SRAMode => Get();
         public static string State => Get();
         public static string Status => Get();
         public static string Submission => Get();
