@@ -246,6 +246,11 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                     EntryType.SelectedItem = _model.Entry.EntryType;
                     _entryTypeSelectionChangeHandled = false;
                     break;
+                case "StatusChangeOptions":
+                    // Entry.Status raises no change of its own; StatusChanged() follows every
+                    // status change, so the status text is read again here.
+                    StatusTextBox.GetBindingExpression(TextBlock.TextProperty).UpdateTarget();
+                    break;
                 default: break;
             }
         }
