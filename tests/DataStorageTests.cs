@@ -4,6 +4,7 @@ using System.Linq;
 using SQLite;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Search;
+using Teltera.SG.ProtocolReporter3.Data.Common.Storage;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Search;
 using Teltera.SG.ProtocolReporter3.Data.Storage.DataSources;
@@ -125,6 +126,26 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             var copy = new MemoryStream();
             using (var reader = new AttachmentReader(DataRepository.Current)) reader.RetrieveAttachment(first, copy);
             Assert.Equal(bytes, copy.ToArray());
+        }
+
+        [Fact]
+        public void AttachmentOfASavedEntryOutlivesTheNextStartUntilItsDocumentIsRemoved()
+        {
+            string id;
+            using (var manager = new AttachmentManager(DataRepository.Current)) id = manager.SaveAttachment(new MemoryStream(new byte[] { 1, 2, 3 }));
+            var entry = new PR3Entry { InternalID = Guid.NewGuid().ToString(), DataTemplateCode = "T", APArticle = "2.a.(i)" };
+            entry.DocumentReferences.Add(new PR3Document { Title = "scan", FileExtension = ".pdf", AttachedDataID = id });
+            using (var unit = NewUnitOfWork()) unit.SaveEntry(entry);
+
+            // Opening the database again deletes the attachments that nothing refers to.
+            DataRepository.Initialize(new SqliteSource(DbPath));
+            using (var reader = new AttachmentReader(DataRepository.Current)) reader.RetrieveAttachment(id, new MemoryStream());
+
+            entry.DocumentReferences.Clear();
+            using (var unit = NewUnitOfWork()) unit.SaveEntry(entry);
+            DataRepository.Initialize(new SqliteSource(DbPath));
+            using (var reader = new AttachmentReader(DataRepository.Current))
+                Assert.Throws<AttachmentException>(() => reader.RetrieveAttachment(id, new MemoryStream()));
         }
 
         [Fact]
