@@ -59,6 +59,18 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string AgencyRequestDate {
+            get {
+                return ResourceManager.GetString("AgencyRequestDate", resourceCulture);
+            }
+        }
+        
+        public static string AgencyRequestNumber {
+            get {
+                return ResourceManager.GetString("AgencyRequestNumber", resourceCulture);
+            }
+        }
+        
         public static string AgencyRequestsOrAgreements {
             get {
                 return ResourceManager.GetString("AgencyRequestsOrAgreements", resourceCulture);
@@ -131,6 +143,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string Contents {
+            get {
+                return ResourceManager.GetString("Contents", resourceCulture);
+            }
+        }
+        
         public static string Coordinates {
             get {
                 return ResourceManager.GetString("Coordinates", resourceCulture);
@@ -146,6 +164,18 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string DeclarableComments {
             get {
                 return ResourceManager.GetString("DeclarableComments", resourceCulture);
+            }
+        }
+        
+        public static string DegreeToWhichObjectivesMet {
+            get {
+                return ResourceManager.GetString("DegreeToWhichObjectivesMet", resourceCulture);
+            }
+        }
+        
+        public static string Description {
+            get {
+                return ResourceManager.GetString("Description", resourceCulture);
             }
         }
         
@@ -185,6 +215,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string ExpectedDate {
+            get {
+                return ResourceManager.GetString("ExpectedDate", resourceCulture);
+            }
+        }
+        
         public static string ExportDate {
             get {
                 return ResourceManager.GetString("ExportDate", resourceCulture);
@@ -218,6 +254,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string FacilityLofCode {
             get {
                 return ResourceManager.GetString("FacilityLofCode", resourceCulture);
+            }
+        }
+        
+        public static string FacilityLofIdentifiers {
+            get {
+                return ResourceManager.GetString("FacilityLofIdentifiers", resourceCulture);
             }
         }
         
@@ -263,6 +305,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string IntendedApplication {
+            get {
+                return ResourceManager.GetString("IntendedApplication", resourceCulture);
+            }
+        }
+        
         public static string IntendedUse {
             get {
                 return ResourceManager.GetString("IntendedUse", resourceCulture);
@@ -296,6 +344,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string Locations {
             get {
                 return ResourceManager.GetString("Locations", resourceCulture);
+            }
+        }
+        
+        public static string ManagedAccess {
+            get {
+                return ResourceManager.GetString("ManagedAccess", resourceCulture);
             }
         }
         
@@ -350,6 +404,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string NumberOfItems {
             get {
                 return ResourceManager.GetString("NumberOfItems", resourceCulture);
+            }
+        }
+        
+        public static string Objectives {
+            get {
+                return ResourceManager.GetString("Objectives", resourceCulture);
             }
         }
         
@@ -419,6 +479,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string PreviousUse {
+            get {
+                return ResourceManager.GetString("PreviousUse", resourceCulture);
+            }
+        }
+        
         public static string Processing {
             get {
                 return ResourceManager.GetString("Processing", resourceCulture);
@@ -428,6 +494,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string ProcessingLocation {
             get {
                 return ResourceManager.GetString("ProcessingLocation", resourceCulture);
+            }
+        }
+        
+        public static string ProcessingPurpose {
+            get {
+                return ResourceManager.GetString("ProcessingPurpose", resourceCulture);
             }
         }
         
@@ -509,6 +581,18 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string RelatedSiteName {
+            get {
+                return ResourceManager.GetString("RelatedSiteName", resourceCulture);
+            }
+        }
+        
+        public static string RelationshipOfActivityToState {
+            get {
+                return ResourceManager.GetString("RelationshipOfActivityToState", resourceCulture);
+            }
+        }
+        
         public static string Response {
             get {
                 return ResourceManager.GetString("Response", resourceCulture);
@@ -521,9 +605,33 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string SiteAddress {
+            get {
+                return ResourceManager.GetString("SiteAddress", resourceCulture);
+            }
+        }
+        
+        public static string SiteCode {
+            get {
+                return ResourceManager.GetString("SiteCode", resourceCulture);
+            }
+        }
+        
+        public static string SiteHolidays {
+            get {
+                return ResourceManager.GetString("SiteHolidays", resourceCulture);
+            }
+        }
+        
         public static string SiteInformation {
             get {
                 return ResourceManager.GetString("SiteInformation", resourceCulture);
+            }
+        }
+        
+        public static string SiteName {
+            get {
+                return ResourceManager.GetString("SiteName", resourceCulture);
             }
         }
         
@@ -551,6 +659,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
             }
         }
         
+        public static string TypeOfItems {
+            get {
+                return ResourceManager.GetString("TypeOfItems", resourceCulture);
+            }
+        }
+        
         public static string Use {
             get {
                 return ResourceManager.GetString("Use", resourceCulture);
@@ -572,6 +686,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls {
         public static string Weight {
             get {
                 return ResourceManager.GetString("Weight", resourceCulture);
+            }
+        }
+        
+        public static string WorkingHours {
+            get {
+                return ResourceManager.GetString("WorkingHours", resourceCulture);
             }
         }
     }
