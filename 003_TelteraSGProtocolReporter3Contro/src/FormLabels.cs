@@ -42,10 +42,12 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
         public static string Delete => Get();
         public static string DeleteEntriesWithReference_GroupedNo => Get();
         public static string DeleteEntriesWithReference_GroupedYes => Get();
+        public static string DoNotShowThisMessageAgain => Get();
         public static string DontSave => Get();
         public static string Edit => Get();
         public static string EditableLookupData => Get();
         public static string EntryNo => Get();
+        public static string ExpandRibbon => Get();
         public static string ExportLookupFileSuccessWarning => Get();
         public static string Help => Get();
         public static string Involvement => Get();
@@ -57,6 +59,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
         public static string LocalID => Get();
         public static string Longitude => Get();
         public static string LookupDataOverridesMessage => Get();
+        public static string MinimizeRibbon => Get();
         public static string Open => Get();
         public static string OpenPrepareUpdateEntriesAssitant => Get();
         public static string Organization => Get();
