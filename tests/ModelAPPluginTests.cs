@@ -10,6 +10,7 @@ using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Help;
 using Teltera.SG.ProtocolReporter3.Data.Common.Helpers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Import;
+using Teltera.SG.ProtocolReporter3.Data.Common.Lookups;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Reports;
 using Teltera.SG.ProtocolReporter3.Data.Common.Templates;
@@ -174,6 +175,24 @@ namespace Teltera.SG.ProtocolReporter3.Tests
                 ((dynamic)entry).Description = " ";
                 var error = Assert.Single(manager.ValidateEntry(entry), r => r.MessageType == ValidationMessageType.Error);
                 Assert.Equal(("Description", "Description is blank."), (error.FieldPath, error.MessageText));
+            }
+        }
+
+        [Fact]
+        public void Entry2a7IntendedUseCodeMissingFromThePluginsExemptionsLookupGivesAWarning()
+        {
+            // The plug-in's own lookup file table, under the name its 2.a.(vii) rule checks.
+            var table = _plugin.CreateLookupFileTables().Single(t => t.ID == "Model IntendedUseCodes-Exemptions");
+            table.LookupData = new[] { new Dictionary<string, string> { { "Value", "E1" } } };
+            LookupManager.Current.LoadLookupFile(new LookupFile { LookupLists = new[] { table } }, 0);
+            var entry = DataObjectInitializer.InitializeEntry(_plugin, "2.a.(vii)");
+            using (var manager = new ValidationManager(DataRepository.Current))
+            {
+                ((dynamic)entry).IntendedUseCode = "E9";
+                var warning = Assert.Single(manager.ValidateEntry(entry), r => r.FieldPath == "IntendedUseCode" && r.MessageType == ValidationMessageType.Warning);
+                Assert.Equal("Intended use code was not found in lookup list.", warning.MessageText);
+                ((dynamic)entry).IntendedUseCode = "E1";
+                Assert.DoesNotContain(manager.ValidateEntry(entry), r => r.FieldPath == "IntendedUseCode");
             }
         }
 

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
 {
     /// <summary>
@@ -21,7 +23,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
         public static LookupStructure CreateFacilities()
         {
             return new LookupStructure("Facilities", "Facilities", "FacilityCode", LookupTableType.Editable,
-                new[] { "FacilityCode" });
+                new[] { "FacilityCode" },
+                new[] { "Active" },
+                new Dictionary<string, object> { { "Active", true } });
         }
 
         public static LookupStructure CreateBuildings()
@@ -33,7 +37,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
         public static LookupStructure CreateLOFs()
         {
             return new LookupStructure("LOFs", "Locations Outside Facilities", "LOFCode", LookupTableType.Editable,
-                new[] { "LOFCode", "MBACode", "KMPCode", "LOCID" });
+                new[] { "LOFCode", "MBACode", "KMPCode", "LOCID" },
+                new[] { "Active" },
+                new Dictionary<string, object> { { "Active", true } });
         }
 
         public static LookupStructure CreateMinePlant()

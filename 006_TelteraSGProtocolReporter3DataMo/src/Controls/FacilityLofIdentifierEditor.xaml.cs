@@ -77,6 +77,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls
         public FacilityLofIdentifierEditor()
         {
             InitializeComponent();
+            FacilityCodeField.FilterFunction = FacilityCodeField_FilterFunction;
+            LOFCodeField.FilterFunction = LOFCodeField_FilterFunction;
+            MBACodeField.FilterFunction = MBACodeField_FilterFunction;
+            KMPCodeField.FilterFunction = KMPCodeField_FilterFunction;
+            LOCIDField.FilterFunction = LOCIDField_FilterFunction;
         }
 
         private void FacilityLofIdentifierEditor_Loaded(object sender, RoutedEventArgs e)

@@ -65,7 +65,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Lookups
 
         public static LookupFileTable CreateIntendedUseCodesExemptions()
         {
-            return CreateIntendedUseCodesExemptions("Model IntendedUseCodesExemptions", new List<Tuple<string, string>>());
+            return CreateIntendedUseCodesExemptions("Model IntendedUseCodes-Exemptions", new List<Tuple<string, string>>());
         }
 
         public static LookupFileTable CreateExemptions()

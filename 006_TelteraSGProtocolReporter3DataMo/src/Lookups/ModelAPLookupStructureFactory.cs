@@ -75,7 +75,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Lookups
 
         public static LookupStructure CreateIntendedUseCodesExemptions()
         {
-            return new LookupStructure("Model IntendedUseCodesExemptions", "Intended Use Codes (Exemptions)", "Value", LookupTableType.NonEditable,
+            return new LookupStructure("Model IntendedUseCodes-Exemptions", "Intended Use Codes (Exemptions)", "Value", LookupTableType.NonEditable,
                 new[] { "Value", "Description" });
         }
 
