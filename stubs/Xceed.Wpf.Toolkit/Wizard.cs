@@ -123,8 +123,9 @@ namespace Xceed.Wpf.Toolkit
         }
 
         /// <summary>
-        /// Raises Leave on the old page and Enter on the new one. A Leave or Enter handler may set
-        /// CurrentPage again; the loop then follows it, so the page it ends on is the one entered.
+        /// Raises Leave on the old page, then PageChanged and Enter on the new one. A Leave or Enter
+        /// handler may set CurrentPage again; the loop then follows it, raising PageChanged for each
+        /// page passed through before its Enter.
         /// </summary>
         private void OnCurrentPageChanged(WizardPage left)
         {
@@ -145,6 +146,7 @@ namespace Xceed.Wpf.Toolkit
                     {
                         continue;
                     }
+                    PageChanged?.Invoke(this, new RoutedEventArgs());
                     page?.Raise(true);
                     left = page;
                 }
@@ -155,7 +157,6 @@ namespace Xceed.Wpf.Toolkit
                 _changingPage = false;
             }
             UpdateButtons();
-            PageChanged?.Invoke(this, new RoutedEventArgs());
         }
 
         internal void UpdateButtons()
