@@ -22,6 +22,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         public static string AddDeclarationMenuTooltip_Unlimited => Get();
         public static string AddExistingEntries => Get();
         public static string AgencyExport => Get();
+        public static string AgencyExport_ConfirmLeaveValidation => Get();
         public static string AgencyExportFailed => Get();
         public static string All => Get();
         public static string AllOtherStatuses => Get();
@@ -155,6 +156,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         public static string ImportSuccess => Get();
         public static string ImportTransferPackageFailure => Get();
         public static string ImportTransferPackageSuccess => Get();
+        public static string ImportType => Get();
         public static string INFCIRC => Get();
         public static string InitialSettings => Get();
         public static string InitialSettings_Warning => Get();

@@ -118,7 +118,7 @@ namespace Xceed.Wpf.Toolkit
 
     /// <summary>
     /// A drop-down of check boxes, one per item. SelectedItems is SelectedItemsOverride when that is set,
-    /// else a list of its own; the closed box lists the checked items.
+    /// else a list of its own; the closed box lists the checked items (by DisplayMemberPath when set).
     /// </summary>
     public class CheckComboBox : ItemsControl
     {
@@ -186,7 +186,8 @@ namespace Xceed.Wpf.Toolkit
             }
             if (GetTemplateChild("PART_Text") is TextBlock text)
             {
-                text.Text = string.Join(", ", Items.Cast<object>().Where(SelectedItems.Contains));
+                text.Text = string.Join(", ", Items.Cast<object>().Where(SelectedItems.Contains)
+                    .Select(i => string.IsNullOrEmpty(DisplayMemberPath) ? i : i?.GetType().GetProperty(DisplayMemberPath)?.GetValue(i)));
             }
         }
 
