@@ -189,5 +189,14 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             Set("EndDate", new DateTime(2023, 1, 1));
             Assert.NotNull(config.ValidateParameters());
         }
+
+        [Fact]
+        public void NewEntryWizardsFinalReportAnswerGivesFinalReportTrue()
+        {
+            // The wizard's combo box gives the model the chosen answer's IsFinalReport (its SelectedValuePath).
+            var model = new NewEntryWizardModel();
+            model.IsFinalReport = model.FinalReportAnswers.Single(a => a.AnswerText == Controls.FormLabels.EntryWizardActivityFinalReportAnswerIsFinal).IsFinalReport;
+            Assert.True(model.IsFinalReport);
+        }
     }
 }

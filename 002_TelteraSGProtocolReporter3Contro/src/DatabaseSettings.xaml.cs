@@ -12,8 +12,9 @@ namespace Teltera.SG.ProtocolReporter3.Controls
 {
     /// <summary>
     /// Settings section for the database file: new, open (switch), backup and restore through
-    /// DatabaseFileCommand. The commands change SettingsManager.DatabaseSettings at once; a new, opened or
-    /// restored database needs a restart, which SaveChanges reports (and HasChanges until then).
+    /// DatabaseFileCommand. The commands change SettingsManager.DatabaseSettings at once; a new or opened
+    /// database needs a restart, which SaveChanges reports (and HasChanges until then). A restore closes
+    /// the database and search index at once, so it restarts the program as the main window's restore does.
     /// </summary>
     public partial class DatabaseSettings : UserControl, ISettingsWindowSection
     {
@@ -25,7 +26,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             NewDatabaseButton.Command = new DatabaseFileCommand(DatabaseFileCommandMode.CreateAndSwitch, OnDatabaseChanged, OnError);
             OpenDatabaseButton.Command = new DatabaseFileCommand(DatabaseFileCommandMode.Switch, OnDatabaseChanged, OnError);
             BackupDatabaseButton.Command = new DatabaseFileCommand(DatabaseFileCommandMode.Backup, null, OnError);
-            RestoreDatabaseButton.Command = new DatabaseFileCommand(DatabaseFileCommandMode.Restore, OnDatabaseChanged, OnError);
+            RestoreDatabaseButton.Command = new DatabaseFileCommand(DatabaseFileCommandMode.Restore, c => EditorWindowManager.Restart(), OnError);
             ShowLocation();
         }
 

@@ -158,6 +158,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         public static string INFCIRC => Get();
         public static string InitialSettings => Get();
         public static string InitialSettings_Warning => Get();
+        public static string InternalComments => Get();
         public static string InternalData => Get();
         public static string KeyTag => Get();
         public static string KeyWarning => Get();

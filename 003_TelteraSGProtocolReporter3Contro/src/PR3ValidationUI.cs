@@ -115,10 +115,21 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
         private static void OnValidationPathChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var element = d as FrameworkElement;
-            if (element == null || element is Window || element.GetValue(ValidationAdornerProperty) != null)
+            if (element == null || element is Window)
                 return;
 
-            var adorner = new PR3ValidationAdorner(element);
+            // A bound path that changes (the selected declaration's) is brought to its adorner.
+            var adorner = (PR3ValidationAdorner)element.GetValue(ValidationAdornerProperty);
+            if (adorner != null)
+            {
+                adorner.SetCurrentValidationPath((string)e.NewValue);
+                var current = Window.GetWindow(element);
+                if (current != null)
+                    adorner.UpdateValidationResult(GetLastValidationResults(current));
+                return;
+            }
+
+            adorner = new PR3ValidationAdorner(element);
             SetValidationAdorner(element, adorner);
 
             // The window is known only once the element is loaded.

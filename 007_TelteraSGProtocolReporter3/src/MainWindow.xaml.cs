@@ -6,6 +6,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using Teltera.SG.ProtocolReporter3.Controls;
@@ -13,6 +14,7 @@ using Teltera.SG.ProtocolReporter3.Controls.Commands;
 using Teltera.SG.ProtocolReporter3.Controls.Common;
 using Teltera.SG.ProtocolReporter3.Controls.Models;
 using Teltera.SG.ProtocolReporter3.Controls.Reports;
+using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
 using Teltera.SG.ProtocolReporter3.Models;
 using Teltera.SG.ProtocolReporter3.SoftwareLicenses;
@@ -43,12 +45,16 @@ namespace Teltera.SG.ProtocolReporter3
         }
 
         /// <summary>
-        /// Refreshes the data manager once the prepare-update-entries wizard has made its entries.
+        /// Refreshes the data manager once the prepare-update-entries wizard has made its entries,
+        /// and opens the update submission it made, if any, in the submission editor.
         /// </summary>
         public void PrepareUpdateEntriesModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "Results")
-                DataManagerView.TriggerDataUpdate();
+            if (e.PropertyName != "Results")
+                return;
+            DataManagerView.TriggerDataUpdate();
+            foreach (var submission in (((PrepareUpdateEntriesWizardModel)sender).Results ?? Enumerable.Empty<IDeclarationData>()).OfType<PR3Submission>())
+                EditorWindowManager.OpenSubmissionWindow(this, submission.InternalID, false);
         }
 
         #region Closing and restart

@@ -145,7 +145,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
         {
             try
             {
-                System.Diagnostics.Process.Start(fullPath);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(fullPath) { UseShellExecute = true });
             }
             catch (System.ComponentModel.Win32Exception win32Exception)
             {

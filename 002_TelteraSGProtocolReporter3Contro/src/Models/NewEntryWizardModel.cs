@@ -44,8 +44,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
 			// jira PR3-1  Designate that 'final' fields are for entries that report on 'everything'
 			FinalReportAnswers = new List<FinalReportSelection>()
 				{
-					new FinalReportSelection(false, FormLabels.EntryWizardActivityFinalReportAnswerIsFinal),
-					new FinalReportSelection(true, FormLabels.EntryWizardActivityFinalReportAnswerIsNotFinal)
+					new FinalReportSelection(true, FormLabels.EntryWizardActivityFinalReportAnswerIsFinal),
+					new FinalReportSelection(false, FormLabels.EntryWizardActivityFinalReportAnswerIsNotFinal)
 				};
 
 			// jira PR3-17  Identification - Default to contributor in settings
