@@ -269,6 +269,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         public static string Template => Get();
         public static string Title => Get();
         public static string TransferPackageExport => Get();
+        public static string TransferPackageExport_ConfirmLeaveValidation => Get();
         public static string TransferPackageExport_SetEntryStatus => Get();
         public static string TransferPackageExport_SetSubmissionStatus => Get();
         public static string TransferPackageExportEntriesSelect => Get();
