@@ -391,8 +391,10 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                     WorkComplete(this, e.Result);
                 }
                 // Navigation follows the WorkComplete handler, so the handler can still read this
-                // page's state before the next page is entered.
-                NextWizardPage();
+                // page's state before the next page is entered; a handler that moved the wizard
+                // itself (ExportTransferPackageWizard skipping empty validation) keeps its page.
+                if (((Wizard)Parent).CurrentPage == this)
+                    NextWizardPage();
             }
         }
 
