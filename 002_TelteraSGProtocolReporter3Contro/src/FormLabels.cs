@@ -177,6 +177,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         public static string LookupFileSelectedCurrent => Get();
         public static string NextSteps => Get();
         public static string NoLookupFile => Get();
+        public static string Notes => Get();
         public static string OpenAttachedFile => Get();
         public static string OpenSelected => Get();
         public static string PrepareUpdateEntries => Get();

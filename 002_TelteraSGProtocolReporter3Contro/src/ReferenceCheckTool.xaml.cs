@@ -141,6 +141,16 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             }
         }
 
+        /// <summary>
+        /// The Matches column holds an array of resolved references; its cells list them by their
+        /// descriptions (MatchesTemplate) instead of showing the array's type name.
+        /// </summary>
+        private void ReferencesGrid_AutoGeneratingColumn(object sender, DataGridAutoGeneratingColumnEventArgs e)
+        {
+            if (e.PropertyName == "Matches")
+                e.Column = new DataGridTemplateColumn() { Header = e.Column.Header, CellTemplate = (DataTemplate)FindResource("MatchesTemplate") };
+        }
+
         #endregion
 
         #region property change event implementation
