@@ -70,8 +70,13 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
             string text = Text;
             DisplayMemberPath = LookupDisplayMemberPath ?? LookupSelectedValuePath;
             SelectedValuePath = LookupSelectedValuePath;
-            ItemsSource = view.Cast<DataRowView>().Where(r => FilterFunction == null || FilterFunction(r.Row)).ToList();
+            var rows = view.Cast<DataRowView>().Where(r => FilterFunction == null || FilterFunction(r.Row)).ToList();
+            ItemsSource = rows;
             SetCurrentValue(TextProperty, text);
+            // A text bound before the rows were listed selected no row, and a box that is not
+            // editable shows only its selected row.
+            if (SelectedIndex < 0 && !string.IsNullOrEmpty(text) && DisplayMemberPath != null)
+                SetCurrentValue(SelectedIndexProperty, rows.FindIndex(r => Convert.ToString(r[DisplayMemberPath]) == text));
         }
 
         private void OnEditTextChanged(object sender, TextChangedEventArgs e)
