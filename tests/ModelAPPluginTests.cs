@@ -179,6 +179,21 @@ namespace Teltera.SG.ProtocolReporter3.Tests
         }
 
         [Fact]
+        public void SubmissionWhoseDeclarationNumbersOverlapASavedOneOfItsStateGetsTheOverlapWarning()
+        {
+            PR3Submission NewSubmission()
+            {
+                var sub = DataObjectInitializer.InitializeSubmission(_plugin, "3.a", true);
+                (sub.State, sub.StateCode, sub.InitialDeclarationNumber) = ("Ruritania", "RU", 1);
+                DataObjectInitializer.AddEntriesToSubmission(sub, new[] { NewEntry2a1("Neutron scattering studies") });
+                return sub;
+            }
+            using (var unit = NewUnitOfWork()) unit.SaveSubmission(NewSubmission());
+            using (var manager = new ValidationManager(DataRepository.Current))
+                Assert.Contains(manager.ValidateSubmission(NewSubmission()), r => r.FieldPath == "Declarations" && r.MessageType == ValidationMessageType.Warning && r.MessageText.Contains("Ruritania state (RU)"));
+        }
+
+        [Fact]
         public void Entry2a7IntendedUseCodeMissingFromThePluginsExemptionsLookupGivesAWarning()
         {
             // The plug-in's own lookup file table, under the name its 2.a.(vii) rule checks.
@@ -216,6 +231,26 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             dynamic first = declaration.Entries[0], second = declaration.Entries[1];
             Assert.Equal(("Neutron scattering studies", "Lab 3, Institute of Physics", 7), ((string)first.Description, (string)first.Locations[0].Address, (int?)first.DeclarationNumber));
             Assert.Equal(("Isotope separation", "Second year", PR3EntryStatus.Draft), ((string)second.Description, (string)second.DeclarableComments, (PR3EntryStatus)second.Status));
+        }
+
+        [Fact]
+        public void LegacyStateTotalOperationAnd2a7IntendedUseCodeAreTakenFromTheirOwnLookups()
+        {
+            var tables = _plugin.CreateLookupFileTables().Where(t => t.ID == "Model StateTotalOperations" || t.ID == "Model IntendedUseCodes-Exemptions").ToList();
+            tables.ForEach(t => t.LookupData = new[] { new Dictionary<string, string> { { "Value", t.ID.EndsWith("Operations") ? "Refining" : "E1" } } });
+            LookupManager.Current.LoadLookupFile(new LookupFile { LookupLists = tables }, 0);
+            var text = @"Protocol Article\Declaration Number\Entry\Status\Operation\Intended Use Code
+2.a.(v)\1\0\\\
+2.a.(v)\1\1\total\Refining\
+2.a.(vii)\2\0\\\
+2.a.(vii)\2\1\\\E1
+";
+            var legacy = _plugin.LegacyDataObjectFactory;
+            var old = legacy.LegacyImport.ImportLegacySubmission(LegacyImportBase.DELIMITED_TEXT_SPEC, "pr2.txt", new MemoryStream(Encoding.UTF8.GetBytes(text)));
+            var sub = legacy.LegacyTransform.TransformLegacySubmission(old, PR3SubmissionStatus.Draft, PR3EntryStatus.Draft, CultureInfo.InvariantCulture);
+
+            dynamic total = sub.Declarations.Single(d => d.APArticle == "2.a.(v)").Entries.Single(), exempted = sub.Declarations.Single(d => d.APArticle == "2.a.(vii)").Entries.Single();
+            Assert.Equal(("Entry2a5StateTotal", "Refining", "E1"), ((string)total.GetType().Name, (string)total.Operation, (string)exempted.IntendedUseCode));
         }
 
         [Fact]

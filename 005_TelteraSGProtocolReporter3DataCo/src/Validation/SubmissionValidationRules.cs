@@ -443,7 +443,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Validation
 																				submission.InternalID);
 
 					string msg = (!string.IsNullOrWhiteSpace(submission.State)) ?
-						(string.Format(ValidationMessages.DeclarationNumberOverlap_WithState, nextDecNumber, submission.State))
+						(string.Format(ValidationMessages.DeclarationNumberOverlap_WithState, submission.State, submission.StateCode, nextDecNumber))
 						: (string.Format(ValidationMessages.DeclarationNumberOverlap, nextDecNumber));
 
 					ctx.AddResult("Declarations",

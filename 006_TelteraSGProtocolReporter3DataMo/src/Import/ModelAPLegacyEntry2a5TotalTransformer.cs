@@ -1,6 +1,6 @@
 /*
  * Fills a state-total mining entry from legacy data in two independent steps. The operation must
- * match a row of the mine and plant operations table; it is then copied from that row and its
+ * match a row of the state total operations table; it is then copied from that row and its
  * tracked item is marked Visited. The production figure is read through the shared tracker using
  * the constructor's culture.
  */
@@ -45,9 +45,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Import
             if (legacyDataItemTracked != null)
             {
                 // The operation is checked against the Value column of "Model
-                // MinePlantOperations", and an unmatched operation is left unset with its tracked
+                // StateTotalOperations", and an unmatched operation is left unset with its tracked
                 // item unvisited.
-                System.Data.DataRow operation = LookupHelpers.GetRowByQuery("Model MinePlantOperations", new System.Collections.Generic.Dictionary<string, object> { { "Value", legacyDataItemTracked.Value } });
+                System.Data.DataRow operation = LookupHelpers.GetRowByQuery("Model StateTotalOperations", new System.Collections.Generic.Dictionary<string, object> { { "Value", legacyDataItemTracked.Value } });
                 if (operation != null)
                 {
                     entry2a5ST.Operation = operation["Value"].ToString();

@@ -128,8 +128,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Import
             if (legacyDataItemTracker != null)
             {
                 // This follows the same pattern as the material step: the code must appear in the
-                // Value column of "Model IntendedUseCodes".
-                System.Data.DataRow intendedUseCodeRow = LookupHelpers.GetRowByQuery("Model IntendedUseCodes", new System.Collections.Generic.Dictionary<string, object> { { "Value", legacyDataItemTracker.Value } });
+                // Value column of "Model IntendedUseCodes-Exemptions".
+                System.Data.DataRow intendedUseCodeRow = LookupHelpers.GetRowByQuery("Model IntendedUseCodes-Exemptions", new System.Collections.Generic.Dictionary<string, object> { { "Value", legacyDataItemTracker.Value } });
                 if (intendedUseCodeRow != null)
                 {
                     entry2a7.IntendedUseCode = intendedUseCodeRow["Value"].ToString();
