@@ -227,6 +227,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             _previousEntry = null;
 
             _lastReferenceType = reference.ReferenceType;
+            reference.UpdateReferenceMethod();
 
             RebindItemsGrid();
         }
@@ -390,6 +391,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                 value.Declaration = _previousDeclaration;
             if (!value.Entry.HasValue)
                 value.Entry = _previousEntry;
+            value.UpdateReferenceMethod();
         }
 
         private void SearchTextBox_TextCleared()

@@ -75,7 +75,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
             SetCurrentValue(TextProperty, text);
             // A text bound before the rows were listed selected no row, and a box that is not
             // editable shows only its selected row.
-            if (SelectedIndex < 0 && !string.IsNullOrEmpty(text) && DisplayMemberPath != null)
+            if (SelectedIndex < 0 && !string.IsNullOrEmpty(text) && DisplayMemberPath != null && view.Table.Columns.Contains(DisplayMemberPath))
                 SetCurrentValue(SelectedIndexProperty, rows.FindIndex(r => Convert.ToString(r[DisplayMemberPath]) == text));
         }
 
