@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -188,6 +189,106 @@ namespace Teltera.SG.ProtocolReporter3.Tests
 
             Set("EndDate", new DateTime(2023, 1, 1));
             Assert.NotNull(config.ValidateParameters());
+        }
+
+        [Fact]
+        public void AgencyExportValidationGivesTheChecksumWithoutErrorsAndAsksToConfirmWarnings()
+        {
+            // The wizard (a window) hands its model the copy to send and later saves and writes it; the model is internal.
+            var entry = NewEntry("RD-1");
+            dynamic project = entry;
+            project.Description = "Neutron scattering studies";
+            project.FuelCycleStages.Add("Reactor");
+            project.Locations.Add(new PR3Location { Name = "Institute of Physics" });
+            var sub = DataObjectInitializer.InitializeSubmission(_plugin, "General", true);
+            DataObjectInitializer.AddEntriesToSubmission(sub, new[] { entry });
+            (sub.State, sub.StateCode) = ("Ruritania", "RU");
+            (sub.Declarations[0].INFCIRC, sub.Declarations[0].ReportingPeriodStart, sub.Declarations[0].ReportingPeriodEnd) = ("540", new DateTime(2023, 1, 1), new DateTime(2023, 12, 31));
+            var model = Activator.CreateInstance(typeof(ImportTransferPackageWizardModel3).Assembly.GetType("Teltera.SG.ProtocolReporter3.Controls.Models.AgencyExportModel2"));
+            void Set(string name, object value) => model.GetType().GetProperty(name).SetValue(model, value);
+            void Refresh() => model.GetType().GetMethod("RefreshValidationResults").Invoke(model, null);
+            Set("Submission", sub);
+
+            Refresh();
+            Assert.Equal((true, true, false), ((bool)Get(model, "PassedValidation"), (bool)Get(model, "LeaveValidationRequiresConfirmation"), (bool)Get(model, "CanLeaveValidationPage")));
+            Assert.Equal(new PR3Checksum(sub, DataRepository.Current, ReferenceDataCache.Current).Value, Get(model, "ChecksumValue"));
+            Assert.Equal(Get(model, "ChecksumValue"), sub.REPORT_ChecksumValue);
+            Set("ConfirmLeaveValidationPage", true);
+            Assert.True((bool)Get(model, "CanLeaveValidationPage"));
+
+            project.Description = " ";
+            Refresh();
+            Assert.Equal((false, false, ""), ((bool)Get(model, "PassedValidation"), (bool)Get(model, "CanLeaveValidationPage"), (string)Get(model, "ChecksumValue")));
+        }
+
+        [Fact]
+        public void BulkEntryTypeChangeRevertsAnUpdateToItsPreviousEntryAsNoChangeAndBackToUpdate()
+        {
+            var sent = NewEntry("RD-1");
+            ((dynamic)sent).Description = "Neutron scattering studies";
+            sent.Status = PR3EntryStatus.SubmittedToAgency;
+            var update = DataObjectInitializer.InitializeUpdateEntry(sent, _plugin);
+            update.LocalID = "RD-1b";
+            ((dynamic)update).Description = "Neutron imaging";
+            Save(null, sent, update);
+            PR3Entry Read() { using (var reader = new EntryReader(DataRepository.Current)) return reader.GetEntryById(update.InternalID); }
+
+            var changed = BulkTypeChangeHelper.ExecuteDirectUpdates(PR3EntryType.NoChange, new[] { update });
+            Assert.Equal(update.InternalID, Assert.Single(changed).InternalID);
+            dynamic reverted = Read();
+            Assert.Equal((PR3EntryType.NoChange, "RD-1", "Neutron scattering studies", sent.InternalID, PR3EntryStatus.UpdateRequired),
+                ((PR3EntryType)reverted.EntryType, (string)reverted.LocalID, (string)reverted.Description, (string)reverted.PreviousEntryID, (PR3EntryStatus)reverted.Status));
+
+            BulkTypeChangeHelper.ExecuteDirectUpdates(PR3EntryType.Update, new[] { update });
+            Assert.Equal(PR3EntryType.Update, Read().EntryType);
+        }
+
+        [Fact]
+        public void PrepareUpdateOffersTheSentEntriesOfTheStateUntilAnUpdateOfThemIsSaved()
+        {
+            PR3Entry Entry(string localId, PR3EntryStatus status)
+            {
+                var entry = NewEntry(localId);
+                (entry.State, entry.StateCode, entry.Status) = ("Ruritania", "RU", status);
+                return entry;
+            }
+            var sent = Entry("RD-1", PR3EntryStatus.SubmittedToAgency);
+            Save(null, sent, Entry("RD-2", PR3EntryStatus.Draft));
+            var model = new PrepareUpdateEntriesWizardModel();
+            model.SelectedTemplate = Assert.Single(model.TemplateQuestionAnswers);
+            model.SelectedUpdateType = model.UpdateTypeAnswers.First();
+            model.LoadStateOptions();
+            (model.SelectedState, model.SelectedStateCode) = (Assert.Single(model.StateOptions).Description, model.StateOptions[0].Key);
+            IList<PR3EntryHeader> headers;
+            using (var reader = new EntryReader(DataRepository.Current)) headers = reader.GetAllEntryHeaders();
+            Assert.Equal(sent.InternalID, Assert.Single(headers, h => model.DeclarationDataPredicate(h)).InternalID);
+
+            // As the wizard's processing page makes and saves each update.
+            var update = DataObjectInitializer.InitializeUpdateEntry(sent, _plugin);
+            Save(null, update);
+            Assert.Equal((PR3EntryType.Update, PR3EntryStatus.UpdateRequired, sent.InternalID), (update.EntryType, update.Status, update.PreviousEntryID));
+            Assert.Equal(sent.InternalID, Assert.Single(update.References, r => r.ReferenceType == PR3ReferenceType.Update).InternalID);
+            Assert.DoesNotContain(headers, h => model.DeclarationDataPredicate(h));
+        }
+
+        [Fact]
+        public void ReferenceCheckDescribesEachReferenceByTheEntryItFinds()
+        {
+            var target = NewEntry("T-1");
+            var saved = NewSubmission(target);
+            (saved.State, saved.StateCode) = ("Ruritania", "RU");
+            Save(saved);
+            var referring = NewEntry("R-1");
+            referring.References.Add(new PR3Reference { ReferenceType = PR3ReferenceType.Update, InternalID = target.InternalID });
+            referring.References.Add(new PR3Reference { ReferenceType = PR3ReferenceType.Related, InternalID = Guid.NewGuid().ToString() });
+            referring.References.Add(new PR3Reference { ReferenceType = PR3ReferenceType.Related, StateCode = "RU", Declaration = 1, Entry = 1 });
+
+            var rows = ReferenceHelpers.GetReferenceSummary(NewSubmission(referring), ReferenceDataCache.Current).Rows.Cast<DataRow>().ToList();
+
+            Assert.Equal(new object[] { "ID", "ID", "Number" }, rows.Select(r => r["Method"]));
+            Assert.Equal((true, target.ToString()), ((bool)rows[0]["TargetIDExists"], (string)rows[0]["Description"]));
+            Assert.Equal((false, "Could not find target Entry."), ((bool)rows[1]["TargetIDExists"], (string)rows[1]["Description"]));
+            Assert.Equal(target.InternalID, Assert.Single((ReferenceHelpers.ResolvedReference[])rows[2]["Matches"]).TargetID);
         }
 
         [Fact]

@@ -153,6 +153,39 @@ namespace Teltera.SG.ProtocolReporter3.Tests
         }
 
         [Fact]
+        public void LookupRowSavedToTheInternalDataOverridesTheFilesRowAndIsLoadedAtTheNextStart()
+        {
+            var file = new LookupFile { Filename = "Institutes.pr3l", LookupLists = new[] { new LookupFileTable { ID = "Contributors", LookupData = new[] {
+                new Dictionary<string, string> { { "Organization", "Institute of Physics" }, { "Address", "Old Street 1" } } } } } };
+            void Start()
+            {
+                SettingsManager.Initialize(_dir);
+                LookupManager.Initialize();
+                LookupManager.Current.RegisterLookupTable(LookupStructureFactory.CreateContributors());
+                LookupManager.Current.LoadLookupFile(file, -1);
+                LookupLoader.Initialize(_dir, LookupManager.Current, SettingsManager.Current);
+                LookupLoader.Current.Load();
+            }
+            var query = new Dictionary<string, object> { { "Organization", "Institute of Physics" } };
+            Start();
+            Assert.Equal("Old Street 1", LookupHelpers.GetStringValueForQuery("Contributors", "Address", query));
+
+            // As the lookup data settings save an edited row: into the internal data, rebuilt and written to the internal file.
+            var internalTable = LookupManager.Current.InternalData["Contributors"].Data;
+            var row = internalTable.NewRow();
+            (row["Organization"], row["Address"]) = ("Institute of Physics", "New Street 2");
+            internalTable.Rows.Add(row);
+            LookupManager.Current.Rebuild();
+            LookupManager.Current.SaveInternalLookupFile();
+            Assert.Equal("New Street 2", LookupHelpers.GetStringValueForQuery("Contributors", "Address", query));
+
+            Start();
+            Assert.True(LookupLoader.Current.WasInternalFileLoaded);
+            var merged = LookupHelpers.GetRowByQuery("Contributors", query);
+            Assert.Equal(("New Street 2", "Institutes.pr3l"), (merged["Address"], merged["__PREVIOUS_SOURCE__"]));
+        }
+
+        [Fact]
         public void EntryValidationGivesTheMessagesOfBlankRequiredFields()
         {
             var entry = NewSubmission().Declarations[0].Entries[0];

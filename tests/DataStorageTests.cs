@@ -5,6 +5,7 @@ using SQLite;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Search;
 using Teltera.SG.ProtocolReporter3.Data.Common.Storage;
+using Teltera.SG.ProtocolReporter3.Data.Common.Storage;
 using Teltera.SG.ProtocolReporter3.Data.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Search;
 using Teltera.SG.ProtocolReporter3.Data.Storage.DataSources;
@@ -106,6 +107,23 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             using (var reader = new EntryReader(DataRepository.Current))
             {
                 Assert.Null(reader.GetEntryById(entryId).SubmissionID);
+            }
+        }
+
+        [Fact]
+        public void EntryHistoryListsTheEntriesBeforeAndAfterAnUpdateOldestFirst()
+        {
+            PR3Entry Entry(string previousId) => new PR3Entry { InternalID = Guid.NewGuid().ToString(), DataTemplateCode = "T", APArticle = "2.a.(i)", PreviousEntryID = previousId };
+            var first = Entry(null);
+            var second = Entry(first.InternalID);
+            var third = Entry(second.InternalID);
+            using (var unit = NewUnitOfWork()) unit.SaveEntries(first, second, third, Entry(null));
+
+            using (var reader = new EntryReader(DataRepository.Current))
+            {
+                var history = reader.GetEntryUpdateHistory(second.InternalID);
+                Assert.Equal(new[] { first.InternalID, second.InternalID, third.InternalID }, history.Select(h => h.EntryHeader.InternalID));
+                Assert.Equal(new[] { UpdateQueryResultType.Ancestor, UpdateQueryResultType.Self, UpdateQueryResultType.Descendant }, history.Select(h => h.ResultType));
             }
         }
 
