@@ -1,16 +1,21 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
 using Teltera.SG.ProtocolReporter3.Controls;
 using Teltera.SG.ProtocolReporter3.Controls.Extensions;
 using Teltera.SG.ProtocolReporter3.Controls.Models;
 using Teltera.SG.ProtocolReporter3.Controls.Reports;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
 using Teltera.SG.ProtocolReporter3.Data.Common.Helpers;
+using Teltera.SG.ProtocolReporter3.Data.Common.Import;
+using Teltera.SG.ProtocolReporter3.Data.Common.Lookups;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Reports;
 using Teltera.SG.ProtocolReporter3.Data.Common.Storage;
@@ -60,6 +65,20 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             var sub = DataObjectInitializer.InitializeSubmission(_plugin, "3.b", true);
             DataObjectInitializer.AddEntriesToSubmission(sub, entries);
             return sub;
+        }
+
+        /// <summary>What the report window hands the viewer must hold each data set the template names, with the fields it reads.</summary>
+        static void AssertSupplies(ReportFile report, IEnumerable<ReportData> data)
+        {
+            XDocument rdlc;
+            using (var stream = report.GetReportRdlc()) rdlc = XDocument.Load(stream);
+            foreach (var set in rdlc.Descendants().Where(e => e.Name.LocalName == "DataSet"))
+            {
+                var value = Assert.Single(data, d => d.Name == (string)set.Attribute("Name")).Value;
+                var row = (value is DataTable table ? table.DefaultView : (IEnumerable)value).Cast<object>().FirstOrDefault();
+                if (row != null)
+                    Assert.All(set.Descendants().Where(e => e.Name.LocalName == "DataField"), f => Assert.NotNull(TypeDescriptor.GetProperties(row).Find(f.Value, false)));
+            }
         }
 
         // The export wizard's model is internal: reached by reflection.
@@ -298,6 +317,102 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             var model = new NewEntryWizardModel();
             model.IsFinalReport = model.FinalReportAnswers.Single(a => a.AnswerText == Controls.FormLabels.EntryWizardActivityFinalReportAnswerIsFinal).IsFinalReport;
             Assert.True(model.IsFinalReport);
+        }
+
+        [Fact]
+        public void SubmissionHistoryReportListsTheSubmittedAndAcceptedSubmissionsOrAllOfThem()
+        {
+            PR3Submission Sent(PR3SubmissionStatus status, int daysAgo)
+            {
+                var sub = NewSubmission(NewEntry("H-" + daysAgo));
+                (sub.State, sub.StateCode, sub.Status, sub.SubmissionDate) = ("Ruritania", "RU", status, DateTime.Today.AddDays(-daysAgo));
+                Save(sub);
+                return sub;
+            }
+            var accepted = Sent(PR3SubmissionStatus.AcceptedByAgency, 30);
+            var exported = Sent(PR3SubmissionStatus.SubmittedToAgency, 20);
+            Sent(PR3SubmissionStatus.Draft, 10);
+
+            var config = ReportBuilder.CreateSubmissionHistoryReport();
+            Assert.Equal("Ruritania", Assert.Single(config.Parameters.Single(p => p.Name == "States").Options).Value);
+            config.UpdateMainDataSources();
+            AssertSupplies(config.MainReport, config.Data);
+            IEnumerable<PastSubmission> Rows() => (IEnumerable<PastSubmission>)config.Data.Single(d => d.Name == "SubmissionHistory").Value;
+            Assert.Equal(new[] { accepted.SubmissionDate, exported.SubmissionDate }, Rows().Select(r => r.SubmissionDate).OrderBy(d => d));
+            Assert.All(Rows(), r => Assert.Equal(("3.b", "2.a.(i)"), (r.APArticle, r.IncludedArticles)));
+
+            config.Parameters.Single(p => p.Name == "Statuses").Value = "";
+            config.UpdateMainDataSources();
+            Assert.Equal(3, Rows().Count());
+        }
+
+        [Fact]
+        public void SettingsReportSuppliesEverySectionAndLookupTableOfItsTemplate()
+        {
+            var file = new LookupFile { Filename = "State.pr3l", Header = new LookupFileHeader { Author = "Agency" }, LookupLists = new[] { new LookupFileTable { ID = "Model AnnexI",
+                LookupData = new[] { new Dictionary<string, string> { { "Value", "a" }, { "Description", "Fuel fabrication" } } } } } };
+            LookupManager.Current.LoadLookupFile(file, -1);
+            SettingsManager.Current.LookupFileSettings.StateFile = "State.pr3l";
+
+            var config = ReportBuilder.CreateSettingsReport();
+            AssertSupplies(config.MainReport, config.Data);
+            object Rows(string name) => config.Data.Single(d => d.Name == name).Value;
+            Assert.Equal(ModelAP, Assert.Single((IEnumerable<TemplateReportRow>)Rows("Templates")).ID);
+            var lookupFile = Assert.Single((IEnumerable<LookupFileReportRow>)Rows("LookupFiles"));
+            Assert.Equal(("State", "Agency"), (lookupFile.Slot, lookupFile.Author));
+            Assert.Contains((IEnumerable<SettingsArticlesReportData>)Rows("Articles"), a => (a.ArticleCode, a.DataType) == ("3.b", "Submission"));
+            var annex = ((DataTable)Rows("Dynamic__ALL_TEMPLATES__Model_AnnexI")).Rows[0];
+            Assert.Equal(("Fuel fabrication", "State.pr3l"), (annex["Description"], annex["Lookup File"]));
+        }
+
+        [Fact]
+        public void DetailReportsSupplyTheDataSetsOfTheirContainersAndOfTheEntryArticlesDetails()
+        {
+            dynamic project = NewEntry("RD-1");
+            project.Locations.Add(new PR3Location { Name = "Institute of Physics" });
+            var saved = NewSubmission((PR3Entry)project);
+            Save(saved);
+            // As the data manager's report commands read the selected items (ReportHelpers, whose messages are WPF).
+            PR3Submission sub;
+            using (var reader = new SubmissionReader(DataRepository.Current)) sub = reader.GetSubmissionById(new[] { saved.InternalID }).Single();
+            DataObjectInitializer.InstantiateSubfields(sub);
+            var (declaration, entry) = (sub.Declarations.Single(), sub.Declarations.Single().Entries.Single());
+
+            var config = ReportBuilder.CreateSubmissionDetailsReport(new[] { sub }, false);
+            config.UpdateMainDataSources();
+            AssertSupplies(config.MainReport, config.Data);
+            // Each subreport as the viewer meets it, with the ID its container passes.
+            void Subreport(string name, string parameter, string id) =>
+                AssertSupplies(config.Subreports.First(s => s.Name == name), config.GetDataSourcesForSubreport(name, new Dictionary<string, object> { { parameter, id } }));
+            Subreport("SubmissionDeclarationSummary", "SubmissionID", sub.InternalID);
+            Subreport("DeclarationContainer", "SubmissionID", sub.InternalID);
+            Subreport("EntryContainer", "DeclarationID", declaration.InternalID);
+            foreach (var name in new[] { "ModelAPEntry2a1Detail", "ModelAPEntry2a1Locations", "EntryContributor", "EntryReferencesSubreport" })
+                Subreport(name, "EntryID", entry.InternalID);
+
+            config = ReportBuilder.CreateEntryDetailsReport(new[] { entry });
+            AssertSupplies(config.MainReport, config.Data);
+            Subreport("ModelAPEntry2a1Detail", "EntryID", entry.InternalID);
+        }
+
+        [Fact]
+        public void BulkLegacyImportReadsAFileByItsExtensionIntoASubmissionTitledWithItsName()
+        {
+            File.WriteAllText(Path.Combine(_dir, "pr2.txt"), @"Protocol Article\Declaration Number\Entry\INFCIRC Number\Start Date\End (as of) Date\General Description
+2.a.(i)\7\0\540\2023-01-01\2023-12-31\
+2.a.(i)\7\1\540\\\Neutron scattering studies
+");
+            var model = new BulkImportLegacyDataWizardModel { FolderName = _dir, NewSubmissionStatus = PR3SubmissionStatus.SubmittedToAgency };
+            model.SetSubmissionTitle();
+
+            model.ImportFile(_plugin.LegacyDataObjectFactory, "pr2.txt");
+
+            Assert.Equal((LegacyImportBase.LegacyTxtFileDescription, Path.Combine(_dir, "pr2.txt")), (model.SelectedImportFileSpec.Description, model.FileName));
+            var sub = model.TransformedSubmission;
+            Assert.StartsWith("Import of pr2.txt (", sub.ObjectTitle);
+            Assert.Equal((PR3SubmissionStatus.SubmittedToAgency, 7), (sub.Status, sub.InitialDeclarationNumber));
+            var entry = Assert.Single(Assert.Single(sub.Declarations).Entries);
+            Assert.Equal(("Neutron scattering studies", PR3EntryStatus.SubmittedToAgency), ((string)((dynamic)entry).Description, entry.Status));
         }
     }
 }

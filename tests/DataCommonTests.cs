@@ -153,6 +153,35 @@ namespace Teltera.SG.ProtocolReporter3.Tests
         }
 
         [Fact]
+        public void LookupFileInstalledAsTheSettingsInstallItIsLoadedAndOnceRemovedItsRowsAreGone()
+        {
+            SettingsManager.Initialize(_dir);
+            LookupManager.Initialize();
+            LookupManager.Current.RegisterLookupTable(LookupStructureFactory.CreateStates());
+            LookupLoader.Initialize(_dir, LookupManager.Current, SettingsManager.Current);
+            Directory.CreateDirectory(LookupLoader.Current.LookupDataPath);
+            var picked = Path.Combine(Directory.CreateDirectory(Path.Combine(_dir, "picked")).FullName, "Atlantis.txt");
+            File.WriteAllText(picked, new JsonLookupSerializer().Serialize(new LookupFile { LookupLists = new[] { new LookupFileTable { ID = "States", LookupData = new[] {
+                new Dictionary<string, string> { { "TELTERACode", "AT" }, { "Name", "Atlantis" } } } } } }, true));
+            var settings = SettingsManager.Current.LookupFileSettings;
+            var atlantis = new Dictionary<string, object> { { "Name", "Atlantis" } };
+
+            // As LookupFilesSettings saves a file picked for the state slot: installed under its target name, then reloaded.
+            settings.StateFile = LookupManager.Current.InstallNewLookupFile(picked, "Atlantis.pr3l");
+            LookupLoader.Current.Reload();
+            Assert.Equal("Atlantis.pr3l", Assert.Single(LookupManager.Current.LookupFileData).Filename);
+            Assert.Equal("AT", LookupHelpers.GetRowByQuery("States", atlantis)["TELTERACode"]);
+
+            // And as it saves the slot removed: the file uninstalled, the setting cleared, reloaded.
+            LookupManager.Current.UninstallLookupFile("Atlantis.pr3l");
+            settings.StateFile = null;
+            LookupLoader.Current.Reload();
+            Assert.Equal(new[] { "Atlantis.pr3l.uninstalled" }, Directory.GetFiles(LookupLoader.Current.LookupDataPath).Select(Path.GetFileName));
+            Assert.Empty(LookupManager.Current.LookupFileData);
+            Assert.Null(LookupHelpers.GetRowByQuery("States", atlantis));
+        }
+
+        [Fact]
         public void LookupRowSavedToTheInternalDataOverridesTheFilesRowAndIsLoadedAtTheNextStart()
         {
             var file = new LookupFile { Filename = "Institutes.pr3l", LookupLists = new[] { new LookupFileTable { ID = "Contributors", LookupData = new[] {

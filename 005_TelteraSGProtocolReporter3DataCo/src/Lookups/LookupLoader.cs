@@ -239,6 +239,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
         public void Reload()
         {
             _lookupManager.LookupFileData.Clear();
+            _lookupManager.Rebuild();
             LoadAllFiles();
         }
 

@@ -28,7 +28,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Storage {
 	/// </summary>
 	public enum SubmissionHistoryStatusFilter {
 		/// <summary>
-		/// Only shows <see cref="PR3SubmissionStatus.SubmittedToAgency"/> submissions
+		/// Only shows <see cref="PR3SubmissionStatus.SubmittedToAgency"/> and <see cref="PR3SubmissionStatus.AcceptedByAgency"/> submissions
 		/// </summary>
 		Submitted = 0,
 		/// <summary>

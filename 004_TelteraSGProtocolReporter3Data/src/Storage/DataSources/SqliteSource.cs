@@ -657,7 +657,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Storage.DataSources
             {
                 statusFilterText = "Status IN (?, ?) AND";
                 parms.Add((int)PR3SubmissionStatus.SubmittedToAgency);
-                parms.Add((int)PR3SubmissionStatus.AgencyRevisionRequested);
+                parms.Add((int)PR3SubmissionStatus.AcceptedByAgency);
             }
 
             parms.Add(dataTemplate);
