@@ -859,8 +859,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         #region entry save and saveandclose command...
 
         /// <summary>
-        /// Set by every path that starts a save and cleared in the save callbacks and in
-        /// SaveWorker_WorkComplete. While it is true, the save commands are disabled.
+        /// Set by every path that starts a save and cleared in the save callbacks, in
+        /// SaveWorker_WorkComplete and in SaveWorker_Error. While it is true, the save commands are disabled.
         /// </summary>
         private bool IsSaving { get; set; }
 
@@ -1012,6 +1012,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         {
             // Only the exception message is shown, under the editor label.
             Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message, FormLabels.EntryEditor, MessageBoxButton.OK, MessageBoxImage.Error);
+            IsSaving = false;
         }
 
         /// <summary>

@@ -45,6 +45,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
 
         public EntryEditorModel()
         {
+            EditorWindowManager.EntryUpdated += EntryUpdated;
             EditorWindowManager.EntryUpdated2 += EntryUpdated2;
             EditorWindowManager.SubmissionUpdated += SubmissionUpdated;
             EditorWindowManager.SubmissionUpdated2 += SubmissionUpdated2;
@@ -53,6 +54,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
 
         public void Dispose()
         {
+            EditorWindowManager.EntryUpdated -= EntryUpdated;
             EditorWindowManager.EntryUpdated2 -= EntryUpdated2;
             EditorWindowManager.SubmissionUpdated -= SubmissionUpdated;
             EditorWindowManager.SubmissionUpdated2 -= SubmissionUpdated2;
@@ -193,6 +195,11 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
                     NoChangeDeclarationControlsEnabled = CheckNoChangeDeclarationControlsEnabled();
                 }
             }
+        }
+
+        private void EntryUpdated(PR3Entry[] entries)
+        {
+            EntryUpdated2(null, false, entries);
         }
 
         private void EntryUpdated2(string openerName, bool isEditingComplete, PR3Entry[] entries)
