@@ -236,6 +236,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
             EditorWindowManager.SubmissionDeleted += DataChanged;
             EditorWindowManager.EntryUpdated += DataChanged;
             EditorWindowManager.SubmissionUpdated += DataChanged;
+            EditorWindowManager.EntryUpdated2 += DataChanged;
+            EditorWindowManager.SubmissionUpdated2 += DataChanged;
         }
 
         public void DetachSaveEvents()
@@ -244,6 +246,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
             EditorWindowManager.SubmissionDeleted -= DataChanged;
             EditorWindowManager.EntryUpdated -= DataChanged;
             EditorWindowManager.SubmissionUpdated -= DataChanged;
+            EditorWindowManager.EntryUpdated2 -= DataChanged;
+            EditorWindowManager.SubmissionUpdated2 -= DataChanged;
         }
 
         void DataChanged()
@@ -262,6 +266,16 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
         }
 
         void DataChanged(PR3Submission[] entries)
+        {
+            this.DataChanged();
+        }
+
+        void DataChanged(string openerName, bool isEditingComplete, PR3Entry[] entries)
+        {
+            this.DataChanged();
+        }
+
+        void DataChanged(string openerName, bool isEditingComplete, PR3Submission[] submissions)
         {
             this.DataChanged();
         }
