@@ -56,7 +56,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Controls
             }
 
             // Setting IsChecked to true raises the Checked handlers, which swap codes using the
-            // values just seeded. If both sides are filled, the shared GroupName makes the later
+            // values just seeded. If both sides are filled, the radios' shared parent makes the later
             // LOF check uncheck Facility, so the LOF handler then saves and clears the facility
             // code. If neither side is filled, both radios stay false and no handler runs.
             this.FacilityRadio.IsChecked = facilityLofIdentifier is not null && !string.IsNullOrWhiteSpace(facilityLofIdentifier.FacilityCode);
