@@ -102,12 +102,21 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
             if (grid != null)
                 row.SetValue(ParentGridProperty, grid);
 
-            var adorner = (PR3ValidationAdorner)row.GetValue(ValidationAdornerProperty);
+            UpdateAdorner(row, grid ?? (FrameworkElement)row);
+        }
+
+        /// <summary>
+        /// Brings an element's existing adorner up to the element's current path and the last
+        /// results of the window that holds windowElement.
+        /// </summary>
+        private static void UpdateAdorner(FrameworkElement element, FrameworkElement windowElement)
+        {
+            var adorner = (PR3ValidationAdorner)element.GetValue(ValidationAdornerProperty);
             if (adorner == null)
                 return;
 
-            adorner.SetCurrentValidationPath(GetValidationPath(row));
-            var window = Window.GetWindow(grid ?? (FrameworkElement)row);
+            adorner.SetCurrentValidationPath(GetValidationPath(element));
+            var window = Window.GetWindow(windowElement);
             if (window != null)
                 adorner.UpdateValidationResult(GetLastValidationResults(window));
         }
@@ -119,17 +128,13 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                 return;
 
             // A bound path that changes (the selected declaration's) is brought to its adorner.
-            var adorner = (PR3ValidationAdorner)element.GetValue(ValidationAdornerProperty);
-            if (adorner != null)
+            if (element.GetValue(ValidationAdornerProperty) != null)
             {
-                adorner.SetCurrentValidationPath((string)e.NewValue);
-                var current = Window.GetWindow(element);
-                if (current != null)
-                    adorner.UpdateValidationResult(GetLastValidationResults(current));
+                UpdateAdorner(element, element);
                 return;
             }
 
-            adorner = new PR3ValidationAdorner(element);
+            var adorner = new PR3ValidationAdorner(element);
             SetValidationAdorner(element, adorner);
 
             // The window is known only once the element is loaded.
