@@ -45,9 +45,8 @@ namespace Teltera.SG.ProtocolReporter3.Tests
 
         static void Save(PR3Submission sub = null, params PR3Entry[] entries)
         {
-            using (var unit = new UnitOfWork(DataRepository.Current))
+            using (var unit = DataStorageTests.NewUnitOfWork())
             {
-                unit.InjectSearchManager(SearchManager.Current);
                 if (sub != null) unit.SaveSubmission(sub);
                 if (entries.Any()) unit.SaveEntries(entries);
             }

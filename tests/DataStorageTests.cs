@@ -33,7 +33,7 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             if (DataRepository.IsInitialized) DataRepository.Current.Dispose();
         }
 
-        static UnitOfWork NewUnitOfWork()
+        internal static UnitOfWork NewUnitOfWork()
         {
             var unit = new UnitOfWork(DataRepository.Current);
             unit.InjectSearchManager(SearchManager.Current);

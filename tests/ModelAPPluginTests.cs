@@ -79,12 +79,7 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             if (DataRepository.IsInitialized) DataRepository.Current.Dispose();
         }
 
-        static UnitOfWork NewUnitOfWork()
-        {
-            var unit = new UnitOfWork(DataRepository.Current);
-            unit.InjectSearchManager(SearchManager.Current);
-            return unit;
-        }
+        static UnitOfWork NewUnitOfWork() => DataStorageTests.NewUnitOfWork();
 
         /// <summary>A 2.a.(i) entry with every field its rules require.</summary>
         PR3Entry NewEntry2a1(string description)

@@ -110,9 +110,8 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             // Saved data is found by search; the helpers make new objects.
             var sub = DataObjectInitializer.InitializeSubmission(plugin, "3.a", true);
             sub.ObjectTitle = "Zirconium survey";
-            using (var unit = new UnitOfWork(DataRepository.Current))
+            using (var unit = DataStorageTests.NewUnitOfWork())
             {
-                unit.InjectSearchManager(SearchManager.Current);
                 unit.SaveSubmission(sub);
             }
             Assert.Contains(SearchManager.Current.Search("zirconium"), r => r.InternalID == sub.InternalID);
@@ -170,9 +169,8 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             {
                 var sub = DataObjectInitializer.InitializeSubmission(PluginManager.Current.GetPlugin("ModelAP"), "3.a", true);
                 sub.ObjectTitle = title;
-                using (var unit = new UnitOfWork(DataRepository.Current))
+                using (var unit = DataStorageTests.NewUnitOfWork())
                 {
-                    unit.InjectSearchManager(SearchManager.Current);
                     unit.SaveSubmission(sub);
                 }
                 return sub;
