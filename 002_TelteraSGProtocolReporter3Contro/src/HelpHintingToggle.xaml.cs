@@ -2,6 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls.Ribbon;
 using Teltera.SG.ProtocolReporter3.Controls.Common;
+using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 
 namespace Teltera.SG.ProtocolReporter3.Controls
 {
@@ -30,12 +31,23 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         {
             base.OnChecked(e);
             HelpLabel.ToggleHelpLabelHinting(true);
+            StoreHinting(true);
         }
 
         protected override void OnUnchecked(RoutedEventArgs e)
         {
             base.OnUnchecked(e);
             HelpLabel.ToggleHelpLabelHinting(false);
+            StoreHinting(false);
+        }
+
+        private static void StoreHinting(bool hinting)
+        {
+            var settings = SettingsManager.Current;
+            if (settings.GeneralSettings.HelpHinting == hinting)
+                return;
+            settings.GeneralSettings.HelpHinting = hinting;
+            settings.SaveChanges();
         }
     }
 }
