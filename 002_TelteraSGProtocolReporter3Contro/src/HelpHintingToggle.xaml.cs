@@ -12,6 +12,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         public HelpHintingToggle()
         {
             InitializeComponent();
+            HelpLabel.ToggleHelpLabelHinting(SettingsManager.Current.GeneralSettings.HelpHinting);
             this.SetCurrentValue(IsCheckedProperty, HelpLabel.GetHintingValue());
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;

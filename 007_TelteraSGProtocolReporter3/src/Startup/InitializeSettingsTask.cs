@@ -1,10 +1,8 @@
 /*
  * Logs the running assembly version and loads settings from the application data folder.
- * SettingsManager.Current, which most later tasks read, is set up by this call; help hinting starts
- * from its stored choice.
+ * SettingsManager.Current, which most later tasks read, is set up by this call.
  */
 using System.Reflection;
-using Teltera.SG.ProtocolReporter3.Controls.Common;
 using Teltera.SG.ProtocolReporter3.Data.Common.Logging;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Resources;
@@ -23,7 +21,6 @@ namespace Teltera.SG.ProtocolReporter3.Startup
             LoggingWrapper.Info("Starting PR3 version {0}", Assembly.GetExecutingAssembly().GetName().Version);
 
             SettingsManager.Initialize(ctx.ApplicationDataFolder);
-            HelpLabel.ToggleHelpLabelHinting(SettingsManager.Current.GeneralSettings.HelpHinting);
         }
     }
 }
