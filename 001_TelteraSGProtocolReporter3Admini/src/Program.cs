@@ -76,6 +76,9 @@ using System.Reflection;
 
         if(File.Exists( from )) {
           File.Copy( from, to );
+        } else {
+          LoggingWrapper.Error("AdministrationTool install source file does not exist", from);
+          return ExitCodes.ERROR;
         }
       } catch(IOException ex) {
         LoggingWrapper.Error("AdministrationTool install failed", ex);
@@ -115,7 +118,10 @@ using System.Reflection;
         }
         var to = Path.ChangeExtension(from, ".dll.uninstalled");
 
-        if(File.Exists(from) && DeleteExistingFile(to)) {
+        if(File.Exists(from)) {
+          if(!DeleteExistingFile(to)) {
+            return ExitCodes.ERROR;
+          }
           File.Move(from, to);
         }
 
