@@ -60,7 +60,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         /// <summary>
         /// Used to help status message timing within the UI
         /// </summary>
-        private static DispatcherTimer _timer;
+        private DispatcherTimer _timer;
 
         /// <summary>
         /// Stores status bar message...
@@ -214,10 +214,9 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         /// <summary>
         /// Stop timer if active
         /// </summary>
-        private static void StopTimer()
+        private void StopTimer()
         {
-            // _timer is static, so every editor window shares one timer. Stopping it here also
-            // cancels a pending clear that another window started.
+            // Each editor window has its own timer, so stopping it here affects only this window.
             if (_timer == null) return;
             _timer.Stop();
             _timer = null;
