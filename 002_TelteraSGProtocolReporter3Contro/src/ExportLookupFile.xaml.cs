@@ -157,7 +157,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                 foreach (var row in table.Rows.Where(r => r.Selected)) {
                     var rowData = new Dictionary<string, string>();
                     foreach (var columnName in table.AllColumnNames) { 
-                        rowData[columnName] = row.Row[columnName] != null ? row.Row[columnName].ToString() : null;
+                        rowData[columnName] = row.Row[columnName] != null && row.Row[columnName] != DBNull.Value ? row.Row[columnName].ToString() : null;
                     }
                     lookupData.Add(rowData);
                 }
