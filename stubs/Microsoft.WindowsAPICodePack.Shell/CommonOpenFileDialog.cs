@@ -11,8 +11,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         Cancel
     }
 
-    public abstract class CommonFileDialog
+    public abstract class CommonFileDialog : IDisposable
     {
+        /// <summary>The stand-in holds no native handles, so there is nothing to release.</summary>
+        public void Dispose() { }
+
         /// <summary>The dialogs need Windows Vista or later.</summary>
         public static bool IsPlatformSupported => OperatingSystem.IsWindowsVersionAtLeast(6);
     }

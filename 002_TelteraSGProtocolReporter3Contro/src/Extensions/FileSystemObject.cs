@@ -26,7 +26,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
                 initialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             }
 
-            var folderBrowseDialogThrottle = new CommonOpenFileDialog
+            using (var folderBrowseDialogThrottle = new CommonOpenFileDialog
             {
                 EnsureReadOnly = true,
                 IsFolderPicker = true,
@@ -34,13 +34,14 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
                 Multiselect = false,
                 InitialDirectory = initialDirectory,
                 Title = "Choose the PR1/PR2 Files Folder"
-            };
-
-            if (folderBrowseDialogThrottle.ShowDialog() == CommonFileDialogResult.Ok)
+            })
             {
-                return folderBrowseDialogThrottle.FileName;
+                if (folderBrowseDialogThrottle.ShowDialog() == CommonFileDialogResult.Ok)
+                {
+                    return folderBrowseDialogThrottle.FileName;
+                }
+                return null;
             }
-            return null;
         }
     }
 }
