@@ -213,6 +213,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
                 if ((columnSpan != null) && (columnSpan.Value != 1))
                     child.SetValue(Grid.ColumnSpanProperty, columnSpan.Value + 1);
             }
+
+            ribbon.Loaded -= Ribbon_ShowMinimizeButton;
         }
 
         #endregion
