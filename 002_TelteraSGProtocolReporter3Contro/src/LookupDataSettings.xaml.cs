@@ -407,7 +407,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls
 
         /// <summary>
         /// Searches every lookup file except the internal data for a table with this ID that holds
-        /// the key, and picks the one with the lowest Priority value. Returns null when no file
+        /// the key, and picks the one LookupManager.Rebuild merges last, so the one in effect
+        /// (merged by descending Priority). Returns null when no file
         /// qualifies. Row is the row in that file, not a copy.
         /// </summary>
         public static OverriddenValue GetOverriddenValue(string tableId, string primaryKey)
@@ -419,8 +420,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                         &&  lfd.Contains(tableId)
                         && lfd[tableId].Data.Rows.Find(primaryKey) != null
                 )
-                .OrderBy(lfd => lfd.Priority)
-                .FirstOrDefault();
+                .OrderByDescending(lfd => lfd.Priority)
+                .LastOrDefault();
             if (prevSource != null)
             {
                 return new OverriddenValue()
@@ -458,18 +459,18 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                 r["__SOURCE__"] = originalValue.File.Filename;
                 _copiedData[originalValue.TableName].Data.Rows.Add(r);
 
-                // Picks the file with the closest lower Priority value that also holds the key, or
-                // null when there is none.
-                var prevSource = LookupManager.Current.LookupFileData
+                // Picks the file merged just before this one (LookupManager.Rebuild merges by
+                // descending Priority) that also holds the key, or null when there is none.
+                var mergeOrder = LookupManager.Current.LookupFileData.OrderByDescending(lfd => lfd.Priority).ToList();
+                var prevSource = mergeOrder
+                                    .Take(mergeOrder.IndexOf(originalValue.File))
                                     .Where
                                     (
-                                        lfd => lfd.Priority < originalValue.File.Priority
-                                            && lfd.Contains(originalValue.TableName)
+                                        lfd => lfd.Contains(originalValue.TableName)
                                             && lfd[originalValue.TableName].Data.Rows.Find(originalValue.PrimaryKey) != null
                                     )
-                                    .OrderByDescending(lfd => lfd.Priority)
                                     .Select(lfd => lfd.Filename)
-                                    .FirstOrDefault();
+                                    .LastOrDefault();
                 r["__PREVIOUS_SOURCE__"] = prevSource;
                 // The restored row is not added to any pending list; it only shows the other
                 // file's value in the copy.
@@ -741,8 +742,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls
 
         private void CanExecuteAddLookupItemCommand(object sender, CanExecuteRoutedEventArgs e)
         {
-            // Add is always enabled; Handled stops the routed search here.
-            e.CanExecute = true;
+            // Add is enabled only while a list is selected; Handled stops the routed search here.
+            e.CanExecute = SelectedKey != null;
             e.Handled = true;
         }
 
@@ -875,7 +876,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             // ClearAll resets every table in the copy and ClearThis only the selected list; both
             // change only the copy and the pending lists until SaveChanges.
             e.Handled = true;
-            var dialog = new ClearLookupDataDialog(SelectedKey.DisplayName.Trim());
+            var dialog = new ClearLookupDataDialog(SelectedKey == null ? string.Empty : SelectedKey.DisplayName.Trim());
             dialog.ShowDialog(Window.GetWindow(this));
             if (dialog.ClearData == ClearLookupDataDialog.ClearDataResult.ClearAll)
             {
