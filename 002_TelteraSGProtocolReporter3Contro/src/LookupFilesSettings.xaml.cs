@@ -723,6 +723,10 @@ namespace Teltera.SG.ProtocolReporter3.Controls
       {
         this.AddOrReplaceLookupFile(LookupSlot.Agency, lookupCollection.Filename, lookupCollection);
       }
+      else
+      {
+        MessageBox.Show(error, FormLabels.SettingsManager, MessageBoxButton.OK, MessageBoxImage.Error);
+      }
 
       e.Handled = true;
     }
@@ -749,6 +753,10 @@ namespace Teltera.SG.ProtocolReporter3.Controls
       if (String.IsNullOrEmpty(error))
       {
         this.AddOrReplaceLookupFile(LookupSlot.Agency, lookupCollection.Filename, lookupCollection);
+      }
+      else
+      {
+        MessageBox.Show(error, FormLabels.SettingsManager, MessageBoxButton.OK, MessageBoxImage.Error);
       }
 
       e.Handled = true;
