@@ -274,6 +274,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
             }
 
             OnPropertyChanged("PassedValidation");
+            OnPropertyChanged("CanLeaveValidationPage");
         }
     }
 }
