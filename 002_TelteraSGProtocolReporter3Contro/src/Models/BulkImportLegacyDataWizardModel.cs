@@ -215,6 +215,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
       if (string.IsNullOrWhiteSpace(this.SelectedDataTemplateID))
       {
         this._importFileSpecifications = null;
+        this.OnPropertyChanged("ImportFileSpecifications");
+        this.SelectedImportFileSpec = null;
         return;
       }
 
@@ -225,6 +227,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
         template.LegacyDataObjectFactory.LegacyImport.SupportedFileSpecs == null)
       {
         this._importFileSpecifications = null;
+        this.OnPropertyChanged("ImportFileSpecifications");
+        this.SelectedImportFileSpec = null;
         return;
       }
 
@@ -236,7 +240,6 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
         _selectedImportFileSpec = _selectedImportFileSpec = ImportFileSpecifications.FirstOrDefault();
       }
 
-      _selectedImportFileSpec = ImportFileSpecifications.FirstOrDefault();
       this.OnPropertyChanged("SelectedImportFileSpec");
     }
 
