@@ -270,7 +270,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
             set
             {
                 _isUpdateAllowed = value;
-                OnPropertyChanged("IsUpdateAllowed");
+                OnPropertyChanged("IsUpdatedAllowed");
                 AllowedEntryTypes = GetAllowedEntryTypes(Entry);
             }
         }
