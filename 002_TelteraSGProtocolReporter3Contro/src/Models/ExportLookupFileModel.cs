@@ -81,6 +81,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
                 {
                     OnPropertyChanged("ExportFilename");
                     OnPropertyChanged("CanExport");
+                    OnPropertyChanged("CanFinish");
                 }
             }
         }
@@ -97,6 +98,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
                 {
                     OnPropertyChanged("ExportAuthor");
                     OnPropertyChanged("CanExport");
+                    OnPropertyChanged("CanFinish");
                 }
             }
         }
@@ -109,7 +111,10 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
                 if (String.IsNullOrWhiteSpace(ExportFilename) || String.IsNullOrWhiteSpace(ExportAuthor))
                     return false;
 
-                string path = Path.GetFullPath(Path.GetDirectoryName(ExportFilename));
+                string path = Path.GetDirectoryName(ExportFilename);
+                if (String.IsNullOrEmpty(path))
+                    return false;
+                path = Path.GetFullPath(path);
                 string filename = Path.GetFileName(ExportFilename);
 
                 if (!Directory.Exists(path))
