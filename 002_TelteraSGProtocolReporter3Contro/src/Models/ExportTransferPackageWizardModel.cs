@@ -189,8 +189,17 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
                 if (String.IsNullOrWhiteSpace(FileName))
                     return false;
 
-                string path = Path.GetFullPath(Path.GetDirectoryName(FileName));
-                string filename = Path.GetFileName(FileName);
+                string path;
+                string filename;
+                try
+                {
+                    path = Path.GetFullPath(Path.GetDirectoryName(FileName));
+                    filename = Path.GetFileName(FileName);
+                }
+                catch (ArgumentException)
+                {
+                    return false;
+                }
 
                 if (!Directory.Exists(path))
                     return false;
