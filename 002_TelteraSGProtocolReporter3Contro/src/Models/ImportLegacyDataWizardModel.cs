@@ -189,6 +189,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
             if (String.IsNullOrWhiteSpace(SelectedDataTemplateID))
             {
                 _importFileSpecifications = null;
+                OnPropertyChanged("ImportFileSpecifications");
+                SelectedImportFileSpec = null;
                 return;
             }
 
@@ -198,6 +200,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
                 dtp.LegacyDataObjectFactory.LegacyImport.SupportedFileSpecs == null)
             {
                 _importFileSpecifications = null;
+                OnPropertyChanged("ImportFileSpecifications");
+                SelectedImportFileSpec = null;
                 return;
             }
 
@@ -209,8 +213,6 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
             {
                 _selectedImportFileSpec = _selectedImportFileSpec = ImportFileSpecifications.FirstOrDefault();
             }
-
-            _selectedImportFileSpec = ImportFileSpecifications.FirstOrDefault();
 
             OnPropertyChanged("SelectedImportFileSpec");
         }
