@@ -248,7 +248,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
                 if (Submissions != null)
                 {
                     return Submissions.Any(s => s.IsChecked) 
-                        && !Submissions.All(s => s.ImportType == SubmissionImportType.EntriesOnly && s.Item.EntryHeaders.Count == 0);
+                        && !Submissions.All(s => s.ImportType == SubmissionImportType.EntriesOnly && (s.Item.EntryHeaders == null || s.Item.EntryHeaders.Count == 0));
                 }
 
                 return false;
