@@ -73,7 +73,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
                 PR3Entry updatedEntryCopy = DataObjectInitializer.DeepCopyEntry(updatedEntry);
                 if (updatedEntryCopy == null)
                 {
-                    return;
+                    declaration.Entries.Insert(index, oldEntry);
+                    continue;
                 }
 
                 declaration.Entries.Insert(index, updatedEntryCopy);
@@ -111,7 +112,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
                 PR3Entry updatedEntryCopy = DataObjectInitializer.DeepCopyEntry(updatedEntry);
                 if (updatedEntryCopy == null)
                 {
-                    return;
+                    declaration.Entries.Insert(index, oldEntry);
+                    continue;
                 }
 
                 declaration.Entries.Insert(index, updatedEntryCopy);
