@@ -97,7 +97,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
         public bool Selected
         {
             get { return _selected; }
-            set { _selected = value;}
+            set { _selected = value; OnPropertyChanged("Selected"); if (Parent != null) Parent.RowToggled(); }
         }
 
         public DataRowView Row { get; set; }
