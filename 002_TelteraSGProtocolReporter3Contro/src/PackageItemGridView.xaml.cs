@@ -80,7 +80,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
 
         #region View model
 
-        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(ObservableCollection<PackageItem>), typeof(PackageItemGridView), new PropertyMetadata(null, PackageItemsChanged));
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable<PackageItem>), typeof(PackageItemGridView), new PropertyMetadata(null, PackageItemsChanged));
         public IEnumerable<PackageItem> ItemsSource
         {
             get { return (IEnumerable<PackageItem>)GetValue(ItemsSourceProperty); }
