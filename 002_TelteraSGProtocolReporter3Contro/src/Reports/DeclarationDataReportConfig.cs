@@ -101,7 +101,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 
             // Create lookup collections used for parameter id lookup
             _submissionsById = submissions.ToDictionary(sub => sub.InternalID, sub => sub);
-            _declarationsById = _submissionsById.Values.SelectMany(s => s.Declarations).ToDictionary(dec => dec.InternalID, dec => dec);
+            _declarationsById = _submissionsById.Values.Where(s => s.Declarations != null).SelectMany(s => s.Declarations).ToDictionary(dec => dec.InternalID, dec => dec);
             _entriesById = _declarationsById.Values.SelectMany(dec => dec.Entries).ToDictionary(ent => ent.InternalID, ent => ent);
             _data = new List<ReportData>()
             {
@@ -319,7 +319,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
                 if (parentSubfieldSubreport == null && parentObjectType != null)
                 {
                     // try finding a subreport for the base type
-                    parentSubfieldSubreport = matchingReports.OfType<SubfieldListSubreportFile>().Where(sr => parentObjectType.IsAssignableFrom(sr.ParentObjectType)).FirstOrDefault();
+                    parentSubfieldSubreport = matchingReports.OfType<SubfieldListSubreportFile>().Where(sr => sr.ParentObjectType != null && sr.ParentObjectType.IsAssignableFrom(parentObjectType)).FirstOrDefault();
                 }
                 if (parentSubfieldSubreport != null)
                 {
@@ -407,7 +407,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 			else
 			{
 				string declarationId = declarationIdParameter.Value.ToString();
-				_data.Add(new ReportData("Submissions", _submissionsById.Values.Where(s => s.Declarations.Any(d => d.InternalID == declarationId))));
+				_data.Add(new ReportData("Submissions", _submissionsById.Values.Where(s => s.Declarations != null && s.Declarations.Any(d => d.InternalID == declarationId))));
 			}
 		}
     }
