@@ -70,7 +70,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
                 }
                 catch (OverflowException)
                 {
-                    LoggingWrapper.Warn("Could not convert {0} from enum {1} to Int32", value, typeof(T).FullName);
+                    LoggingWrapper.Warn("Could not convert {0} from enum {1} to Int32", item, typeof(T).FullName);
                     continue;
                 }
                 var desc = "";
@@ -98,7 +98,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
             foreach (var s in submissions)
             {
                 var plugin = GetPlugin(s.DataTemplateCode);
-                var config = plugin.ComponentConfiguration?.GetSubmissionEditorConfiguration(s.APArticle);
+                var config = plugin?.ComponentConfiguration?.GetSubmissionEditorConfiguration(s.APArticle);
                 isInitialRows.Add(new ReportBoolLookup() { ID = s.InternalID, Flag = config == null ? false : config.Value.ReportingPeriod == SubmissionEditorConfiguration.ReportingPeriodType.AsOfDate});
 
             }
@@ -202,8 +202,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
         private static List<SubreportFile> CreateSubreports(IEnumerable<PR3Submission> submissions, ReportConfigurationBase reportPlugin)
         { 
             var submissionArticles = submissions.Select(s => s.APArticle).Distinct();
-            var declArticles = submissions.SelectMany(s => s.Declarations).Select(d => d.APArticle).Distinct();
-            var entryArticles = submissions.SelectMany(s => s.Declarations).SelectMany(d => d.Entries).Select(e => e.APArticle).Distinct();
+            var declArticles = submissions.Where(s => s.Declarations != null).SelectMany(s => s.Declarations).Select(d => d.APArticle).Distinct();
+            var entryArticles = submissions.Where(s => s.Declarations != null).SelectMany(s => s.Declarations).SelectMany(d => d.Entries).Select(e => e.APArticle).Distinct();
 
             var result = new List<SubreportFile>();
 
