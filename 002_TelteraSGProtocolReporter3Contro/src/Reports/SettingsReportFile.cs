@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -155,7 +157,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 			try
 			{
 				var topStr = Regex.Match(x.Element(GetXName(name)).Value, @"^[\.0-9]+").Groups[0].Value;
-				var topValue = decimal.Parse(topStr);
+				var topValue = decimal.Parse(topStr, CultureInfo.InvariantCulture);
 				return topValue;
 			}
 			catch
@@ -206,8 +208,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 				}
 			}
 
-			topLevelRect.Element(GetXName("Height")).Value = $"{GetMaxDesignElementTop(items)}in";
-			xml.Root.Element(GetXName("Body")).Element(GetXName("Height")).Value = $"{GetMaxDesignElementTop(xml)}in";
+			topLevelRect.Element(GetXName("Height")).Value = $"{GetMaxDesignElementTop(items).ToString(CultureInfo.InvariantCulture)}in";
+			xml.Root.Element(GetXName("Body")).Element(GetXName("Height")).Value = $"{GetMaxDesignElementTop(xml).ToString(CultureInfo.InvariantCulture)}in";
 		}
 
 		private decimal tablixWidth = 0;
@@ -218,10 +220,10 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 			var rect = XElement.Parse($@"<Rectangle Name=""LookupSettingsRectangle"" xmlns=""http://schemas.microsoft.com/sqlserver/reporting/2008/01/reportdefinition"">
 				<ReportItems />
 				<KeepTogether>false</KeepTogether>
-				<Top>{GetMaxDesignElementTop(xml)}in</Top>
+				<Top>{GetMaxDesignElementTop(xml).ToString(CultureInfo.InvariantCulture)}in</Top>
 				<Left>0in</Left>
 				<Height/>
-				<Width>{tablixWidth}in</Width>
+				<Width>{tablixWidth.ToString(CultureInfo.InvariantCulture)}in</Width>
 				<Style>
 				  <Border>
 					<Style>None</Style>
@@ -248,7 +250,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
           <Paragraph>
             <TextRuns>
               <TextRun>
-                <Value>{display}</Value>
+                <Value>{SecurityElement.Escape(display)}</Value>
                 <Style>
                   <FontWeight>Bold</FontWeight>
 				  <TextDecoration>Underline</TextDecoration>
@@ -258,9 +260,9 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
             <Style />
           </Paragraph>
         </Paragraphs>
-        <Top>{GetMaxDesignElementTop(xml)}in</Top>
+        <Top>{GetMaxDesignElementTop(xml).ToString(CultureInfo.InvariantCulture)}in</Top>
         <Height>0.25in</Height>
-        <Width>{tablixWidth}in</Width>
+        <Width>{tablixWidth.ToString(CultureInfo.InvariantCulture)}in</Width>
         <ZIndex>7</ZIndex>
         <Style>
           <Border>
@@ -292,7 +294,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 			var sb = new StringBuilder();
 			foreach (var col in cols)
 			{
-				sb.AppendFormat("<TablixColumn><Width>{0}in</Width></TablixColumn>\n", unit * col.WidthModifier);
+				sb.AppendFormat(CultureInfo.InvariantCulture, "<TablixColumn><Width>{0}in</Width></TablixColumn>\n", unit * col.WidthModifier);
 			}
 
 			return sb.ToString();
@@ -337,7 +339,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
                       </Style>
                     </Textbox>
                   </CellContents>
-                </TablixCell>", tablixName, i, col.Title);
+                </TablixCell>", tablixName, i, SecurityElement.Escape(col.Title));
 
 			}
 
@@ -392,10 +394,10 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 			var newRect = XElement.Parse($@"
 <Rectangle Name=""{GetValidName(template, lt.ID)}_Header_Rectangle"" xmlns=""http://schemas.microsoft.com/sqlserver/reporting/2008/01/reportdefinition"">
 				<KeepTogether>true</KeepTogether>
-				<Top>{ypos}in</Top>
+				<Top>{ypos.ToString(CultureInfo.InvariantCulture)}in</Top>
 				<Left>0in</Left>
 				<Height>0.85in</Height>
-				<Width>{tablixWidth}in</Width>
+				<Width>{tablixWidth.ToString(CultureInfo.InvariantCulture)}in</Width>
 				<Style>
 				  <Border>
 					<Style>None</Style>
@@ -409,7 +411,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
           <Paragraph>
             <TextRuns>
               <TextRun>
-                <Value>LOOKUP: {lt.DisplayName}</Value>
+                <Value>LOOKUP: {SecurityElement.Escape(lt.DisplayName)}</Value>
                 <Style>
                   <FontWeight>Bold</FontWeight>
                 </Style>
@@ -420,7 +422,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
         </Paragraphs>
         <Top>0in</Top>
         <Height>0.25in</Height>
-        <Width>{tablixWidth}in</Width>
+        <Width>{tablixWidth.ToString(CultureInfo.InvariantCulture)}in</Width>
         <ZIndex>7</ZIndex>
         <Style>
           <Border>
@@ -494,7 +496,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
         <DataSetName>{GetValidName(template, lt.ID)}</DataSetName>
         <Top>0.35in</Top>
         <Height>0.5in</Height>
-        <Width>{tablixWidth}in</Width>
+        <Width>{tablixWidth.ToString(CultureInfo.InvariantCulture)}in</Width>
         <ZIndex>9</ZIndex>
         <Style>
           <Border>
