@@ -43,7 +43,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
           !PluginManager.Current.IsPluginAvailable(result))
       {
         // Otherwise, use any available plugin's default 
-        DataTemplatePluginBase item = PluginManager.Current.Plugins.First();
+        DataTemplatePluginBase item = PluginManager.Current.Plugins.FirstOrDefault();
         if (item != null)
         {
           result = item.Info.ID;
@@ -87,7 +87,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
       using (var reader = new SubmissionReader(DataRepository.Current))
       {
         var allStates = reader.GetSubmissionStates(null);
-        states = allStates != null ? allStates.Select(s => s.Description).ToList() : null;
+        states = allStates != null ? allStates.Select(s => s.Description).ToList() : new List<string>();
       }
 
       Parameters = new Common.Reports.ReportParameterPrompt[]
