@@ -32,7 +32,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         public bool IsChecked
         {
             get => _isChecked;
-            set { _isChecked = value; }
+            set { _isChecked = value; OnPropertyChanged(nameof(IsChecked)); }
         }
 
         public SelectableDeclarationDataType DataType { get; private set; }
