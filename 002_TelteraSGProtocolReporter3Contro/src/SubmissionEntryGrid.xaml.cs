@@ -140,10 +140,16 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         /// </param>
         public SubmissionEntryGrid(SubmissionEditorModel submissionEditorModel, ArticleInfo articleInfo, ArticleInfo[] declarationArticles)
         {
-            // The editor model is shared with the caller. Subscribing here keeps ReadOnlyMode in
+            // The editor model is shared with the caller. Subscribing while loaded keeps ReadOnlyMode in
             // step when the submission's read-only state changes later.
             _submissionEditorModel = submissionEditorModel;
-            _submissionEditorModel.PropertyChanged += SubmissionEditorModelOnPropertyChanged;
+            this.Loaded += (s, a) =>
+                {
+                    _submissionEditorModel.PropertyChanged -= SubmissionEditorModelOnPropertyChanged;
+                    _submissionEditorModel.PropertyChanged += SubmissionEditorModelOnPropertyChanged;
+                    _model.ReadOnlyMode = _submissionEditorModel.IsReadOnly;
+                };
+            this.Unloaded += (s, a) => _submissionEditorModel.PropertyChanged -= SubmissionEditorModelOnPropertyChanged;
 
             // The grid model captures the submission, this article, the currently selected
             // declaration, its articles and the read-only flag as they are at construction. Only
@@ -181,7 +187,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         private void SubmissionEditorModelOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only IsReadOnly is forwarded; every other editor model change is ignored here. The
-            // cast assumes the sender is the SubmissionEditorModel subscribed in the constructor.
+            // cast assumes the sender is the SubmissionEditorModel subscribed on Loaded.
             switch (e.PropertyName)
             {
                 case "IsReadOnly":
@@ -1279,6 +1285,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                     MessageBoxResult.OK,
                     Common.Extensions.MessageBoxStyleHelper.OkToRemove()) == MessageBoxResult.Cancel)
             {
+                e.Handled = true;
                 return;
             }
 
