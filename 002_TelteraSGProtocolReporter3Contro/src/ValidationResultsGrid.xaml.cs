@@ -76,6 +76,9 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             ValidationResultsModel newModel = e.NewValue as ValidationResultsModel;
             ValidationResultsModel oldModel = e.OldValue as ValidationResultsModel;
 
+            if (oldModel != null && newModel != oldModel)
+                oldModel.ResultsBound -= model_ResultsBound;
+
             if (newModel == null) return;
 
             if (newModel != oldModel)
@@ -221,6 +224,9 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                     break;
             }
 
+            foreach (var column in ValidationGrid.Columns)
+                column.SortDirection = null;
+            e.Column.SortDirection = direction;
             e.Handled = true;
         }
 
