@@ -68,6 +68,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         {
             this.InitializeComponent();
 
+            SelectedFiles = new ObservableCollection<string>();
+
             _model = new FilesSelectorModel();
             _model.PropertyChanged += Model_PropertyChanged;
             this.DataContext = _model;
