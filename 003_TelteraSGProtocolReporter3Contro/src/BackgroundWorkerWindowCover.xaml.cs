@@ -302,17 +302,21 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                 {
                     // Thrown from the completion event on the UI thread, so it propagates to the
                     // dispatcher, not to the code that started the job.
+                    IsWorking = false;
                     throw new Exception("Background worker failed", e.Error);
                 }
             }
-            else if (WorkComplete != null)
+            else
             {
                 //only perform the return work if the worker wasn't cancelled
                 if (!e.Cancelled)
                 {
                     // Result is read only on this path because RunWorkerCompletedEventArgs.Result
                     // throws for a cancelled run.
-                    WorkComplete(this, e.Result);
+                    if (WorkComplete != null)
+                    {
+                        WorkComplete(this, e.Result);
+                    }
 
                     if(_completedCallback != null)
                     {
