@@ -228,8 +228,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Converters
              * pre-initialized list, we need a number token for
              * subsorting
              */
-            var X_RomanN = _romanNumbers.First(d => d.Value == strX).Key;
-            var Y_RomanN = _romanNumbers.First(d => d.Value == strY).Key;
+            var X_RomanN = _romanNumbers.FirstOrDefault(d => d.Value == strX).Key;
+            var Y_RomanN = _romanNumbers.FirstOrDefault(d => d.Value == strY).Key;
 
             // reverse the order if the direction is descending
             if (SortDirection == System.ComponentModel.ListSortDirection.Ascending)
