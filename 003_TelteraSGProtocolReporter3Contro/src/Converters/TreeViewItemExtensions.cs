@@ -36,7 +36,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Converters
         {
             DependencyObject parent = VisualTreeHelper.GetParent(item);
 
-            while (!(parent is TreeViewItem || parent is TreeView))
+            while (parent != null && !(parent is TreeViewItem || parent is TreeView))
             {
                 parent = VisualTreeHelper.GetParent(parent);
             }
