@@ -261,6 +261,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                 case MessageBoxButton.YesNoCancel:
                     OKButton.Visibility = Visibility.Collapsed;
                     OKButton.IsEnabled = false;
+                    YesButton.IsDefault = true;
                     CancelButton.IsCancel = true;
                     break;
             }
