@@ -95,6 +95,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
         public void LoadFilters(string serializedFilters)
         {
             List<SavedFilterValue> filters = null;
+            if (string.IsNullOrWhiteSpace(serializedFilters))
+                return;
             try
             {
                 if (!string.IsNullOrWhiteSpace(serializedFilters) && !HasOnlyFilterTypes(JToken.Parse(serializedFilters)))
