@@ -109,6 +109,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.DataGridFilters
             var grid = sender as DataGrid;
             if (grid == null)
                 return;
+            DetachEvents(grid);
+            AttachEvents(grid);
             CreateCheckboxColumn(grid);
         }
 
@@ -119,6 +121,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.DataGridFilters
                 return;
 
             DetachEvents(grid);
+            grid.Loaded += Grid_Loaded;
         }
 
         private static void Grid_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -127,7 +130,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.DataGridFilters
             if (grid == null || grid.SelectedItem == null)
                 return;
 
-            if (e.Key != Key.Space)
+            if (e.Key != Key.Space || e.OriginalSource is TextBox)
                 return;
 
             var path = grid.GetSelectableColumnPath();
@@ -153,7 +156,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.DataGridFilters
             }
 
             var cb = grid.GetValue(AttachedCheckAllBoxProperty) as CheckBox;
-            cb.IsChecked = GetGridSelectionState(grid, path);
+            if (cb != null)
+                cb.IsChecked = GetGridSelectionState(grid, path);
 
             grid.RaiseEvent(new RoutedEventArgs(CheckboxStateChangedEvent, grid));
 
