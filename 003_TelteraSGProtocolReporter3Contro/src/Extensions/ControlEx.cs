@@ -78,7 +78,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions
             {
                 var child = VisualTreeHelper.GetChild(parent, i) as FrameworkElement;
                 if (child == null)
-                    return null;
+                    continue;
 
                 if (child.GetType() != typeof (T))
                 {
