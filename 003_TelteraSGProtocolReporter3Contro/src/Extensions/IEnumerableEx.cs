@@ -85,7 +85,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common.Extensions
 
         public static string ToCommaSeparatedList(this IEnumerable<string> list)
         {
-            return list.Aggregate((a, b) => a + ", " + b);
+            return list.DefaultIfEmpty(string.Empty).Aggregate((a, b) => a + ", " + b);
         }
 
     }
