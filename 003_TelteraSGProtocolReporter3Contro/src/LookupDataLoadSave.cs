@@ -399,6 +399,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
            var row = _internalTable.Data.NewRow();
 
            var args = new SaveLookupDataEventArgs(row);
+           if (OnSaveLookupData == null) { return; }
            OnSaveLookupData(this, args);
 
            var key = row[column] as string;
