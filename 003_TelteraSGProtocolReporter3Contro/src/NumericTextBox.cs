@@ -86,6 +86,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                 {
                     // Default to empty
                     newText = String.Empty;
+                    textBox.Text = newText;
                     textBox.CaretIndex = 0;
 
                 }
