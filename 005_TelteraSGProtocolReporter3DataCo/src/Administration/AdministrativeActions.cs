@@ -29,10 +29,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Administration
 
 			try
 			{
-				var p = System.Diagnostics.Process.Start(psi);
-				p.WaitForExit();
+				using (var p = System.Diagnostics.Process.Start(psi))
+				{
+					p.WaitForExit();
 
-				return p.ExitCode == 0;
+					return p.ExitCode == 0;
+				}
 			}
 			catch (Win32Exception ex) //Win32Exception may occur if user cancels UAC operation
 			{
@@ -60,10 +62,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Administration
 
 			try //Win32Exception may occur if user cancels UAC operation
 			{
-				var p = System.Diagnostics.Process.Start(psi);
-				p.WaitForExit();
+				using (var p = System.Diagnostics.Process.Start(psi))
+				{
+					p.WaitForExit();
 
-				return p.ExitCode == 0;
+					return p.ExitCode == 0;
+				}
 			}
 			catch (Win32Exception ex)
 			{
