@@ -19,6 +19,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
     {
         public string Format(string format, object arg, IFormatProvider formatProvider)
         {
+            if(arg == null)
+                return null;
+
             var val = arg as PR3Quantity;
             if (val == null)
             {
