@@ -28,19 +28,19 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
             // This is an implicit switch around rather than an exception
             if (startDate > endDate)
             {
-                _startDate = endDate;
-                _endDate = startDate;
+                _startDate = endDate.Date;
+                _endDate = startDate.Date;
                 return;
             }
-            _startDate = startDate;
-            _endDate = endDate;
+            _startDate = startDate.Date;
+            _endDate = endDate.Date;
         }
 
         public DateRange(IEnumerable<DateTime> range)
         {
             if (!range.Any()) return;
-            _startDate = range.Min();
-            _endDate = range.Max();
+            _startDate = range.Min().Date;
+            _endDate = range.Max().Date;
         }
 
 
