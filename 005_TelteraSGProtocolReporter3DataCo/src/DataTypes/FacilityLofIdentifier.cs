@@ -135,6 +135,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
             result.IndexField("FacilityCode", FacilityCode);
             result.IndexField("LOFCode", LOFCode);
             result.IndexField("MBACode", MBACode);
+            result.IndexField("KMPCode", KMPCode);
             result.IndexField("LOCID", LOCID);
             result.IndexField("Notes", Notes);
         }
