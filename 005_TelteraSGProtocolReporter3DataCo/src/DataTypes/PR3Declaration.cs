@@ -200,6 +200,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
                 // sync global list
                 var sorted = Entries.OrderBy(e => e.EntryNumber);
                 Entries = new ObservableCollection<PR3Entry>(sorted);
+                OnPropertyChanged("Entries");
             }
             else
             {
