@@ -100,6 +100,10 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
                     FileExtension
                     ).ToSanitizedFilename();
             }
+            else
+            {
+                _filename = null;
+            }
         }
 
         public override string ToString()
