@@ -223,7 +223,10 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
                         this._declarations.CollectionChanged -= this.Declarations_ItemsChanged;
                         this.Declarations_RemoveEvents(this._declarations);
                     }
-                    value.CollectionChanged += this.Declarations_ItemsChanged;
+                    if (value != null)
+                    {
+                        value.CollectionChanged += this.Declarations_ItemsChanged;
+                    }
                     this.Declarations_AddEvents(value);
                 }
 
@@ -291,6 +294,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
             var decl = sender as PR3Declaration;
             if (decl == null)
             {
+                return;
+            }
+
+            if (this._declarations == null || !this._declarations.Contains(decl))
+            {
+                decl.PropertyChanged -= this.Declaration_Changed;
                 return;
             }
 
