@@ -75,7 +75,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
         private static DateTimeFormatInfo DateTimeFormat;
         private static int previousCultureLCID;
         /// <summary>
-        /// Shared by every caller and cleared and refilled on each rebuild; order matters because
+        /// Shared by every caller and replaced by a newly built list on each rebuild; order matters because
         /// Parse stops at the first pattern that matches.
         /// </summary>
         private static List<string> DaylessFormats = new List<string>();
@@ -147,7 +147,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
             // Parse compares the thread culture against this value to decide on a rebuild, even
             // though the patterns themselves always come from the invariant culture.
             previousCultureLCID = Thread.CurrentThread.CurrentCulture.LCID;
-            DaylessFormats.Clear();
+            var daylessFormats = new List<string>();
 
             DateTimeFormat = CultureInfo.InvariantCulture.DateTimeFormat;
             var formats = new List<string>();
@@ -167,12 +167,13 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.DataTypes
                         {
                             // Both strip variants often give the same text, and the same pattern
                             // can come from several sources, so duplicates are skipped.
-                            if (!DaylessFormats.Contains(strippedFormat))
-                                DaylessFormats.Add(strippedFormat);
+                            if (!daylessFormats.Contains(strippedFormat))
+                                daylessFormats.Add(strippedFormat);
                         }
                     }
                 }
             }
+            DaylessFormats = daylessFormats;
         }
 
         private static string[] StripDayFormats(string format)
