@@ -17,7 +17,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Help
 
         public override string ToString()
         {
-            if (!string.IsNullOrWhiteSpace(TemplateCode))
+            if (!string.IsNullOrWhiteSpace(Anchor))
+            {
+                return string.Format("{0}{1}{2}{1}{3}", TopicID, SEPARATOR, TemplateCode, Anchor);
+            }
+            else if (!string.IsNullOrWhiteSpace(TemplateCode))
             {
                 return string.Format("{0}{1}{2}", TopicID, SEPARATOR, TemplateCode);
             }
