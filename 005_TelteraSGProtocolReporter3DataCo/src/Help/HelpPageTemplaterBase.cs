@@ -33,7 +33,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Help
         {
             try
             {
-                using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(path))
+                using (var s = assembly.GetManifestResourceStream(path) ?? Assembly.GetExecutingAssembly().GetManifestResourceStream(path))
                 {
                     if (s != null)
                     {
