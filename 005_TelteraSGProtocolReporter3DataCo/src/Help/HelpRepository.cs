@@ -260,7 +260,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Help
 			// Special case...
 			// Given a 4 (or more) elemtn language code, we'll store a 2 element one for inheritance purposes...
 			var langParts = languageCode.Split('-');
-			if (langParts.Length > 2)
+			if (langParts.Length > 1)
 			{
 				topics[id][templateCode].Translations[langParts[0]] = trans;
 			}
@@ -344,11 +344,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Help
 
 			// Strike a 4-element code back to a 2-element one...
 			var langParts = lang.Split('-');
-			if (langParts.Length > 2)
+			if (langParts.Length > 1)
 			{
-				if (generic.Translations.ContainsKey(langParts[0]))
+				if (generic.Translations != null && generic.Translations.ContainsKey(langParts[0]))
 				{
-					return topics[id][templateCode].Translations[langParts[0]];
+					return generic.Translations[langParts[0]];
 				}
 			}
 			return generic;
