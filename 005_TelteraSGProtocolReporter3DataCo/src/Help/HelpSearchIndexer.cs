@@ -101,7 +101,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Help
 			for (var prev = ""; txt != prev && txt.Contains("  "); prev = txt, txt = txt.Replace("  ", " "));
 
 			// This one is to keep the <brs>, will be handled later with <br/>...
-			txt = Regex.Replace(txt, @"<br(\s+[^>])+>", "\n", RegexOptions.IgnoreCase);
+			txt = Regex.Replace(txt, @"<br\b[^>]*>", "\n", RegexOptions.IgnoreCase);
 			// Strip all the rest...
 			txt = Regex.Replace(txt, @"<.*?>", "");
 
