@@ -173,7 +173,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Helpers
             PR3Declaration decl = GetLastMatchingDeclaration(declarationArticle, lastSubmission);
 
             //If no declaration with a matching article, or if the found declaration's start and end are empty, move on to the next declaration.
-            if (decl == null || (!decl.ReportingPeriodStart.HasValue || !decl.ReportingPeriodEnd.HasValue))
+            if (decl == null || (!decl.ReportingPeriodStart.HasValue && !decl.ReportingPeriodEnd.HasValue))
                 return null;
 
             if (lastSubmission == null)
