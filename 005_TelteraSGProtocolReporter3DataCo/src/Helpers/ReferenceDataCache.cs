@@ -332,7 +332,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Helpers
                 }
 
                 var refs = GetReferenceInfoForExplictNumber(state, stateCode, dn.Value, refi.Entry.Value);
-                var matchingRef = refs?.FirstOrDefault();
+                var matchingRef = refs?.Select(r => (ReferenceInformation?)r).FirstOrDefault();
                 if (matchingRef != null)
                 {
                     refi.ObjectTitle = matchingRef.Value.ObjectTitle;
