@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using Ionic.Zip;
@@ -63,8 +65,53 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Helpers
         /// </summary>
         private static string FixXmlStream(Stream stream)
         {
-            string content = StreamHelpers.SafeReadToEnd(stream);
+            byte[] bytes;
+            using (var buffer = new MemoryStream())
+            {
+                stream.CopyTo(buffer);
+                bytes = buffer.ToArray();
+            }
+            Encoding declared = GetDeclaredEncoding(bytes);
+            string content;
+            if (declared == null)
+            {
+                content = StreamHelpers.SafeReadToEnd(new MemoryStream(bytes));
+            }
+            else
+            {
+                using (var reader = new StreamReader(new MemoryStream(bytes), declared, true))
+                {
+                    content = reader.ReadToEnd();
+                }
+            }
             return FIX_XML_DECLARATION.Replace(content, "$1standalone=\"yes\"");
+        }
+
+        /// <summary>
+        /// Regex to find the encoding attribute in the XML declaration.
+        /// </summary>
+        private static readonly Regex XML_DECLARED_ENCODING = new Regex(@"\<\?\s*xml[^>]*?encoding\s*=\s*[""']([^""']+)[""']", RegexOptions.IgnoreCase);
+
+        /// <summary>
+        /// Returns the encoding named in the XML declaration, or null if none is found or it is unknown.
+        /// </summary>
+        private static Encoding GetDeclaredEncoding(byte[] bytes)
+        {
+            string head = Encoding.Latin1.GetString(bytes, 0, Math.Min(bytes.Length, 1024));
+            Match match = XML_DECLARED_ENCODING.Match(head);
+            if (!match.Success)
+                return null;
+            try
+            {
+                string name = match.Groups[1].Value;
+                Encoding declared = CodePagesEncodingProvider.Instance.GetEncoding(name) ?? Encoding.GetEncoding(name);
+                // The declaration was readable byte by byte, so a UTF-16/32 label is wrong: read as before.
+                return declared is UnicodeEncoding || declared is UTF32Encoding ? null : declared;
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
         }
     }
 }
