@@ -64,7 +64,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Import
                      select GetDeclarationDate(d) into d
                      orderby d descending
                      select d).FirstOrDefault();
-                submission.InitialDeclarationNumber = submission.Declarations.Min(d => d.DeclarationNumber);
+                if (submission.Declarations != null && submission.Declarations.Any())
+                    submission.InitialDeclarationNumber = submission.Declarations.Min(d => d.DeclarationNumber);
             }
             submission.Status = submissionStatus;
 
