@@ -36,6 +36,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
 			}
 			catch (SyntaxErrorException)
 			{
+				view.Dispose();
                 Common.Logging.LoggingWrapper.Error(string.Format("Failed querying table {0} with expression {1}",
                     table == null ? ("(null)") : (table.TableName), string.Join(" AND ", parts.ToArray())));
 				return null;
@@ -52,7 +53,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
             {
                 if (pair.Value != null)
                 {
-                    var value = EscapeValueString(pair.Value.ToString()); // escape ' character
+                    var value = EscapeLikeValue(EscapeValueString(pair.Value.ToString())); // escape ' and wildcard characters
                     parts.Add(string.Format("[{0}] LIKE '{1}%'", pair.Key, value));
                 }
                 else
@@ -64,6 +65,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
             }
             catch (SyntaxErrorException)
             {
+                view.Dispose();
                 Common.Logging.LoggingWrapper.Error(string.Format("Failed querying table {0} with expression {1}",
                     table == null ? ("(null)") : (table.TableName), string.Join(" AND ", parts.ToArray())));
                 return null;
@@ -76,6 +78,19 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
         {
             text = text.Replace("'", "''");
             return text;
+        }
+
+        private static string EscapeLikeValue(string text)
+        {
+            var sb = new System.Text.StringBuilder(text.Length);
+            foreach (var c in text)
+            {
+                if (c == '*' || c == '%' || c == '[' || c == ']')
+                    sb.Append('[').Append(c).Append(']');
+                else
+                    sb.Append(c);
+            }
+            return sb.ToString();
         }
 
 		/// <summary>
