@@ -61,7 +61,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
                 new FieldAnalyzer { FieldName = "Declarations.Entries.OperationStatus", Mode = IndexingMode.Keyword },
                 new FieldAnalyzer { FieldName = "Declarations.Entries.BuildingCode", Mode = IndexingMode.Keyword },
                 new FieldAnalyzer { FieldName = "Declarations.Entries.BuildingID", Mode = IndexingMode.Keyword },
-                new FieldAnalyzer { FieldName = "Declarations.Entries.Declarations.Entries.", Mode = IndexingMode.Keyword },
+                new FieldAnalyzer { FieldName = "Declarations.Entries.FacilityLOFCode", Mode = IndexingMode.Keyword },
                 new FieldAnalyzer { FieldName = "Declarations.Entries.SiteCode", Mode = IndexingMode.Keyword },
                 new FieldAnalyzer { FieldName = "Declarations.Entries.Locations.FacilityLOF", Mode = IndexingMode.Keyword },
                 new FieldAnalyzer { FieldName = "Declarations.Entries.PreviousLocation.FacilityLOF", Mode = IndexingMode.Keyword },
