@@ -204,6 +204,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
                 // if the lookup is already registered, add columns and flags to it
                 structure = _structure[id];
 
+                if (new LookupStructure(id, displayName, primaryKey, lookupType, columns, flags, defaultValues).AreReservedNamesUsed())
+                {
+                    throw new ArgumentException(string.Format("You cannot register a lookup table with columns or flags named '{0}' or '{1}'", "__SOURCE__", "__PREVIOUS_SOURCE__"));
+                }
+
                 // ensure the lookup type is going to be set to editable if the code requires that
                 if (structure.LookupType == LookupTableType.NonEditable && lookupType == LookupTableType.Editable)
                 {
@@ -289,6 +294,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
 
                 // if the lookup is already registered, add columns and flags to it
                 structure = _structure[lookupStructureDto.ID];
+
+                if (lookupStructureDto.AreReservedNamesUsed())
+                {
+                    throw new ArgumentException(string.Format("You cannot register a lookup table with columns or flags named '{0}' or '{1}'", "__SOURCE__", "__PREVIOUS_SOURCE__"));
+                }
 
                 // ensure the lookup type is going to be set to editable if the code requires that
                 if (structure.LookupType == LookupTableType.NonEditable && lookupStructureDto.LookupType == LookupTableType.Editable)
@@ -438,6 +448,10 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
 
             var internalData = this.InternalData.ToLookupFile(null, string.Empty, null);
             SaveLookupFile(Path.Combine(LookupLoader.Current.LookupDataPath, INTERNAL_LOOKUP_FILENAME), internalData, out errorMessage);
+            if (!string.IsNullOrEmpty(errorMessage))
+            {
+                LoggingWrapper.Error("Could not save internal lookup file.", new IOException(errorMessage));
+            }
         }
 
         /// <summary>
