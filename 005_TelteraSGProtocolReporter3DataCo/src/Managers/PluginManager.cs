@@ -133,7 +133,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
         private Assembly AssemblyResolveFromPluginsDirectory(object sender, ResolveEventArgs e)
         {
             // Look for e.Name.dll in the plugins directory
-            var path = Path.Combine(this._pluginPath, string.Format("{0}{1}", e.Name, DLL_EXTENSION));
+            var path = Path.Combine(this._pluginPath, string.Format("{0}{1}", new AssemblyName(e.Name).Name, DLL_EXTENSION));
             if (!File.Exists(path))
             {                
                 return null;
@@ -236,7 +236,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
 
         public bool IsDefaultPlugin(DataTemplatePluginBase plugin)
         {
-            return plugin.Info.ID.Equals(this.DefaultTemplateCode);
+            return plugin != null && plugin.Info.ID.Equals(this.DefaultTemplateCode);
         }
 
         public List<LoadFailure> FailedPlugins { get; set; }
@@ -362,6 +362,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
         private void LoadPlugins()
         {   
             this._plugins.Clear();
+            FailedPlugins.Clear();
             LoggingWrapper.Info("Loading plugins");
 
             foreach (var assembly in this.GetAssembliesInPluginDirectory())
@@ -477,6 +478,10 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
                         {
                             plugin = (DataTemplatePluginBase)ctor.Invoke(new object[0]);
                         }
+                        else
+                        {
+                            message = "DataTemplatePlugin class should have a parameterless constructor.";
+                        }
                     }
                     catch (ArgumentException ex)
                     {
@@ -512,6 +517,10 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
                     if (plugin != null && this._plugins.Any(p => string.Equals(p.Info.ID, plugin.Info.ID, StringComparison.InvariantCultureIgnoreCase)))
                     {
                         message = string.Format("Template {0} is already installed.", plugin.Info.ID);
+                    }
+                    else if (plugin != null && !this.IsPluginValid(plugin))
+                    {
+                        message = string.Format("Template {0} requires version {1} or later.", plugin.Info.ID, plugin.MinimumPR3Version);
                     }
                 }
 
