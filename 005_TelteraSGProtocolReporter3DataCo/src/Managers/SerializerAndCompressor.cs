@@ -108,8 +108,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
                 {
                     return DeserializeWithoutDecompress(text, t, settings);
                 }
-                catch (JsonException)
+                catch (JsonException ex)
                 {
+                    LoggingWrapper.Error("Could not deserialize JSON object", ex);
                     return null;
                 }
             }    
