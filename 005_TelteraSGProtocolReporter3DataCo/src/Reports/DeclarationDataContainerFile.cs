@@ -1,6 +1,7 @@
 using Teltera.SG.ProtocolReporter3.Data.Common.Reports;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -68,7 +69,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Reports
             var subreportWidth = GetSubreportWidth(container);
 
             var subreport = XElement.Parse(
-                string.Format(
+                string.Format(CultureInfo.InvariantCulture,
                     @"
 					<Subreport Name=""{0}_{1}Subreport"" xmlns=""http://schemas.microsoft.com/sqlserver/reporting/2008/01/reportdefinition"">
 					  <ReportName>{1}</ReportName>
