@@ -139,9 +139,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Search
         /// <param name="storeCombined">if set to <c>true</c> [store combined].</param>
         private void ReturnFromSubfield(bool storeCombined)
         {
-            if (currentFullTextValue.Last().Any())
+            if (currentFullTextValue.Peek().Any())
             {
-                currentFullTextValue.Last().Add(string.Join(" ", currentFullTextValue.Peek()));
+                currentFullTextValue.ElementAt(1).Add(string.Join(" ", currentFullTextValue.Peek()));
 
                 //Should we also store the combined value?
                 if (storeCombined)
