@@ -211,6 +211,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Settings
             OnPropertyChanged("ContributorMode");
             OnPropertyChanged("ContributorUsername");
             OnPropertyChanged("DefaultState");
+            OnPropertyChanged("DefaultINFCIRC");
+            OnPropertyChanged("HelpHinting");
             OnPropertyChanged("DefaultEIFDate");
             OnPropertyChanged("DefaultAsOfDate");
         }
