@@ -6,6 +6,7 @@ using Teltera.SG.ProtocolReporter3.Data.Common.Logging;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 
 namespace Teltera.SG.ProtocolReporter3.Data.Common.Settings
 {
@@ -30,7 +31,46 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Settings
             this.fullFilename = path;
         }
 
-        private static JsonSerializerSettings _serializerSettings = new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.Objects };
+        private static JsonSerializerSettings _serializerSettings = new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.Objects, SerializationBinder = new SettingsTypeBinder() };
+
+        private sealed class SettingsTypeBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = base.BindToType(assemblyName, typeName);
+                if (!IsAllowed(type))
+                {
+                    throw new JsonSerializationException($"Type {typeName} is not permitted in settings.");
+                }
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                if (type.IsGenericType)
+                {
+                    foreach (Type arg in type.GetGenericArguments())
+                    {
+                        if (!IsAllowed(arg))
+                        {
+                            return false;
+                        }
+                    }
+                    type = type.GetGenericTypeDefinition();
+                }
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(object) || type == typeof(decimal)
+                    || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan) || type == typeof(Guid) || type == typeof(Nullable<>))
+                {
+                    return true;
+                }
+                string ns = type.Namespace ?? string.Empty;
+                return ns == "System.Collections.Generic" || ns.StartsWith("Teltera.SG.ProtocolReporter3", StringComparison.Ordinal);
+            }
+        }
 
         public IDictionary<string, object> GetSettings()
         {
