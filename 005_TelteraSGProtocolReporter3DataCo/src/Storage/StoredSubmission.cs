@@ -84,13 +84,14 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Storage
 
 			InitialDeclarationNumber = submission.InitialDeclarationNumber ?? 1;
 
-			DeclarationCount = submission.Declarations.Count;
+			DeclarationCount = submission.Declarations != null ? submission.Declarations.Count : 0;
 
-			EntryCount = submission.Declarations.SelectMany(d => d.Entries).Count();
+			EntryCount = submission.Declarations != null ? submission.Declarations.SelectMany(d => d.Entries).Count() : 0;
 
 			//Get the entry pointers that will be serialized and used when reading from the database
 			var eps = new List<StoredEntryPointer>();
 				
+			if (submission.Declarations != null)
 			foreach (var declaration in submission.Declarations)
 			{
 				//Set this variable to force the entries NOT to serialize their declarations. We are already going to save pointers telling us where the entries
@@ -114,6 +115,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Storage
 			this.Serialize(submission);
 
 			//Clear this back out, since this was specific to the serialization
+			if (submission.Declarations != null)
 			foreach (var declaration in submission.Declarations)
 			{
 				declaration.beingSavedToDatabase = false;
@@ -241,6 +243,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Storage
 
 			var declNosText = new StringBuilder();
 
+			if (sub.Declarations != null)
 			foreach(var declaration in sub.Declarations.OrderBy(d => d.DeclarationNumber))
 			{
 				header.SetDeclaration(declaration);

@@ -29,7 +29,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
             {
                 _searchManager.IndexObject(submission);
 
-                allEntries.AddRange(submission.Declarations
+                allEntries.AddRange((submission.Declarations ?? Enumerable.Empty<PR3Declaration>())
                     .SelectMany(d => d.Entries)
                     .Where(e => allEntries.All(e2 => e2.InternalID != e.InternalID)));
             }

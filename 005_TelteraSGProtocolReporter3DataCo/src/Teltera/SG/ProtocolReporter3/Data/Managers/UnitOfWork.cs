@@ -271,7 +271,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
                 submissionsToSave.Add(storedSubmission);
                 // This lazy query is enumerated twice, once by AddRange and once by the Select
                 // below. Both runs happen after RefreshChildObjectData.
-                var submissionEntries = submission.Declarations.SelectMany(d => d.Entries);
+                var submissionEntries = (submission.Declarations ?? Enumerable.Empty<PR3Declaration>()).SelectMany(d => d.Entries);
                 updatedEntries.AddRange(submissionEntries);
                 var entryObjs = submissionEntries.Select(e => new StoredEntry(e, storedSubmission, e.DeclarationNumber, e.DeclarationID, e.EntryNumber));
 
