@@ -128,10 +128,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
             catch (IOException e)
             {
                 LoggingWrapper.Error(string.Format("Could not create lock {0}", _lockFilename), e); 
+                throw;
             }
             catch (UnauthorizedAccessException e)
             {
                 LoggingWrapper.Error(string.Format("Could not create lock {0}", _lockFilename), e); 
+                throw;
             }
             catch (NotSupportedException e)
             {
