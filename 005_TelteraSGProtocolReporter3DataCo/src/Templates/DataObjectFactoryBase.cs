@@ -117,7 +117,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Templates
 		public virtual EntryWizardEntryGroup[] GetEntryGroupsForNewEntryWizard()
         {
             return new EntryWizardEntryGroup[] { new EntryWizardEntryGroup("Entries") {
-            GroupEntries = (from ai in GetEntryArticles() select new EntryWizardEntryItem(ai, ai.DisplayName))
+            GroupEntries = (from ai in (GetEntryArticles() ?? new ArticleInfo[0]) select new EntryWizardEntryItem(ai, ai.DisplayName))
             }};
         }
 	}
