@@ -82,7 +82,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
                         if (exportableAttr.ExportLevel == Common.Transfer.ExportLevel.Internal)
                         {
                             // If we have a field marked internal, the version from the source object is used
-                            property.SetValue(target, sourceFieldValue, null);
+                            if (target != null)
+                                property.SetValue(target, sourceFieldValue, null);
                         }
                         else 
                         {
