@@ -87,13 +87,16 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 
         public void SaveAttachmentsFrom(ZipFile zip, PR3Entry entry, AttachmentManager attachmentManager)
         {
-            if (entry == null || entry.DocumentReferences == null)
+            if (entry == null)
                 return;
 
             // find attached object ids in document references, current/new
-            var newDocs = (from dr in entry.DocumentReferences
-                           where !string.IsNullOrWhiteSpace(dr.AttachedDataID)
-                           select dr);
+            var newDocs =
+                entry.DocumentReferences == null
+                    ? new PR3Document[]{}
+                    : (from dr in entry.DocumentReferences
+                       where !string.IsNullOrWhiteSpace(dr.AttachedDataID)
+                       select dr);
 
             // find attached object ids in document references, old/deleted
             var oldDocs =
@@ -165,10 +168,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
                 throw new AttachmentException(attachmentId, "Attachment not found in transfer package", null);
             }
 
+            string tempFilename = null;
             try
             {
                 // create a temporary file for the attachment
-                var tempFilename = Path.GetTempFileName();
+                tempFilename = Path.GetTempFileName();
 
                 // read the file and save it to the database
                 using (var entry = attachment.OpenReader())
@@ -189,9 +193,6 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
                         }
                     }
                 }
-
-                // delete the temporary file
-                File.Delete(tempFilename);
             }
             catch (ZipException e)
             {
@@ -221,6 +222,25 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
             {
                 LoggingWrapper.Error(string.Format("Error saving attachment {0} to database:", attachmentId), e);
             }
+            finally
+            {
+                // delete the temporary file
+                if (tempFilename != null)
+                {
+                    try
+                    {
+                        File.Delete(tempFilename);
+                    }
+                    catch (IOException e)
+                    {
+                        LoggingWrapper.Error(string.Format("Error deleting temporary file for attachment {0}:", attachmentId), e);
+                    }
+                    catch (UnauthorizedAccessException e)
+                    {
+                        LoggingWrapper.Error(string.Format("Error deleting temporary file for attachment {0}:", attachmentId), e);
+                    }
+                }
+            }
 
             // could not save attachment, return the pre-existing attachment id to write back to the document reference
             return attachmentId;
@@ -234,6 +254,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
         private string GetFullPath(string extension)
         {
             var path = Path.GetTempFileName();
+            File.Delete(path);
             
             // get the full path and file name and re-build with extension (this will prevent path/filename length errors)
             var newFilename = string.Format("{0}{1}", Path.GetFileNameWithoutExtension(path), extension);
