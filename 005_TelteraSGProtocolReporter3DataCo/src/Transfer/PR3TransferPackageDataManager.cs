@@ -69,6 +69,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 			try
 			{
 				string tempFile = Path.GetTempFileName();
+				try
+				{
 				using (FileStream tempStream = new FileStream(tempFile, FileMode.Create, FileAccess.ReadWrite))
 				{
 					try
@@ -85,8 +87,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 					zip.AddEntry(filename, tempStream);
 					zip.Save();
 				}
-
-				File.Delete(tempFile);
+				}
+				finally
+				{
+					File.Delete(tempFile);
+				}
 			}
 			catch (ZipException ex)
 			{
@@ -282,9 +287,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 		/// <returns></returns>
 		private IEnumerable<string> GetAttachmentIdsFor(PR3Entry entry)
 		{
-			if (entry.DocumentReferences == null) { return Enumerable.Empty<string>(); }
-
-			var entryAttachmentIds = entry.DocumentReferences.Where(dr => !string.IsNullOrWhiteSpace(dr.AttachedDataID)).Select(dr => dr.AttachedDataID);
+			var entryAttachmentIds = entry.DocumentReferences == null ? Enumerable.Empty<string>() : entry.DocumentReferences.Where(dr => !string.IsNullOrWhiteSpace(dr.AttachedDataID)).Select(dr => dr.AttachedDataID);
 			var attachReportsFromPrevEntry = entry.PreviousEntry == null || entry.PreviousEntry.DocumentReferences == null ? new string[] { } : entry.PreviousEntry.DocumentReferences.Where(dr => !string.IsNullOrWhiteSpace(dr.AttachedDataID)).Select(dr => dr.AttachedDataID);
 			return entryAttachmentIds.ToList().Union(attachReportsFromPrevEntry.Where(r => !entryAttachmentIds.Contains(r))).ToList();
 		}
