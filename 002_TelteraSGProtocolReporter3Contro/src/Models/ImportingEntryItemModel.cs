@@ -97,7 +97,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
       if (FromSubmission)
       {
         var submission = package.DataReader.RetrieveSubmission(_submissionID, null);
-        _viewable = submission.Declarations.Where(d => d.Entries != null).SelectMany(d => d.Entries).FirstOrDefault(ent => ent != null && ent.InternalID == this.Item.InternalID);
+        _viewable = submission == null ? null : submission.Declarations.Where(d => d.Entries != null).SelectMany(d => d.Entries).FirstOrDefault(ent => ent != null && ent.InternalID == this.Item.InternalID);
       }
       else
       {

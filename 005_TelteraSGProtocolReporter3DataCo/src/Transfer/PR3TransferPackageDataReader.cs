@@ -269,6 +269,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 
             LoggingWrapper.Debug("Attempting to load {0}", entry != null ? entry.FileName : filename);
 
+            if (entry == null)
+            {
+                errors.Add(new XmlFile { Filename = filename, Message = "Could not find file in transfer package" });
+                return new RetrieveResult { Loaded = results, Errors = errors };
+            }
+
             try
             {
                 results.Add(new XmlFile { Filename = entry.FileName, Entry = entry });
