@@ -233,7 +233,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
                             {
                                 List<PR3Declaration> declList = new List<PR3Declaration>();
                                 PR3ExportableClassAttribute classAttr = AttributeCache.GetAttribute<PR3ExportableClassAttribute>(typeof(PR3Declaration));
-                                foreach (XElement declXml in xml.Element(fieldAttr.ElementName).Elements())
+                                foreach (XElement declXml in (LoadSubelement(xml, fieldAttr.ElementName, isInternalRequiredField) ?? new XElement(fieldAttr.ElementName)).Elements())
                                 {
                                     if (declXml.Attribute(ATTR_APARTICLE) != null)
                                     {
@@ -254,7 +254,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
                                 List<PR3Entry> entryList = new List<PR3Entry>();
                                 PR3ExportableClassAttribute classAttr = AttributeCache.GetAttribute<PR3ExportableClassAttribute>(typeof(PR3Entry));
                                 Type innerType = property.PropertyType.GetGenericArguments()[0];
-                                foreach (XElement entryXml in xml.Element(fieldAttr.ElementName).Elements())
+                                foreach (XElement entryXml in (LoadSubelement(xml, fieldAttr.ElementName, isInternalRequiredField) ?? new XElement(fieldAttr.ElementName)).Elements())
                                 {
                                     if (entryXml.Attribute(ATTR_APARTICLE) != null)
                                     {
