@@ -148,6 +148,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
             ReportPeriodStart = TryParseDateTime(xml.GetAttributeOrElementValueIfExists("ReportingPeriodStart"));
             ReportPeriodEnd = TryParseDateTime(xml.GetAttributeOrElementValueIfExists("ReportingPeriodEnd"));
             LastModified = TryParseDateTime(xml.GetAttributeOrElementValueIfExists("LastModified"));
+            Created = TryParseDateTime(xml.GetAttributeOrElementValueIfExists("Created"));
             SubmissionDate = TryParseDateTime(xml.GetAttributeOrElementValueIfExists("SubmissionDate"));
 
             EntryHeaders = ReadSubmissionEntries(xml);
