@@ -63,7 +63,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Validation
             }
 
             ctx.ValidateStringNotEmpty(reference.State, "State", ValidationMessageType.Info, ValidationMessages.ReferenceStateIsBlank);
-            ctx.ValidateConditionIsTrue(reference.Declaration.HasValue, "Declaration", ValidationMessageType.Error, ValidationMessages.ReferenceDeclarationIsBlank);
+            ctx.ValidateConditionIsTrue(reference.Declaration.HasValue || reference.ReferenceType == PR3ReferenceType.Correction || reference.ReferenceType == PR3ReferenceType.Update,
+                                        "Declaration", ValidationMessageType.Error, ValidationMessages.ReferenceDeclarationIsBlank);
 
             if (reference.ReferenceType == PR3ReferenceType.Update)
             {
