@@ -112,6 +112,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Validation
 		private static void CheckEntryStatuses(PR3Submission submission,
 												ValidationContext ctx)
 		{
+			if (submission.Declarations == null)
+			{ return; }
 			// Do not allow cancelled entries
 			var cancelledEntryStatus =
 				submission.Declarations.SelectMany(d => d.Entries)
@@ -329,7 +331,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Validation
 															submission.StateCode,
 															articleCodes);
 				// if there was no last submission return
-				if (lastSubmission == null || lastSubmission.Declarations == null)
+				if (lastSubmission == null || lastSubmission.Declarations == null || submission.Declarations == null)
 				{ return; }
 
 				// loop through the declarations
@@ -432,7 +434,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Validation
 																			submission.StateCode,
 																			submission.InternalID,
 																			submission.InitialDeclarationNumber ?? 1,
-																			submission.Declarations.Count);
+																			submission.Declarations == null ? 0 : submission.Declarations.Count);
 
 				if (numbersValid != null && numbersValid == false)
 				{
