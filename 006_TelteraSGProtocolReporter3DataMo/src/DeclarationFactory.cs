@@ -158,7 +158,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
         /// </summary>
         private static PR3Declaration GetOrCreateDeclaration(PR3Submission submission, string apArticle)
         {
-            var declaration = submission.Declarations.Where(d => d.APArticle == apArticle).FirstOrDefault();
+            var declaration = submission.Declarations.Where(d => d.APArticle == (apArticle == "NOTE" ? "Note" : apArticle)).FirstOrDefault();
 
             if (declaration == null)
             {
