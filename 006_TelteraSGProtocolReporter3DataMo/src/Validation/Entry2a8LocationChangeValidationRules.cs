@@ -22,16 +22,16 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Validation
 			ctx.ValidateConditionIsTrue(entry.NumberOfItems.HasValue, "NumberOfItems", ValidationMessageType.Error, ModelAPValidationMessages.NumberOfItemsIsBlank);
 			ctx.ValidateStringNotEmpty(entry.TypeOfItems, "TypeOfItems", ValidationMessageType.Error, ModelAPValidationMessages.TypeOfItemsIsBlank);
 			ctx.ValidateStringNotEmpty(entry.ConditionedForm, "ConditionedForm", ValidationMessageType.Warning, ModelAPValidationMessages.ConditionedFormIsBlank);
-            // Each quantity is validated on its own at Critical level, with IsEmpty deciding
-            // whether it counts as blank.
+            // A blank quantity only gets a Suggestion because any one of the four may be left out;
+            // the rule that at least one must be given is enforced by the combined check below.
             ctx.ValidateObject(entry.QuantityPu, Common.Validation.PR3QuantityValidationRules.ExecuteRuleSet, Common.Validation.PR3QuantityValidationRules.IsEmpty,
-                "QuantityPu", Controls.FormLabels.QuantityPu, ValidationMessageType.Error, ModelAPValidationMessages.QuantityPuIsBlank, null);
+                "QuantityPu", Controls.FormLabels.QuantityPu, ValidationMessageType.Info, ModelAPValidationMessages.QuantityPuIsBlank, null);
             ctx.ValidateObject(entry.QuantityHEU, Common.Validation.PR3QuantityValidationRules.ExecuteRuleSet, Common.Validation.PR3QuantityValidationRules.IsEmpty,
-                "QuantityHEU", Controls.FormLabels.QuantityHEU, ValidationMessageType.Error, ModelAPValidationMessages.QuantityHEUIsBlank, null);
+                "QuantityHEU", Controls.FormLabels.QuantityHEU, ValidationMessageType.Info, ModelAPValidationMessages.QuantityHEUIsBlank, null);
             ctx.ValidateObject(entry.QuantityU233, Common.Validation.PR3QuantityValidationRules.ExecuteRuleSet, Common.Validation.PR3QuantityValidationRules.IsEmpty,
-                "QuantityU233", Controls.FormLabels.QuantityU233, ValidationMessageType.Error, ModelAPValidationMessages.QuantityU233IsBlank, null);
+                "QuantityU233", Controls.FormLabels.QuantityU233, ValidationMessageType.Info, ModelAPValidationMessages.QuantityU233IsBlank, null);
             ctx.ValidateObject(entry.QuantityNpAm, Common.Validation.PR3QuantityValidationRules.ExecuteRuleSet, Common.Validation.PR3QuantityValidationRules.IsEmpty,
-                "QuantityNpAm", Controls.FormLabels.QuantityNpAm, ValidationMessageType.Error, ModelAPValidationMessages.QuantityNpAmIsBlank, null);
+                "QuantityNpAm", Controls.FormLabels.QuantityNpAm, ValidationMessageType.Info, ModelAPValidationMessages.QuantityNpAmIsBlank, null);
 
             // Raises an error only when all four quantities are empty by IsEmpty, and files it
             // under the combined key "Quantities" rather than one field. Example: with only
