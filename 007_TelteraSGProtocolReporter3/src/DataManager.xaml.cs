@@ -782,7 +782,7 @@ namespace Teltera.SG.ProtocolReporter3
 
 			// Passes every selected IDeclarationData, not only the counted types; declining either
 			// prompt returns before this call.
-			OpenItemWorker.StartBackgroundWorker(DataGridView.SelectedItems.OfType<IDeclarationData>());
+			OpenItemWorker.StartBackgroundWorker(DataGridView.SelectedItems.OfType<IDeclarationData>().ToList());
 		}
 
 		/// <summary>
