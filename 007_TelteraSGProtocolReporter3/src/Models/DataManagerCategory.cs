@@ -687,11 +687,12 @@ namespace Teltera.SG.ProtocolReporter3.Models
             }
             else
             {
-                // The parent has already set its _data in this pass, so the Data getter returns
-                // that fresh list instead of refreshing again. For example, a root with ten
+                // The parent has already set its _data in this pass, so its cached list is read
+                // without refreshing again; a parent with nothing cached is loaded only while the
+                // repository is initialized. For example, a root with ten
                 // entries, three of them Draft and one ReadyForSRA, gives Action Required 3, its
                 // Draft leaf 3 and Pending Transfer 1.
-                var parentData = Parent.Data;
+                var parentData = Parent._data ?? (DataRepository.IsInitialized ? Parent.Data : null);
                 _data = parentData == null ? null : parentData.Where(this.Filter).Cast<IDeclarationData>().ToList();
             }
 
