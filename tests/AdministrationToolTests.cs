@@ -48,6 +48,7 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             Assert.Equal(1, Run());
             Assert.Equal(1, Run("--install-plugin"));
             Assert.Equal(1, Run("--install-plugin", "relative/Wrong.dll"));
+            Assert.Equal(1, Run("--install-plugin", Path.Combine(Path.GetDirectoryName(source), "Missing.dll")));
             Assert.Equal(1, Run("--remove-plugin", source));
             Assert.Equal(1, Run("--unknown", source));
             Assert.False(File.Exists(Path.Combine(PluginDir, "Wrong.dll.uninstalled")));

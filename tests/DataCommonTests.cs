@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Teltera.SG.ProtocolReporter3.Data.Common.DataTypes;
+using Teltera.SG.ProtocolReporter3.Data.Common.Helpers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Lookups;
 using Teltera.SG.ProtocolReporter3.Data.Common.Managers;
 using Teltera.SG.ProtocolReporter3.Data.Common.Search;
@@ -108,6 +110,33 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             Assert.Null(back.InternalComments);
             Assert.Null(back.ObjectTitle);
             Assert.All(back.Declarations.SelectMany(d => d.Entries), e => Assert.Null(e.InternalComments));
+
+            // An item the package does not hold is reported as an error.
+            Assert.Null(package.DataReader.RetrieveEntry(Guid.NewGuid().ToString(), errors));
+            Assert.Single(errors);
+        }
+
+        [Fact]
+        public void EntryWithoutDocumentsCarriesTheAttachmentOfItsPreviousEntryIntoThePackage()
+        {
+            string id;
+            using (var manager = new AttachmentManager(DataRepository.Current)) id = manager.SaveAttachment(new MemoryStream(new byte[] { 1, 2, 3 }));
+            var entry = NewSubmission().Declarations[0].Entries[0];
+            entry.DocumentReferences = null;
+            entry.PreviousEntry = new PR3Entry { InternalID = Guid.NewGuid().ToString(), DataTemplateCode = TestTemplatePlugin.Code, APArticle = "2.a.(i)" };
+            entry.PreviousEntry.DocumentReferences.Add(new PR3Document { AttachedDataID = id, Title = "Report" });
+            var file = Path.Combine(_dir, "export.pr3");
+            PR3TransferPackage.Create(file, ExportLevel.Internal, DataRepository.Current, DataRepository.Current, null).DataManager.AddEntryToPackage(entry);
+            using (var zip = Ionic.Zip.ZipFile.Read(file)) Assert.Contains(zip.EntryFileNames, n => n.StartsWith(id));
+        }
+
+        [Fact]
+        public void PackageXmlWithAFlawedDeclarationIsReadInItsDeclaredEncoding()
+        {
+            var latin = Encoding.Latin1.GetBytes("<?xml version=\"1.0\" encoding=\"ISO-8859-1\" standalone=\"true\"?><a>Café</a>");
+            Assert.Equal("Café", XmlHelpers.LoadWithFixes(new MemoryStream(latin)).Root.Value);
+            var cp1252 = CodePagesEncodingProvider.Instance.GetEncoding(1252).GetBytes("<?xml version=\"1.0\" encoding=\"windows-1252\" standalone=\"true\"?><a>5 €</a>");
+            Assert.Equal("5 €", XmlHelpers.LoadWithFixes(new MemoryStream(cp1252)).Root.Value);
         }
 
         [Fact]
@@ -226,6 +255,12 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             Assert.Contains(results, r => r.FieldPath == "State" && r.MessageText == "State is blank.");
             Assert.Contains(results, r => r.FieldPath == "Contributor" && r.MessageText == ValidationMessages.ContributorIsBlank);
             Assert.DoesNotContain(results, r => r.FieldPath == "LocalID");
+
+            // A submission without a declaration list gets the no-declarations error.
+            var sub = NewSubmission();
+            sub.Declarations = null;
+            using (var manager = new ValidationManager(DataRepository.Current)) results = manager.ValidateSubmission(sub);
+            Assert.Contains(results, r => r.MessageText == ValidationMessages.SubmissionContainsNoDeclarations);
         }
     }
 }

@@ -69,6 +69,8 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             DataRepository.Current.Dispose();
             Assert.False(File.Exists(DbPath + ".lock"));
             Assert.Null(DataRepositoryLocker.GetLock(DbPath + ".lock"));
+            // A lock that cannot be written stops the caller instead of letting it open the database.
+            Assert.ThrowsAny<IOException>(() => new DataRepositoryLocker(Path.Combine(_dir, "missing", "test.sqlite.lock")).Lock());
         }
 
         [Fact]
@@ -107,6 +109,15 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             using (var reader = new EntryReader(DataRepository.Current))
             {
                 Assert.Null(reader.GetEntryById(entryId).SubmissionID);
+            }
+
+            // A submission without a declaration list is stored and read back too.
+            var empty = NewSubmission("Empty");
+            empty.Declarations = null;
+            using (var unit = NewUnitOfWork()) unit.SaveSubmission(empty);
+            using (var reader = new SubmissionReader(DataRepository.Current))
+            {
+                Assert.Equal(0, Assert.Single(reader.GetAllSubmissionHeaders()).EntryCount);
             }
         }
 

@@ -174,6 +174,15 @@ namespace Teltera.SG.ProtocolReporter3.Tests
         }
 
         [Fact]
+        public void LocationChangeWithOneOfItsFourQuantitiesHasNoQuantityError()
+        {
+            var entry = DataObjectInitializer.InitializeEntry(_plugin, "2.a.(viii) Location Change");
+            ((dynamic)entry).QuantityHEU = new PR3Quantity { Value = 1.5m, UnitOfQuantity = "kg" };
+            using (var manager = new ValidationManager(DataRepository.Current))
+                Assert.DoesNotContain(manager.ValidateEntry(entry), r => r.FieldPath.StartsWith("Quantit") && r.MessageType == ValidationMessageType.Error);
+        }
+
+        [Fact]
         public void SubmissionWhoseDeclarationNumbersOverlapASavedOneOfItsStateGetsTheOverlapWarning()
         {
             PR3Submission NewSubmission()
@@ -270,6 +279,11 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             Assert.Equal((new DateTime(2024, 1, 1), new DateTime(2024, 12, 31)), (next.ReportingPeriodStart, next.ReportingPeriodEnd));
             next = DataObjectInitializer.InitializeDeclaration(DataObjectInitializer.InitializeSubmission(_plugin, "3.d", true), _plugin, "2.a.(ix)");
             Assert.Equal((new DateTime(2024, 4, 1), new DateTime(2024, 6, 30)), (next.ReportingPeriodStart, next.ReportingPeriodEnd));
+
+            // A last declaration with only its end date still gives the next year.
+            var last = new PR3Submission { APArticle = "3.b" };
+            last.Declarations.Add(new PR3Declaration { APArticle = "2.a.(i)", ReportingPeriodEnd = new DateTime(2023, 12, 31) });
+            Assert.Equal(new DateTime?[] { new DateTime(2024, 1, 1), new DateTime(2024, 12, 31) }, DefaultDateInitializer.GetDefaultAnnualReportingPeriod("2.a.(i)", last, _plugin));
         }
 
         [Fact]
