@@ -107,10 +107,10 @@ namespace Teltera.SG.ProtocolReporter3.Controls
 
         private void ExecuteOpenEntryCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            var weekInstanceId = e.Parameter as string;
-            if (!string.IsNullOrWhiteSpace(weekInstanceId))
+            var entryId = e.Parameter as string;
+            if (!string.IsNullOrWhiteSpace(entryId))
             {
-                EditorWindowManager.OpenEntryWindow(this, weekInstanceId, false);
+                EditorWindowManager.OpenEntryWindow(this, entryId, false);
             }
             e.Handled = true;
         }

@@ -22,7 +22,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
 
         public static MessageBoxResult Show(Window parent, string message, string caption, MessageBoxImage icon = MessageBoxImage.None)
         {
-            CustomConfirmationBox boxer = new CustomConfirmationBox(message,
+            CustomConfirmationBox box = new CustomConfirmationBox(message,
                                                                     caption,
                                                                     null,
                                                                     null,
@@ -34,13 +34,13 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                                                                     null,
                                                                     null,
                                                                     icon);
-            boxer.ShowDialog(parent);
-            return boxer.ConfirmationResult;
+            box.ShowDialog(parent);
+            return box.ConfirmationResult;
         }
 
         public static MessageBoxResult Show(Window parent, string message, string caption, MessageBoxButton buttons, MessageBoxImage icon = MessageBoxImage.None)
         {
-            CustomConfirmationBox boxer = new CustomConfirmationBox(message,
+            CustomConfirmationBox box = new CustomConfirmationBox(message,
                                                                     caption,
                                                                     null,
                                                                     null,
@@ -52,13 +52,13 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                                                                     null,
                                                                     null,
                                                                     icon);
-            boxer.ShowDialog(parent);
-            return boxer.ConfirmationResult;
+            box.ShowDialog(parent);
+            return box.ConfirmationResult;
         }
 
         public static MessageBoxResult Show(Window parent, string message, string caption, MessageBoxButton buttons, string yesName, string noName, string okName, string cancelName, string dontShowKey = null, MessageBoxImage icon = MessageBoxImage.None)
         {
-            CustomConfirmationBox boxer = new CustomConfirmationBox(message,
+            CustomConfirmationBox box = new CustomConfirmationBox(message,
                                                                     caption,
                                                                     null,
                                                                     null,
@@ -72,8 +72,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                                                                     icon);
 
 
-            boxer.ShowDialog(parent);
-            return boxer.ConfirmationResult;
+            box.ShowDialog(parent);
+            return box.ConfirmationResult;
         }
 
         public static MessageBoxResult Show(Window parent, string message, string caption,
@@ -81,7 +81,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                                                            MessageBoxButton buttons, string dontShowKey = null,
                                                            MessageBoxImage icon = MessageBoxImage.None)
         {
-            CustomConfirmationBox boxer = new CustomConfirmationBox(
+            CustomConfirmationBox box = new CustomConfirmationBox(
                                                                     message,
                                                                     caption,
                                                                     data,
@@ -95,8 +95,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                                                                     dontShowKey,
                                                                     icon);
 
-            boxer.ShowDialog(parent);
-            return boxer.ConfirmationResult;
+            box.ShowDialog(parent);
+            return box.ConfirmationResult;
         }
 
         public static MessageBoxResult Show(Window parent, string message, string caption,
@@ -104,7 +104,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                                            MessageBoxButton buttons, string yesName, string noName, string okName, string cancelName, string dontShowKey = null,
                                            MessageBoxImage icon = MessageBoxImage.None)
         {
-            CustomConfirmationBox boxer = new CustomConfirmationBox(
+            CustomConfirmationBox box = new CustomConfirmationBox(
                                                                      message,
                                                                      caption,
                                                                      data,
@@ -119,8 +119,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                                                                      icon);
 
 
-            boxer.ShowDialog(parent);
-            return boxer.ConfirmationResult;
+            box.ShowDialog(parent);
+            return box.ConfirmationResult;
         }
 
         public static MessageBoxResult Show(Window parent, string message, string caption,
@@ -128,7 +128,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                                           MessageBoxButton buttons, string yesName, string noName, string okName, string cancelName, string dontShowKey = null,
                                           MessageBoxImage icon = MessageBoxImage.None)
         {
-            CustomConfirmationBox boxer = new CustomConfirmationBox(
+            CustomConfirmationBox box = new CustomConfirmationBox(
                                                                     message,
                                                                     caption,
                                                                     data,
@@ -143,8 +143,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
                                                                     icon);
 
 
-            boxer.ShowDialog(parent);
-            return boxer.ConfirmationResult;
+            box.ShowDialog(parent);
+            return box.ConfirmationResult;
         }
 
         #endregion

@@ -217,7 +217,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
         private void PopulateColumnToggleMenu(ContextMenu contextMenu)
         {
             this._columnToggles.Clear();
-            this._columnToggles.AddRange(this.GetColumnTitles0());
+            this._columnToggles.AddRange(this.GetSubscribedColumnToggles());
             this.ApplyPendingStatuses();
             if (contextMenu != null)
             {
@@ -260,7 +260,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
             }
         }
 
-        private IEnumerable<ColumnToggle> GetColumnTitles0()
+        private IEnumerable<ColumnToggle> GetSubscribedColumnToggles()
         {
             foreach (var ct in GetColumnToggles().Where(ct => ct != null))
             {

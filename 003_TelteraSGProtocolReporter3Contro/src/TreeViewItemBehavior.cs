@@ -32,15 +32,15 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Common
 
             if ((bool)e.NewValue)
             {
-                item.Selected += OnTreeViewItemSelected2;
+                item.Selected += OnTreeViewItemSelected;
             }
             else
             {
-                item.Selected -= OnTreeViewItemSelected2;
+                item.Selected -= OnTreeViewItemSelected;
             }
         }
 
-        private static void OnTreeViewItemSelected2(object sender, RoutedEventArgs e)
+        private static void OnTreeViewItemSelected(object sender, RoutedEventArgs e)
         {
             if (sender != e.OriginalSource)
             {

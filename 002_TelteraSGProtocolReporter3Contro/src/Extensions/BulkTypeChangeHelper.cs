@@ -106,10 +106,10 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
                 }
             }
 
-            using (var entryManager = new UnitOfWork(DataRepository.Current))
+            using (var unitOfWork = new UnitOfWork(DataRepository.Current))
             {
-                ((IInjectSearchManager)entryManager).InjectSearchManager(SearchManager.Current);
-                entryManager.SaveEntries(updatedEntries.ToArray());
+                ((IInjectSearchManager)unitOfWork).InjectSearchManager(SearchManager.Current);
+                unitOfWork.SaveEntries(updatedEntries.ToArray());
             }
 
             return updatedEntries;

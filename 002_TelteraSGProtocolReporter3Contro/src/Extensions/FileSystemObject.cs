@@ -26,7 +26,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
                 initialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             }
 
-            using (var folderBrowseDialogThrottle = new CommonOpenFileDialog
+            using (var folderDialog = new CommonOpenFileDialog
             {
                 EnsureReadOnly = true,
                 IsFolderPicker = true,
@@ -36,9 +36,9 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
                 Title = "Choose the PR1/PR2 Files Folder"
             })
             {
-                if (folderBrowseDialogThrottle.ShowDialog() == CommonFileDialogResult.Ok)
+                if (folderDialog.ShowDialog() == CommonFileDialogResult.Ok)
                 {
-                    return folderBrowseDialogThrottle.FileName;
+                    return folderDialog.FileName;
                 }
                 return null;
             }

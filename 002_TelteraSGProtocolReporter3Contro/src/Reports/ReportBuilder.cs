@@ -128,12 +128,12 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
             }
 
             //build report using the generic declaration data container
-            var submission = new DeclarationDataReportConfig(entries, ReportResources.EntryDetailsReportTitle, false, typeof(ReportResources));
-            submission.Data.AddRange(ReportBuilder.CreateDetailEnumLookups());
+            var config = new DeclarationDataReportConfig(entries, ReportResources.EntryDetailsReportTitle, false, typeof(ReportResources));
+            config.Data.AddRange(ReportBuilder.CreateDetailEnumLookups());
             
-            submission.ApplyDetailReports(CreateSubreports(entries, reportPlugin));
+            config.ApplyDetailReports(CreateSubreports(entries, reportPlugin));
 
-            return submission;
+            return config;
         }
 
         public static ReportConfig CreateSubmissionDetailsReport(IEnumerable<PR3Submission> submissions, bool isAgencyExport)
@@ -172,13 +172,13 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
             }
 
             //build report using the generic declaration data container
-            var submission = new DeclarationDataReportConfig(submissions, ReportResources.SubmissionDetailsReportTitle, isAgencyExport, typeof(ReportResources));
-            submission.Data.AddRange(ReportBuilder.CreateDetailEnumLookups());
-            submission.Data.AddRange(ReportBuilder.CreateIsInitialLookups(submissions));
+            var config = new DeclarationDataReportConfig(submissions, ReportResources.SubmissionDetailsReportTitle, isAgencyExport, typeof(ReportResources));
+            config.Data.AddRange(ReportBuilder.CreateDetailEnumLookups());
+            config.Data.AddRange(ReportBuilder.CreateIsInitialLookups(submissions));
             
-            submission.ApplyDetailReports(CreateSubreports(submissions, reportPlugin));
+            config.ApplyDetailReports(CreateSubreports(submissions, reportPlugin));
 
-            return submission;
+            return config;
         }
 
         static DataTemplatePluginBase GetPlugin(string dataTemplate)

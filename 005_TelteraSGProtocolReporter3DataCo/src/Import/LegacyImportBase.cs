@@ -297,9 +297,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Import
             string line;
             string[] values = null;
 
-            PeekableStreamReaderAdapter peekader = new PeekableStreamReaderAdapter(reader);
+            PeekableStreamReaderAdapter peekableReader = new PeekableStreamReaderAdapter(reader);
 
-            while ((line = peekader.ReadLine()) != null)
+            while ((line = peekableReader.ReadLine()) != null)
             {
                 if (string.IsNullOrWhiteSpace(line))
                 {
@@ -321,12 +321,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Import
 
                     // do all this multiline mess ONLY if there is no room for the next value.
 
-                    while (peekader.PeekLine() != null && values.Length < columns.Length)
+                    while (peekableReader.PeekLine() != null && values.Length < columns.Length)
                     {
                         // If the line still lacks values and the next line does not start a new record, append the next line
-                        if (!IsNewRecord(peekader.PeekLine()))
+                        if (!IsNewRecord(peekableReader.PeekLine()))
                         {
-                            line += TMP_MULTILINE_DELIMITER + peekader.ReadLine();
+                            line += TMP_MULTILINE_DELIMITER + peekableReader.ReadLine();
                             values = line.Split(DELIMITER);
                         }
                         else
@@ -335,9 +335,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Import
                         }
                     }
 
-                    while (peekader.PeekLine() != null && !peekader.PeekLine().Contains(DELIMITER))
+                    while (peekableReader.PeekLine() != null && !peekableReader.PeekLine().Contains(DELIMITER))
                     {
-                        line += TMP_MULTILINE_DELIMITER + peekader.ReadLine();
+                        line += TMP_MULTILINE_DELIMITER + peekableReader.ReadLine();
                         values = line.Split(DELIMITER);
                     }
 

@@ -562,24 +562,24 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
             {
                 string f = doc.Filename;
                 string submissionFolder = Path.GetDirectoryName(legacySubmissionFileName);
-                string lowName = Path.Combine(submissionFolder, f);
+                string attachmentPath = Path.Combine(submissionFolder, f);
 
                 if (attachmentRepo != null)
                 {
-                    if (!attachmentIds.ContainsKey(lowName) && !IsInsideFolder(submissionFolder, lowName))
+                    if (!attachmentIds.ContainsKey(attachmentPath) && !IsInsideFolder(submissionFolder, attachmentPath))
                     {
                         LoggingWrapper.Warn(String.Format("Attachment file {0} is outside the submission folder", f));
                         if (!missingAttachments.Contains(f))
                             missingAttachments.Add(f);
-                        attachmentIds[lowName] = null;
+                        attachmentIds[attachmentPath] = null;
                     }
-                    else if (!attachmentIds.ContainsKey(lowName))
+                    else if (!attachmentIds.ContainsKey(attachmentPath))
                     {
                         try
                         {
                             using (var manager = new AttachmentManager(attachmentRepo))
                             {
-                                attachmentIds[lowName] = manager.SaveAttachment(lowName);
+                                attachmentIds[attachmentPath] = manager.SaveAttachment(attachmentPath);
                             }
                         }
                         catch (Exception ex)
@@ -587,11 +587,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
                             LoggingWrapper.Warn(String.Format("Could not load attachment file {0}", f), ex);
                             if (!missingAttachments.Contains(f))
                                 missingAttachments.Add(f);
-                            attachmentIds[lowName] = null;
+                            attachmentIds[attachmentPath] = null;
                         }
                     }
 
-                    doc.AttachedDataID = attachmentIds[lowName];
+                    doc.AttachedDataID = attachmentIds[attachmentPath];
                 }
             }
             return missingAttachments;
@@ -736,12 +736,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
             if (target == null || source == null)
                 return;
 
-            var ty2 = target.GetType();
-            var attr = AttributeCache.GetAttribute<PR3ExportableClassAttribute>(ty2);
+            var targetType = target.GetType();
+            var attr = AttributeCache.GetAttribute<PR3ExportableClassAttribute>(targetType);
             if (attr == null)
                 return;
 
-            PropertyInfo[] properties = ty2.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty);
+            PropertyInfo[] properties = targetType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty);
             foreach (PropertyInfo pi in properties)
             {
                 var exportAttr = AttributeCache.GetAttribute<PR3ExportableFieldAttribute>(pi);

@@ -74,11 +74,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.DataTypes
         public override void UpdateEntryFromSubmission(PR3Entry submissionCopy)
         {
             base.UpdateEntryFromSubmission(submissionCopy);
-            Entry2a9b stn = submissionCopy as Entry2a9b;
-            if (stn != null)
+            Entry2a9b typed = submissionCopy as Entry2a9b;
+            if (typed != null)
             {
-                this.AgencyRequestNumber = stn.AgencyRequestNumber;
-                this.AgencyRequestDate = stn.AgencyRequestDate;
+                this.AgencyRequestNumber = typed.AgencyRequestNumber;
+                this.AgencyRequestDate = typed.AgencyRequestDate;
             }
         }
 

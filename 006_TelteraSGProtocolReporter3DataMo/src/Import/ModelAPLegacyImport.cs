@@ -26,19 +26,19 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Import
         public override string DetermineEntryArticle(Dictionary<String, String> entryItem)
         {
             string retStr;
-            string planArt = entryItem["Protocol Article"];
-            switch (planArt)
+            string legacyArticle = entryItem["Protocol Article"];
+            switch (legacyArticle)
             {
                 // Article 2.a.(v) is split in two by the Status field. A status in
                 // PR2_ARTICLE_STATE_TOTAL_STATUSES gives the State Total key, and any other status
                 // gives the Mine/Plant key.
                 case "2.a.(v)":
-                    string planStatus = entryItem["Status"];
-                    retStr = (PR2_ARTICLE_STATE_TOTAL_STATUSES.Contains(planStatus)) ? "2.a.(v) State Total" : "2.a.(v) Mine/Plant";
+                    string legacyStatus = entryItem["Status"];
+                    retStr = (PR2_ARTICLE_STATE_TOTAL_STATUSES.Contains(legacyStatus)) ? "2.a.(v) State Total" : "2.a.(v) Mine/Plant";
                     break;
                 case "2.a.(viii)(a)": retStr = "2.a.(viii) Location Change"; break;
                 case "2.a.(viii)(b)": retStr = "2.a.(viii) Processing"; break;
-                default: retStr = planArt; break;
+                default: retStr = legacyArticle; break;
             }
             return retStr;
         }
@@ -46,12 +46,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Import
         public override string DetermineEntryArticle(XNamespace ns, XElement entryElem, XElement entryInfoElem)
         {
             string retStr;
-            string planArt = entryInfoElem.Value;
-            switch (planArt)
+            string legacyArticle = entryInfoElem.Value;
+            switch (legacyArticle)
             {
                 case "2.a.(v)":
-                    string planStatus = entryElem.Element(ns + "Status").Value;
-                    retStr = (PR2_ARTICLE_STATE_TOTAL_STATUSES.Contains(planStatus)) ? "2.a.(v) State Total" : "2.a.(v) Mine/Plant";
+                    string legacyStatus = entryElem.Element(ns + "Status").Value;
+                    retStr = (PR2_ARTICLE_STATE_TOTAL_STATUSES.Contains(legacyStatus)) ? "2.a.(v) State Total" : "2.a.(v) Mine/Plant";
                     break;
                 case "2.a.(viii)(a)": retStr = "2.a.(viii) Location Change"; break;
                 case "2.a.(viii)(b)": retStr = "2.a.(viii) Processing"; break;

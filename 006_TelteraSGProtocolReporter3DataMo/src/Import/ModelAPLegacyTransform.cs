@@ -69,11 +69,11 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Import
                         // repeats this copy whenever it is called.
                         if (retDeclaration.APArticle == "2.a.(iii)")
                         {
-                            Declaration2a3 protoInfo = retDeclaration as Declaration2a3;
+                            Declaration2a3 declaration2a3 = retDeclaration as Declaration2a3;
                             Entry2a3 entry2a3 = retEntry as Entry2a3;
-                            if (entry2a3 != null && protoInfo != null)
+                            if (entry2a3 != null && declaration2a3 != null)
                             {
-                                entry2a3.SiteName = protoInfo.SiteName;
+                                entry2a3.SiteName = declaration2a3.SiteName;
                             }
                         }
                         #endregion

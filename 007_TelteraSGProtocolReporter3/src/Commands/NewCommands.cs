@@ -97,10 +97,10 @@ namespace Teltera.SG.ProtocolReporter3.Commands
             var mw = MainWindow.Current;
             // A null list counts as having no update submissions, so creation goes ahead without a
             // prompt.
-            var solveUpdateSubs = plugin.ComponentConfiguration.GetSubmissionsThatAreUpdates();
+            var updateSubmissionArticles = plugin.ComponentConfiguration.GetSubmissionsThatAreUpdates();
             //contains solve update submissions
 
-	        if (solveUpdateSubs != null && solveUpdateSubs.Contains(submissionArticle)) //not empty
+	        if (updateSubmissionArticles != null && updateSubmissionArticles.Contains(submissionArticle)) //not empty
 	        {
 		        // Yes is the default button, so accepting the dialog with the default continues
 		        // creation.
