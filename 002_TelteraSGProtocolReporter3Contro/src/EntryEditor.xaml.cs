@@ -969,7 +969,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             // whether SaveEntry returns or throws. The worker result is always null.
             using (UnitOfWork uow = new UnitOfWork(DataRepository.Current))
             {
-                ((IInjectSearchManager)uow).InjectSearchManager(SearchManager.Current);
+                uow.InjectSearchManager(SearchManager.Current);
                 uow.SaveEntry(_model.Entry);
             }
             return null;

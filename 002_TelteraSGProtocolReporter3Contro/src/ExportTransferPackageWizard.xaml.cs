@@ -306,7 +306,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             //5. Write status change to the database
             using (UnitOfWork uow = new UnitOfWork(DataRepository.Current))
             {
-                ((IInjectSearchManager)uow).InjectSearchManager(SearchManager.Current);
+                uow.InjectSearchManager(SearchManager.Current);
 
                 if (changingEntryStatus)
                 {

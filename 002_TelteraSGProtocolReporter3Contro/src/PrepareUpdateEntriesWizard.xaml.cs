@@ -452,7 +452,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             using (var uow = new UnitOfWork(DataRepository.Current))
             {
                 //inject the search manager
-                ((IInjectSearchManager)uow).InjectSearchManager(SearchManager.Current);
+                uow.InjectSearchManager(SearchManager.Current);
                 //update
                 worker.UpdateProgress(selectedEntries.Count, total, FormLabels.PrepareUpdateEntries_SavingEntries);
                 try

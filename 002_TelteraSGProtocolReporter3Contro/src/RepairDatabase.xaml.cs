@@ -99,7 +99,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             
             using(var unit = new UnitOfWork(DataRepository.Current))
             { 
-                ((IInjectSearchManager)unit).InjectSearchManager(SearchManager.Current);
+                unit.InjectSearchManager(SearchManager.Current);
                 
                 UpdateProgress("Deleting submissions...", count, total);
                 unit.DeleteSubmissions(submissionIds.ToArray());

@@ -323,7 +323,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls
         {
             using (UnitOfWork uow = new UnitOfWork(DataRepository.Current))
             {
-                ((IInjectSearchManager)uow).InjectSearchManager(SearchManager.Current);
+                uow.InjectSearchManager(SearchManager.Current);
                 uow.SaveSubmission(_model.Submission);
             }
             return null;

@@ -989,7 +989,7 @@ namespace Teltera.SG.ProtocolReporter3
 
 			using (var unitOfWork = new UnitOfWork(DataRepository.Current))
 			{
-				((IInjectSearchManager)unitOfWork).InjectSearchManager(SearchManager.Current);
+				unitOfWork.InjectSearchManager(SearchManager.Current);
 				unitOfWork.DeleteEntries(ids);
 			}
 
@@ -1012,7 +1012,7 @@ namespace Teltera.SG.ProtocolReporter3
 
 			using (var unitOfWork = new UnitOfWork(DataRepository.Current))
 			{
-				((IInjectSearchManager)unitOfWork).InjectSearchManager(SearchManager.Current);
+				unitOfWork.InjectSearchManager(SearchManager.Current);
 				unitOfWork.DeleteSubmissions(ids);
 			}
 

@@ -66,7 +66,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
 
             using (var unit = new UnitOfWork(DataRepository.Current))
             {
-                ((IInjectSearchManager)unit).InjectSearchManager(SearchManager.Current);
+                unit.InjectSearchManager(SearchManager.Current);
                 unit.SaveEntries(affectedEntries);
             }
 
@@ -116,7 +116,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
 
             using (var unit = new UnitOfWork(DataRepository.Current))
             {
-                ((IInjectSearchManager)unit).InjectSearchManager(SearchManager.Current);
+                unit.InjectSearchManager(SearchManager.Current);
                 unit.SaveSubmissions(affectedSubs);
             }
 

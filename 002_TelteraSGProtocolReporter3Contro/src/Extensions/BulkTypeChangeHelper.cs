@@ -108,7 +108,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Extensions
 
             using (var unitOfWork = new UnitOfWork(DataRepository.Current))
             {
-                ((IInjectSearchManager)unitOfWork).InjectSearchManager(SearchManager.Current);
+                unitOfWork.InjectSearchManager(SearchManager.Current);
                 unitOfWork.SaveEntries(updatedEntries.ToArray());
             }
 

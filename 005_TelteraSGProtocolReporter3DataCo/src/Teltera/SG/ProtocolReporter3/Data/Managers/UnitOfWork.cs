@@ -97,7 +97,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
             if(_submissionManager==null)
             {
                 _submissionManager=new SubmissionManager(_repository);
-                ((IInjectSearchManager)_submissionManager).InjectSearchManager(_searchManager);
+                _submissionManager.InjectSearchManager(_searchManager);
             }
 
                 return _submissionManager; 
@@ -110,7 +110,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
                 if (_entryManager == null)
                 {
                     _entryManager=new EntryManager(_repository);
-                    ((IInjectSearchManager)_entryManager).InjectSearchManager(_searchManager);
+                    _entryManager.InjectSearchManager(_searchManager);
                 }
 
                 return _entryManager;
