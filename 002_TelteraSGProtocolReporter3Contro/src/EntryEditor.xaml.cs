@@ -1407,10 +1407,8 @@ namespace Teltera.SG.ProtocolReporter3.Controls
             }
             if (_model != null && _model.Entry != null && !string.IsNullOrWhiteSpace(_model.Entry.PreviousEntryID))
             {
-                PR3Entry previousEntry = null;
                 using (EntryReader reader = new EntryReader(DataRepository.Current))
-                    previousEntry = reader.GetEntryById(_model.Entry.PreviousEntryID);
-                return previousEntry;
+                    return reader.GetEntryById(_model.Entry.PreviousEntryID);
             }
             return null;
         }

@@ -260,8 +260,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Models
             string actual = SerializerAndCompressor.GetObjectHash(Submission);
             Dictionary<string, Nullable<int>> actualEntryNumbering = GetEntryNumbering(Submission);
 
-            bool hasChanges = expected != actual || !CompareNumbering(expectedEntryNumbering, actualEntryNumbering);
-            return hasChanges;
+            return expected != actual || !CompareNumbering(expectedEntryNumbering, actualEntryNumbering);
         }
         #endregion
 

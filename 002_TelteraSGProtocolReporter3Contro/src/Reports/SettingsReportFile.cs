@@ -157,8 +157,7 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
 			try
 			{
 				var topStr = Regex.Match(x.Element(GetXName(name)).Value, @"^[\.0-9]+").Groups[0].Value;
-				var topValue = decimal.Parse(topStr, CultureInfo.InvariantCulture);
-				return topValue;
+				return decimal.Parse(topStr, CultureInfo.InvariantCulture);
 			}
 			catch
 			{
