@@ -42,9 +42,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
         /// <summary>
         /// The article code goes unchanged to the factory, and its result is returned as is.
         /// </summary>
-        public EntryColumn[] GetEntryEditorColumns(string article2)
+        public EntryColumn[] GetEntryEditorColumns(string apArticle)
         {
-            return _entryEditorColumnsFactory.CreateColumns(article2);
+            return _entryEditorColumnsFactory.CreateColumns(apArticle);
         }
     }
 }

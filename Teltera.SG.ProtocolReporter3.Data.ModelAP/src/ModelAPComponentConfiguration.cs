@@ -46,9 +46,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP
             return _entryService.GetEntriesThatAllowAsOfDate();
         }
 
-        public override EntryColumn[] GetEntryEditorColumns(System.String article2)
+        public override EntryColumn[] GetEntryEditorColumns(System.String entryArticle)
         {
-            return _entryService.GetEntryEditorColumns(article2);
+            return _entryService.GetEntryEditorColumns(entryArticle);
         }
 
         public override System.String[] GetSubmissionsThatAreUpdates()

@@ -56,7 +56,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Import
                 }
 
                 // Then check other codes
-                var others = LookupHelpers.GetRowByQuery2(stateLookupTableID, queryValues, null, null);
+                var others = LookupHelpers.GetRowByPrefixQuery(stateLookupTableID, queryValues, null, null);
                 if (others != null)
                 {
                     submission.State = stateName.Value;

@@ -18,7 +18,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Import
         /// <summary>
         /// The Article 2 tab legacy conversion value
         /// </summary>
-        private string _article2;
+        private string _apArticle;
 
         /// <summary>
         /// Optional StateTemplateDefaults to utilize for default state information
@@ -30,12 +30,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Import
         /// </summary>
         private string _stateLookupTableID;
 
-        public LegacyEntryCommonFieldsTransformer(LegacyDataCollectionChangeTracker dataTracker, PR3EntryStatus status, string article2,
+        public LegacyEntryCommonFieldsTransformer(LegacyDataCollectionChangeTracker dataTracker, PR3EntryStatus status, string apArticle,
                                                   string stateLookupTableID, StateTemplateDefaults defaults = null)
             : base(dataTracker)
         {
             _status = status;
-            _article2 = article2;
+            _apArticle = apArticle;
             _defaults = defaults;
             _stateLookupTableID = stateLookupTableID;
         }
@@ -79,7 +79,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Import
         /// <param name="entry"></param>
         private void TransformAPArticle(PR3Entry entry)
         {
-            entry.APArticle = _article2;
+            entry.APArticle = _apArticle;
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Import
 
 
                 // try DPRK conversion -- search for legacy value and translate into a PR3 name
-                stateRow = LookupHelpers.GetRowByQuery2(stateLookupTableID, conditions);
+                stateRow = LookupHelpers.GetRowByPrefixQuery(stateLookupTableID, conditions);
                 if (stateRow != null)
                 {
                     entry.State = state.Value; // we keep the old name so it shows on forms verbatim

@@ -44,7 +44,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
 			return view;
 		}
 
-        public static DataView QueryTable2(DataTable table, Dictionary<string, object> query)
+        public static DataView QueryTableByPrefix(DataTable table, Dictionary<string, object> query)
         {
             var view = new DataView(table);
             var parts = new List<string>();
@@ -131,9 +131,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
         /// <param name="table"></param>
         /// <param name="query"></param>
         /// <returns></returns>
-        public static DataRow GetRowByQuery2(DataTable table, Dictionary<string, object> query)
+        public static DataRow GetRowByPrefixQuery(DataTable table, Dictionary<string, object> query)
         {
-            var view = QueryTable2(table, query);
+            var view = QueryTableByPrefix(table, query);
             if (view == null)
                 return null;
             var count = view.Count > 0 ? view[0].Row : null;
@@ -157,12 +157,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Lookups
         /// Implements SQL-like "SELECT * WHERE [query]". The row is from
         /// lookup table at given template ID.
         /// </summary>
-        public static DataRow GetRowByQuery2(string lookupTableID, Dictionary<string, object> query, string templateID = null, LookupManager lookupManager = null)
+        public static DataRow GetRowByPrefixQuery(string lookupTableID, Dictionary<string, object> query, string templateID = null, LookupManager lookupManager = null)
         {
             var table = GetTableIfExist(lookupTableID, templateID, lookupManager);
             if (table == null)
                 return null;
-            return GetRowByQuery2(table, query);
+            return GetRowByPrefixQuery(table, query);
         }
 
         public static DataTable GetTableIfExist(string lookupTableID, string templateID = null, LookupManager lookupManager = null)

@@ -70,7 +70,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
         /// </summary>
         /// <param name="appPath">The application directory holding the plugins directory.</param>
         /// <param name="settingsManager">The settings providing the default template code.</param>
-        public static void Initialize2(string appPath, SettingsManager settingsManager)
+        public static void Initialize(string appPath, SettingsManager settingsManager)
         {
             if (_current != null)
             {

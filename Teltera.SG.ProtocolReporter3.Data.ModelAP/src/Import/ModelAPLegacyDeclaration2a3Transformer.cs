@@ -27,22 +27,22 @@ namespace Teltera.SG.ProtocolReporter3.Data.ModelAP.Import
             Declaration2a3 declaration2a3 = declaration as Declaration2a3;
             if (declaration2a3 != null)
             {
-                bool site1 = dataTracker.IsKeyExist("Site");
+                bool site = dataTracker.IsKeyExist("Site");
                 bool siteName = dataTracker.IsKeyExist("Site Name");
                 bool siteCode = dataTracker.IsKeyExist("Site Code");
 
                 // Only three key combinations are handled. Any other, such as all three keys
                 // present or only Site Code, leaves SiteName and SiteCode unchanged.
-                if (site1 && !siteName && !siteCode)
+                if (site && !siteName && !siteCode)
                 {
                     declaration2a3.SiteName = dataTracker.FirstValueForKeys("SiteName", "Site");
                 }
-                else if (!site1 && siteName && siteCode)
+                else if (!site && siteName && siteCode)
                 {
                     declaration2a3.SiteName = dataTracker.FirstValueForKeys("SiteName", "Site Name");
                     declaration2a3.SiteCode = dataTracker.FirstValueForKeys("SiteCode", "Site Code");
                 }
-                else if (site1 && siteName && !siteCode)
+                else if (site && siteName && !siteCode)
                 {
                     // When both Site and Site Name exist, Site Name supplies the name and the bare
                     // Site key is read as the code.

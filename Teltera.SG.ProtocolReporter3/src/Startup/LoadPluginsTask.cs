@@ -17,7 +17,7 @@ namespace Teltera.SG.ProtocolReporter3.Startup
 
         public override void DoWork(StartupContext ctx)
         {
-            PluginManager.Initialize2(ctx.ApplicationFolder, SettingsManager.Current);
+            PluginManager.Initialize(ctx.ApplicationFolder, SettingsManager.Current);
 
             if (PluginManager.Current.FailedPlugins.Any())
             {
