@@ -193,6 +193,13 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
             , Dictionary<string, object> defaultValues = null)
         {
             LookupStructure structure;
+            LookupStructure requested = new LookupStructure(id, displayName, primaryKey, lookupType, columns, flags, defaultValues);
+
+            // Checked before anything is merged, so a refused registration leaves the registered structure as it was.
+            if (requested.AreReservedNamesUsed())
+            {
+                throw new ArgumentException(string.Format("You cannot register a lookup table with columns or flags named '{0}' or '{1}'", "__SOURCE__", "__PREVIOUS_SOURCE__"));
+            }
 
             if (_structure.Contains(id))
             {
@@ -203,11 +210,6 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
 
                 // if the lookup is already registered, add columns and flags to it
                 structure = _structure[id];
-
-                if (new LookupStructure(id, displayName, primaryKey, lookupType, columns, flags, defaultValues).AreReservedNamesUsed())
-                {
-                    throw new ArgumentException(string.Format("You cannot register a lookup table with columns or flags named '{0}' or '{1}'", "__SOURCE__", "__PREVIOUS_SOURCE__"));
-                }
 
                 // ensure the lookup type is going to be set to editable if the code requires that
                 if (structure.LookupType == LookupTableType.NonEditable && lookupType == LookupTableType.Editable)
@@ -252,12 +254,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
                     , primaryKey);
 
                 // otherwise, make sure we have a lookup structure object in the collection
-                structure = new LookupStructure(id, displayName, primaryKey, lookupType, columns, flags, defaultValues);
-            }
-
-            if (structure.AreReservedNamesUsed())
-            {
-                throw new ArgumentException(string.Format("You cannot register a lookup table with columns or flags named '{0}' or '{1}'", "__SOURCE__", "__PREVIOUS_SOURCE__"));
+                structure = requested;
             }
 
             if (!_structure.Contains(id))
@@ -285,6 +282,12 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
         {
             LookupStructure structure;
 
+            // Checked before anything is merged, so a refused registration leaves the registered structure as it was.
+            if (lookupStructureDto.AreReservedNamesUsed())
+            {
+                throw new ArgumentException(string.Format("You cannot register a lookup table with columns or flags named '{0}' or '{1}'", "__SOURCE__", "__PREVIOUS_SOURCE__"));
+            }
+
             if (_structure.Contains(lookupStructureDto.ID))
             {
                 LoggingWrapper.Info("Altering Lookup Structure {0} to columns [{1}], flags [{2}]"
@@ -294,11 +297,6 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
 
                 // if the lookup is already registered, add columns and flags to it
                 structure = _structure[lookupStructureDto.ID];
-
-                if (lookupStructureDto.AreReservedNamesUsed())
-                {
-                    throw new ArgumentException(string.Format("You cannot register a lookup table with columns or flags named '{0}' or '{1}'", "__SOURCE__", "__PREVIOUS_SOURCE__"));
-                }
 
                 // ensure the lookup type is going to be set to editable if the code requires that
                 if (structure.LookupType == LookupTableType.NonEditable && lookupStructureDto.LookupType == LookupTableType.Editable)
@@ -338,11 +336,6 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Managers
             {
                 // otherwise, make sure we have a lookup structure object in the collection
                 structure = lookupStructureDto;
-            }
-
-            if (structure.AreReservedNamesUsed())
-            {
-                throw new ArgumentException(string.Format("You cannot register a lookup table with columns or flags named '{0}' or '{1}'", "__SOURCE__", "__PREVIOUS_SOURCE__"));
             }
 
             if (!_structure.Contains(lookupStructureDto.ID))
