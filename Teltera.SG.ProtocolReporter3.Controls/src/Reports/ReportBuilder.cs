@@ -202,8 +202,9 @@ namespace Teltera.SG.ProtocolReporter3.Controls.Reports
         private static List<SubreportFile> CreateSubreports(IEnumerable<PR3Submission> submissions, ReportConfigurationBase reportPlugin)
         { 
             var submissionArticles = submissions.Select(s => s.APArticle).Distinct();
-            var declArticles = submissions.Where(s => s.Declarations != null).SelectMany(s => s.Declarations).Select(d => d.APArticle).Distinct();
-            var entryArticles = submissions.Where(s => s.Declarations != null).SelectMany(s => s.Declarations).SelectMany(d => d.Entries).Select(e => e.APArticle).Distinct();
+            var declarations = submissions.Where(s => s.Declarations != null).SelectMany(s => s.Declarations);
+            var declArticles = declarations.Select(d => d.APArticle).Distinct();
+            var entryArticles = declarations.SelectMany(d => d.Entries).Select(e => e.APArticle).Distinct();
 
             var result = new List<SubreportFile>();
 
