@@ -91,7 +91,11 @@ namespace Teltera.SG.ProtocolReporter3.Tests
         {
             var sub = NewSubmission();
             var file = Path.Combine(_dir, "export.pr3");
-            PR3TransferPackage.Create(file, ExportLevel.Declarable, DataRepository.Current, DataRepository.Current, null).DataManager.AddSubmissionToPackage(sub);
+            var writer = PR3TransferPackage.Create(file, ExportLevel.Declarable, DataRepository.Current, DataRepository.Current, null);
+            // A package opened meanwhile keeps to its own file and level.
+            var other = PR3TransferPackage.Create(Path.Combine(_dir, "other.pr3"), ExportLevel.Internal, DataRepository.Current, DataRepository.Current, null);
+            writer.DataManager.AddSubmissionToPackage(sub);
+            Assert.Empty(other.Items);
 
             var package = PR3TransferPackage.Create(file, ExportLevel.Declarable, DataRepository.Current, DataRepository.Current, null);
             var item = Assert.Single(package.Items);

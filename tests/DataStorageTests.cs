@@ -119,6 +119,18 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             {
                 Assert.Equal(0, Assert.Single(reader.GetAllSubmissionHeaders()).EntryCount);
             }
+
+            // A save whose commit fails (another reader holds the file) fails instead of passing for saved, and leaves the next save free.
+            var blocked = NewSubmission("Blocked");
+            using (var other = new SQLiteConnection(DbPath))
+            {
+                other.BeginTransaction();
+                other.ExecuteScalar<int>("SELECT COUNT(*) FROM Submissions");
+                Assert.ThrowsAny<SQLiteException>(() => { using (var unit = NewUnitOfWork()) unit.SaveSubmission(blocked); });
+                other.Rollback();
+            }
+            using (var unit = NewUnitOfWork()) unit.SaveSubmission(blocked);
+            using (var reader = new SubmissionReader(DataRepository.Current)) Assert.Equal(2, reader.GetSubmissionCount());
         }
 
         [Fact]
@@ -128,6 +140,8 @@ namespace Teltera.SG.ProtocolReporter3.Tests
             var first = Entry(null);
             var second = Entry(first.InternalID);
             var third = Entry(second.InternalID);
+            third.References.Add(new PR3Reference { ReferenceType = PR3ReferenceType.Related, InternalID = first.InternalID });
+            third.References.Add(new PR3Reference { ReferenceType = PR3ReferenceType.Related, InternalID = Guid.NewGuid().ToString() });
             using (var unit = NewUnitOfWork()) unit.SaveEntries(first, second, third, Entry(null));
 
             using (var reader = new EntryReader(DataRepository.Current))
@@ -135,6 +149,14 @@ namespace Teltera.SG.ProtocolReporter3.Tests
                 var history = reader.GetEntryUpdateHistory(second.InternalID);
                 Assert.Equal(new[] { first.InternalID, second.InternalID, third.InternalID }, history.Select(h => h.EntryHeader.InternalID));
                 Assert.Equal(new[] { UpdateQueryResultType.Ancestor, UpdateQueryResultType.Self, UpdateQueryResultType.Descendant }, history.Select(h => h.ResultType));
+                // The newest version alone is the latest, also where nothing updates the entry asked for.
+                Assert.Equal(new[] { false, false, true }, history.Select(h => h.LatestVersion));
+                Assert.Equal(new[] { false, false, true }, reader.GetEntryUpdateHistory(third.InternalID).Select(h => h.LatestVersion));
+            }
+            // An entry with more than one reference gives one of them.
+            using (var references = new EntryReferenceReader(DataRepository.Current))
+            {
+                Assert.Equal(third.InternalID, references.GetStoredReferenceByFromId(third.InternalID).FromInternalID);
             }
         }
 

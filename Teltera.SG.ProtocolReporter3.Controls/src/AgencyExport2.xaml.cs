@@ -153,12 +153,18 @@ namespace Teltera.SG.ProtocolReporter3.Controls
                 .ToArray();
 
             //Update this submission to be submitted
-            _submission.Status = PR3SubmissionStatus.SubmittedToAgency;
+            if (!_submission.Status.IsSubmitted())
+            {
+                _submission.Status = PR3SubmissionStatus.SubmittedToAgency;
+            }
 
             //  First we need to save the submission to mark the entries as agency submitted
             foreach (var e in result.SubmittedEntries)
             {
-                e.Status = PR3EntryStatus.SubmittedToAgency;
+                if (!e.Status.IsSubmitted())
+                {
+                    e.Status = PR3EntryStatus.SubmittedToAgency;
+                }
             }
 
 

@@ -60,13 +60,13 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 
         #endregion Constants
 
-        #region Static Methods
+        #region Zip File Methods
 
         /// <summary>
         /// Creates an empty transport zip file
         /// </summary>
         /// <returns></returns>
-        public static ZipFile CreateZipFile()
+        public ZipFile CreateZipFile()
         {
             LoggingWrapper.Debug("Creating transport package file {0}", TransferPackageFilename);
             try
@@ -83,7 +83,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
             }
         }
 
-        #endregion Static Methods
+        #endregion Zip File Methods
 
         #region XML File Saving and Loading
 
@@ -292,18 +292,18 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
         /// Gets a value indicating that the transfer package is an Agency Export, meaning
         /// items will be referenced with AP Case Reference Number instead of territory IDs.
         /// </summary>
-        public static bool IsAgencyExport { get; private set; }
+        public bool IsAgencyExport { get; private set; }
 
         /// <summary>
         /// Returns the transfer package filename
         /// </summary>
-        public static string TransferPackageFilename { get; private set; }
+        public string TransferPackageFilename { get; private set; }
 
         /// <summary>
         /// Export level determining what content is exported when pages are added to
         /// the TransferPackage for writing.
         /// </summary>
-        public static ExportLevel ExportLevel { get; private set; }
+        public ExportLevel ExportLevel { get; private set; }
 
         /// <summary>
         /// Create a transfer package with an explicit Agency export setting
@@ -505,7 +505,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
             {
                 if (_dataReader == null)
                 {
-                    _dataReader = new PR3TransferPackageDataReader(_attachRepo, _declarationRepo);
+                    _dataReader = new PR3TransferPackageDataReader(this, _attachRepo, _declarationRepo);
                 }
                 return _dataReader;
             }
@@ -521,7 +521,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
             {
                 if (_attachmentReader == null)
                 {
-                    _attachmentReader = new PR3TransferPackageAttachmentReader();
+                    _attachmentReader = new PR3TransferPackageAttachmentReader(this);
                 }
                 return _attachmentReader;
             }
@@ -537,7 +537,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
             {
                 if (_dataManager == null)
                 {
-                    _dataManager = new PR3TransferPackageDataManager(ExportLevel, _attachRepo, _declarationRepo, _referenceResolver);
+                    _dataManager = new PR3TransferPackageDataManager(this, ExportLevel, _attachRepo, _declarationRepo, _referenceResolver);
                     _dataManager.DetectCancellation += () => DetectCancellation?.Invoke() ?? false;
                     _dataManager.EntryWritten += e =>
                     {

@@ -12,13 +12,16 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 {
     public class PR3TransferPackageAttachmentReader
     {
-        public PR3TransferPackageAttachmentReader()
+        private readonly PR3TransferPackage _package;
+
+        public PR3TransferPackageAttachmentReader(PR3TransferPackage package)
         {
+            _package = package;
         }
 
         public string RetrieveAttachment(PR3Document document)
         {
-            using (var zip = PR3TransferPackage.CreateZipFile())
+            using (var zip = _package.CreateZipFile())
             {
                 // resolve the filename for the attachment
                 var filename = GetAttachmentFileName(document.AttachedDataID);
@@ -164,7 +167,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
             var attachment = zip.Entries.FirstOrDefault(e => e.FileName == GetAttachmentFileName(attachmentId));
             if (attachment == null)
             {
-                LoggingWrapper.Error("Could not find attachment {0} in transfer package {1}", attachmentId, PR3TransferPackage.TransferPackageFilename);
+                LoggingWrapper.Error("Could not find attachment {0} in transfer package {1}", attachmentId, _package.TransferPackageFilename);
                 throw new AttachmentException(attachmentId, "Attachment not found in transfer package", null);
             }
 

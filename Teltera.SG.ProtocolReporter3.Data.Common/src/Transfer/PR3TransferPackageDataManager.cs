@@ -14,6 +14,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 {
 	public class PR3TransferPackageDataManager
 	{
+		private readonly PR3TransferPackage _package;
 		private PR3XmlExporter _exporter;
 		private DataRepository _attachRepo;
 		private DataRepository _declarationRepo;
@@ -38,7 +39,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 		/// <param name="internalIds">The entry internal IDs.</param>
 		public void DeleteData(IEnumerable<string> internalIds)
 		{
-			using (ZipFile zip = PR3TransferPackage.CreateZipFile())
+			using (ZipFile zip = _package.CreateZipFile())
 			{
 				LoggingWrapper.Info("Deleting items from the transfer package with internal IDs: {0}", string.Join(", ", internalIds));
 				zip.RemoveEntries(internalIds.Select(x => GetDataFilename(x)).ToList());
@@ -157,7 +158,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 			LoggingWrapper.Debug("Saving {0}", filename);
 			System.Xml.Linq.XDocument xdoc = null;
 
-			if (!PR3TransferPackage.IsAgencyExport)
+			if (!_package.IsAgencyExport)
 			{
 				//If the data will become part of the database, we must make a copy of existing PR3 objects, before renumbering, 
 				//such that the GUIDs will be preserved.
@@ -315,8 +316,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 		/// Initializes a new instance of the <see cref="PR3TransferPackageDataManager"/> class.
 		/// </summary>
 		/// <param name="exportLevel">The export level.</param>
-		public PR3TransferPackageDataManager(ExportLevel exportLevel, DataRepository attachRepo, DataRepository declarationRepo, ReferenceDataCache referenceResolver)
+		public PR3TransferPackageDataManager(PR3TransferPackage package, ExportLevel exportLevel, DataRepository attachRepo, DataRepository declarationRepo, ReferenceDataCache referenceResolver)
 		{
+			_package = package;
 			_attachRepo = attachRepo;
 			_declarationRepo = declarationRepo;
 			_exporter = new PR3XmlExporter(exportLevel);
@@ -331,7 +333,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 			bool cancel = false;
 			LoggingWrapper.Info("Attempting write {0} entries and {1} submissions to transfer package", entries == null ? 0 : entries.Count(), submissions == null ? 0 : submissions.Count());
 			using (AttachmentReader attachmentReader = new AttachmentReader(_attachRepo))
-			using (ZipFile zip = PR3TransferPackage.CreateZipFile())
+			using (ZipFile zip = _package.CreateZipFile())
 			{
 				if (entries != null)
 				{

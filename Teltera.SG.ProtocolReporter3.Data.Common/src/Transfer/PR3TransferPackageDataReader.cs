@@ -14,6 +14,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 {
     public class PR3TransferPackageDataReader
     {
+        private readonly PR3TransferPackage _package;
         private PR3XmlImporter _importer;
         private DataRepository _attachRepo;
         private DataRepository _declarationRepo;
@@ -69,7 +70,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
         {
             using (var reader = new SubmissionReader(_declarationRepo))
             {
-                if (PR3TransferPackage.IsAgencyExport)
+                if (_package.IsAgencyExport)
                 {
                     var existingSub = reader.GetSubmissionById(submission.InternalID);
                     if (existingSub != null)
@@ -139,7 +140,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
         {
             using (var reader = new EntryReader(_declarationRepo))
             {
-                if (PR3TransferPackage.IsAgencyExport)
+                if (_package.IsAgencyExport)
                 {
                     var existingEntry = reader.GetEntryById(entry.InternalID);
                     if (existingEntry != null)
@@ -164,8 +165,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
             }
         }
 
-        public PR3TransferPackageDataReader(DataRepository attachRepo, DataRepository declarationRepo)
+        public PR3TransferPackageDataReader(PR3TransferPackage package, DataRepository attachRepo, DataRepository declarationRepo)
         {
+            _package = package;
             _attachRepo = attachRepo;
             _declarationRepo = declarationRepo;
             _importer = new PR3XmlImporter(null);
@@ -180,7 +182,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
         private IEnumerable<T> RetrieveData<T>(IEnumerable<string> internalIds, List<XmlImportMessage> errors = null) where T : IDeclarationData
         {
             var results = new List<T>();
-            using (var zip = PR3TransferPackage.CreateZipFile())
+            using (var zip = _package.CreateZipFile())
             {
                 foreach (var internalId in internalIds)
                 {
@@ -226,7 +228,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
 
                         if (CanSaveAttachmentsOnRetrieveData)
                         {
-                            var attReader = new PR3TransferPackageAttachmentReader();
+                            var attReader = new PR3TransferPackageAttachmentReader(_package);
                             using (var mgr = new AttachmentManager(_attachRepo))
                             {
                                 attReader.SaveAttachmentsFrom(zip, obj as PR3Entry, mgr);
@@ -281,7 +283,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Common.Transfer
             }
             catch (ZipException ex)
             {
-                LoggingWrapper.Error(string.Format("Error loading file {0} from transfer package {1}", entry.FileName, PR3TransferPackage.TransferPackageFilename), ex);
+                LoggingWrapper.Error(string.Format("Error loading file {0} from transfer package {1}", entry.FileName, _package.TransferPackageFilename), ex);
                 errors.Add(new XmlFile { Filename = entry.FileName, Message = string.Format("Could not load file: {0}", ex.Message) });
             }
 

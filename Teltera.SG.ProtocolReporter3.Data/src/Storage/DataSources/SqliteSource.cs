@@ -115,6 +115,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Storage.DataSources
             catch(SQLiteException ex)
             {
                 LoggingWrapper.Error("Could not commit transaction", ex);
+                throw;
             }
         }
 
@@ -288,6 +289,7 @@ namespace Teltera.SG.ProtocolReporter3.Data.Storage.DataSources
             catch (SQLiteException ex)
             {
                 LoggingWrapper.Error("Could not commit transaction", ex);
+                throw;
             }
         }
 
@@ -960,9 +962,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Storage.DataSources
             var tail = results.LastOrDefault(r => r.ResultType == UpdateQueryResultType.Descendant);
             if (tail != null)
                 tail.LatestVersion = true;
-            var upperHead = results.LastOrDefault(r => r.ResultType == UpdateQueryResultType.Ancestor);
-            if (upperHead != null)
-                upperHead.LatestVersion = true;
+            var self = results.LastOrDefault(r => r.ResultType == UpdateQueryResultType.Self);
+            if (self != null && tail == null)
+                self.LatestVersion = true;
             return results;
         }
 

@@ -34,9 +34,9 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
 
         public StoredReference GetStoredReferenceByFromId(string entryInternalId)
         {
-            // SingleOrDefault gives the default value when no reference starts at this entry, and
-            // it throws if more than one does.
-            return _repository.GetAllStoredObjects<StoredReference>().SingleOrDefault(r => (r.FromInternalID == entryInternalId));
+            // FirstOrDefault gives the default value when no reference starts at this entry, and
+            // the first one when more than one does.
+            return _repository.GetAllStoredObjects<StoredReference>().FirstOrDefault(r => (r.FromInternalID == entryInternalId));
         }
 
         public bool? ValidateMulitipleUpdateReferences(string internalId, IEnumerable<PR3Reference> references,

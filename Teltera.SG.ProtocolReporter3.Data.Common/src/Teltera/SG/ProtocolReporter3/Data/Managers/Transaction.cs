@@ -27,9 +27,13 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers {
 
     public void Dispose() {
       LoggingWrapper.Debug("Closing database transaction");
-      _repository.DataSource.EndTransaction();
-      _repository.SetTransactionToNull();
-      _repository.TransactionWaitHandler.Set();
+      try {
+        _repository.DataSource.EndTransaction();
+      } finally {
+        // A failed commit has rolled back; the repository is free for the next transaction.
+        _repository.SetTransactionToNull();
+        _repository.TransactionWaitHandler.Set();
+      }
     }
   }
 }

@@ -414,7 +414,8 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
         /// <summary>
         /// All cleanup sits under the _trans null check. Since _trans is set in the constructor,
         /// this runs whenever disposing is true. The repository transaction is disposed first, then
-        /// the search transaction, then each manager that was created.
+        /// the search transaction, then each manager that was created. When the repository commit
+        /// fails it has rolled back, so the search transaction is rolled back and the failure passed on.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -422,7 +423,16 @@ namespace Teltera.SG.ProtocolReporter3.Data.Managers
             {
                 if (_trans != null)
                 {
-                    _trans.Dispose();
+                    try
+                    {
+                        _trans.Dispose();
+                    }
+                    catch when (_searchTransaction != null)
+                    {
+                        _searchTransaction.Rollback();
+                        _searchTransaction.Dispose();
+                        throw;
+                    }
                     if (_searchTransaction != null)
                     {
                         _searchTransaction.Dispose();
